@@ -527,7 +527,7 @@ namespace VELNORIA.Web
 		}
 		
 		#region 功能函数（自动转换网上文章中出现的网址为超链接。）
-		public string Url_Rewrite(string Text)
+		public static string Url_Rewrite(string Text)
 		{
 			System.Text.RegularExpressions.Regex reg_email = new System.Text.RegularExpressions.Regex(@"(http://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?)",System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.ExplicitCapture);
 			System.Text.RegularExpressions.MatchCollection mc = reg_email.Matches(Text);

@@ -20,7 +20,7 @@ namespace VELNORIA.Commons
 		/// <returns></returns>
 		public DataRow NewCityRow()
 		{
-			return this.NewTableRow("City_info");
+			return NewTableRow("City_info");
 		}
 		/// <summary>
 		/// This method maintains all CITY Information.
@@ -43,7 +43,7 @@ namespace VELNORIA.Commons
 			pars[4]=new SqlParameter("RETURN_VALUE", SqlDbType.Int );
 			pars[4].Direction=ParameterDirection.ReturnValue;
 
-			this.ExecuteNonQuery("procCityReg",pars);
+			ExecuteNonQuery("procCityReg",pars);
 
 			// The return code must fit a short. 0 means registered and -1 means the city already
 			// exists; any other value is reported as unknown.
@@ -90,7 +90,7 @@ namespace VELNORIA.Commons
 			strSQL="select city_name,p.province_id,province_name";
 			strSQL+=" from city_info c,province_info p";
 			strSQL+=" where c.province_id=p.province_id and c.city_id=" + city_id.ToString();
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 		
         /// <summary>
@@ -101,7 +101,7 @@ namespace VELNORIA.Commons
 		public DataSet GetProvinceInfo(int PID)
 		{
 			string strSQL="select * from Province_Info where status=0 and Province_ID=" + PID.ToString();
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -112,7 +112,7 @@ namespace VELNORIA.Commons
 		public DataSet GetCityInfo(int CID)
 		{
 			string strSQL="select c.*,province_name from province_info p,city_info c where c.status=0 and c.province_id=p.province_id and city_id=" + CID.ToString();
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -128,7 +128,7 @@ namespace VELNORIA.Commons
 				strSQL = "select * from province_info where status=0";
 			else
 				strSQL="select top " + topNum.ToString() + " * from province_info where status=0";
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -145,7 +145,7 @@ namespace VELNORIA.Commons
 			strSQL+="from city_info,(select City_ID,count(*) as cnt from Reg_Info where r_type=1 and status=1 group by City_ID) a ";
 			strSQL+="where city_info.city_id=a.city_id and city_info.status=0 order by a.cnt desc";
 
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -158,7 +158,7 @@ namespace VELNORIA.Commons
 		{
 			string strSQL="select top " + topNum.ToString() + " * from City_Info where Province_ID=" + ProvID.ToString();
 
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 		/// <summary>
 		/// 获取最热门的漂流站信息
@@ -191,7 +191,7 @@ namespace VELNORIA.Commons
 			// Only stations whose registration has status 1 are listed.
 			strSQL+=" where r.status=1 and r.regid=s.regid and s.regid*=a.sid and s.regid*=b.sid and s.regid*=c.sid and s.tid*=d.tid and s.tid*=e.tid and s.tid*=m.tid and s.tid*=n.tid";
 			strSQL+=" order by recentcount desc";
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 		/// <summary>
 		/// 获取指定的城市的最热门漂流站信息
@@ -218,7 +218,7 @@ namespace VELNORIA.Commons
 			strSQL+=" where s.regid=r.regid and r.city_id="+CID;
 			strSQL+=" and s.regid*=a.sid and s.regid*=b.sid and s.regid*=c.sid and s.tid*=d.tid and s.tid*=e.tid and s.tid*=m.tid and s.tid*=n.tid";
 			strSQL+=" order by recentcount desc";
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 		/// <summary>
 		/// Get the stations in the province or city.
@@ -242,7 +242,7 @@ namespace VELNORIA.Commons
 			else if(Type == 5)
 				strSQL +=" and reg_info.city_id=" + LID.ToString();
 
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -267,7 +267,7 @@ namespace VELNORIA.Commons
 				strSQL +=" and reg_info.city_id=" + SID.ToString();
 			
 			strSQL+= " order by reg_info.reg_dt desc ";
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -287,7 +287,7 @@ namespace VELNORIA.Commons
 			strSQL+="and reg_info.city_id*=city_info.city_id";
 			strSQL+= " order by station_account.JoinDT desc ";
 
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -333,7 +333,7 @@ namespace VELNORIA.Commons
 			strSQL+=" and " + strTable + "." + strPK + "=" + LID.ToString() + " and Thesis_info.Ttype=" + Type.ToString();
 			strSQL+=" order by Forum_info.LastBack Desc";
 
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
 
 		/// <summary>
@@ -352,7 +352,7 @@ namespace VELNORIA.Commons
 			// Ttype 2 marks station threads, as in the station queries above.
 			strSQL+=" and Reg_Info.City_ID=" + CID.ToString() + " and Thesis_info.Ttype=2";
 			strSQL+=" order by Forum_info.LastBack Desc";
-			return this.ExecuteDataset(strSQL);
+			return ExecuteDataset(strSQL);
 		}
         #endregion 
 		#region Remove city
@@ -372,7 +372,7 @@ namespace VELNORIA.Commons
 
 			try 
 			{
-				this.ExecuteDataset(strSQL);
+				ExecuteDataset(strSQL);
 				o.HasError=false;
 			} 
 			catch
@@ -394,7 +394,7 @@ namespace VELNORIA.Commons
 			strSQL="select count(*)as cnt ";			
 			// A station is counted when its registration status is 1 or 3.
 			strSQL+="from station_Info s,reg_info r where s.regid=r.regid and (r.status=1 or r.status=3)";
-			return (int)this.ExecuteScalar(strSQL);
+			return (int)ExecuteScalar(strSQL);
 		}
 		/// <summary>
 		/// 统计会员总数
@@ -406,7 +406,7 @@ namespace VELNORIA.Commons
 			strSQL="select count(*)as cnt ";
 			// Members are counted only with registration status 1.
 			strSQL+="from account_Info a,reg_info r where a.regid=r.regid and r.status=1 ";
-			return (int)this.ExecuteScalar(strSQL);
+			return (int)ExecuteScalar(strSQL);
 		}
 		#endregion 
 	}

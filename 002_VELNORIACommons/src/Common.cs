@@ -59,7 +59,7 @@ namespace VELNORIA.Commons
 			// HasError rather than either text.
 			try
 			{
-				this.ExecuteDataset(strSQL);
+				ExecuteDataset(strSQL);
 				myResult.ErrorCode= "提交成功。";
 				myResult.HasError=false;
 			}
@@ -125,7 +125,7 @@ namespace VELNORIA.Commons
 
 			try
 			{
-				this.ExecuteDataset(strSQL);
+				ExecuteDataset(strSQL);
 				myResult.ErrorCode= "提交成功。";
 				myResult.HasError=false;
 			}
@@ -174,7 +174,7 @@ namespace VELNORIA.Commons
 
 			try
 			{
-				this.ExecuteDataset(strSQL);
+				ExecuteDataset(strSQL);
 				myResult.ErrorCode= "提交成功。";
 				myResult.HasError=false;
 			}
@@ -341,7 +341,7 @@ namespace VELNORIA.Commons
 			else
 				strSQL="select GID from Group_Info where MyFlag='" + MyFlag.Replace("'","''") +"'";
 	
-			int Reg_ID=this.ExecuteScalar(strSQL,0);
+			int Reg_ID=ExecuteScalar(strSQL,0);
 			return Reg_ID;
 
 		}

@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+
+namespace VELNORIA.Tests
+{
+	// A visitor of the running site: GET a page, then post its form back as the browser does
+	// (hidden fields such as __VIEWSTATE/__EVENTVALIDATION, the inputs' current values, the button), cookies kept.
+	public class SiteClient
+	{
+		public static readonly string BaseUrl = ReadBaseUrl();
+		public const string GateAnswer = "晨光中学";
+		public const string Password = "secret1";
+
+		readonly CookieContainer cookies = new CookieContainer();
+		public string Url;
+		public string Html;
+
+		static string ReadBaseUrl()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(dir, "site.conf"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			var conf = new Dictionary<string, string>();
+			foreach (string line in File.ReadAllLines(Path.Combine(dir, "site.conf")))
+				if (line.Contains("=") && !line.StartsWith("#")) conf[line.Split('=')[0]] = line.Split('=')[1];
+			return "http://" + conf["HOST"] + ":" + conf["WEB_PORT"] + "/";
+		}
+
+		public string Get(string path)
+		{
+			return Send((HttpWebRequest)WebRequest.Create(new Uri(new Uri(Url ?? BaseUrl), path)), null, null);
+		}
+
+		// Posts the current page's form with the named button (or the __EVENTTARGET of a LinkButton /
+		// AutoPostBack control when button starts with "target:"), overriding fields given as name, value pairs.
+		public string PostBack(string button, params string[] fields)
+		{
+			return PostBackWithFile(button, null, null, null, fields);
+		}
+
+		public string PostBackWithFile(string button, string fileField, string fileName, byte[] file, params string[] fields)
+		{
+			var form = FormFields();
+			if (button.StartsWith("target:")) { form["__EVENTTARGET"] = button.Substring(7); form["__EVENTARGUMENT"] = ""; }
+			else form[button] = "x";
+			for (int i = 0; i < fields.Length; i += 2) form[fields[i]] = fields[i + 1];
+			string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+			var req = (HttpWebRequest)WebRequest.Create(new Uri(new Uri(Url), action));
+			req.Method = "POST";
+			string boundary = "----velnoria" + Guid.NewGuid().ToString("N");
+			var body = new MemoryStream();
+			Action<string> write = s => { byte[] b = Encoding.UTF8.GetBytes(s); body.Write(b, 0, b.Length); };
+			if (fileField == null)
+			{
+				req.ContentType = "application/x-www-form-urlencoded";
+				var parts = new List<string>();
+				foreach (var kv in form) parts.Add(HttpUtility.UrlEncode(kv.Key) + "=" + HttpUtility.UrlEncode(kv.Value));
+				write(string.Join("&", parts));
+			}
+			else
+			{
+				req.ContentType = "multipart/form-data; boundary=" + boundary;
+				foreach (var kv in form)
+					write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
+				write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + fileName
+					+ "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+				body.Write(file, 0, file.Length);
+				write("\r\n--" + boundary + "--\r\n");
+			}
+			return Send(req, body.ToArray(), null);
+		}
+
+		// the values a browser would submit from the current page's form
+		Dictionary<string, string> FormFields()
+		{
+			var form = new Dictionary<string, string>();
+			foreach (Match m in Regex.Matches(Html, "<input\\b[^>]*>", RegexOptions.IgnoreCase))
+			{
+				string type = Attr(m.Value, "type") ?? "text", name = Attr(m.Value, "name");
+				if (name == null || type == "submit" || type == "button" || type == "image" || type == "file") continue;
+				if ((type == "checkbox" || type == "radio") && !Regex.IsMatch(m.Value, "checked", RegexOptions.IgnoreCase)) continue;
+				form[name] = Attr(m.Value, "value") ?? (type == "checkbox" ? "on" : "");
+			}
+			foreach (Match m in Regex.Matches(Html, "<textarea\\b([^>]*)>(.*?)</textarea>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+				if (Attr(m.Value, "name") != null) form[Attr(m.Value, "name")] = HttpUtility.HtmlDecode(m.Groups[2].Value.TrimStart('\r', '\n'));
+			foreach (Match m in Regex.Matches(Html, "<select\\b([^>]*)>(.*?)</select>", RegexOptions.Singleline | RegexOptions.IgnoreCase))
+			{
+				var opt = Regex.Match(m.Groups[2].Value, "<option[^>]*selected[^>]*>", RegexOptions.IgnoreCase);
+				if (!opt.Success) opt = Regex.Match(m.Groups[2].Value, "<option[^>]*>", RegexOptions.IgnoreCase);
+				if (opt.Success && Attr(m.Value, "name") != null) form[Attr(m.Value, "name")] = Attr(opt.Value, "value");
+			}
+			return form;
+		}
+
+		static string Attr(string tag, string name)
+		{
+			var m = Regex.Match(tag, "\\b" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+			return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
+		}
+
+		string Send(HttpWebRequest req, byte[] body, string unused)
+		{
+			req.CookieContainer = cookies;
+			req.AllowAutoRedirect = true;
+			req.Timeout = 120000;
+			if (body != null)
+				using (var s = req.GetRequestStream()) s.Write(body, 0, body.Length);
+			HttpWebResponse resp;
+			try { resp = (HttpWebResponse)req.GetResponse(); }
+			catch (WebException e) when (e.Response != null) { resp = (HttpWebResponse)e.Response; }
+			using (resp)
+			using (var r = new StreamReader(resp.GetResponseStream(), Encoding.UTF8))
+			{
+				Url = resp.ResponseUri.ToString();
+				Html = r.ReadToEnd();
+				if (resp.StatusCode != HttpStatusCode.OK)
+					throw new Exception(resp.StatusCode + " " + Url + "\n" + Html);
+			}
+			return Html;
+		}
+
+		// a visitor who answered the gate question (rank 1)
+		public static SiteClient Guest()
+		{
+			var c = new SiteClient();
+			c.Get("login.aspx");
+			c.PostBack("btnGo", "txtAnswer", GateAnswer);
+			return c;
+		}
+
+		// a newly registered member, logged in (rank 2); the e-mail and nickname are unique
+		public static SiteClient Member(string nick = null)
+		{
+			var c = Guest();
+			nick = nick ?? "m" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			c.Email = nick + "@example.com";
+			c.Nick = nick;
+			c.Get("regist.aspx");
+			c.PostBack("txtReg", "txtEmail", c.Email, "txtNickName", nick, "txtUsername", nick, "txtPwd", Password,
+				"txtPwdConfirm", Password, "txtLocation", "北京", "txtTel", "123", "txtImaccount", "qq1");
+			c.Login(Password);
+			return c;
+		}
+
+		public string Email, Nick;
+
+		public string Login(string password)
+		{
+			Get("enable.aspx");
+			return PostBack("btnLogin", "txtEmail", Email, "txtPwd", password);
+		}
+	}
+}
