@@ -1,0 +1,147 @@
+// Part of the stand-in for Microsoft SQL Server: the PostgreSQL objects the T-SQL engine relies on,
+// installed idempotently in each database on first use.
+using Npgsql;
+
+namespace SqlServerStandIn;
+
+static class PgSetup
+{
+	const string Version = "3";
+	static readonly HashSet<string> done = new();
+
+	public static void Ensure(NpgsqlConnection c)
+	{
+		string key = c.Host + ":" + c.Port + "/" + c.Database;
+		lock (done) if (done.Contains(key)) return;
+		using (var cmd = new NpgsqlCommand("SELECT coalesce((SELECT prosrc FROM pg_proc WHERE proname = 'ss_version' LIMIT 1), '')", c))
+			if (!((string)cmd.ExecuteScalar()).Contains("'" + Version + "'"))
+				using (var tx = c.BeginTransaction())
+				{
+					new NpgsqlCommand(Sql.Replace("@V", Version), c, tx).ExecuteNonQuery();
+					tx.Commit();
+				}
+		c.ReloadTypes();
+		lock (done) done.Add(key);
+	}
+
+	// Text is citext with a Chinese (pinyin) collation that puts digits and Latin before Han, as Chinese_PRC_CI_AS.
+	const string Sql = """
+SELECT pg_advisory_xact_lock(8150);
+CREATE EXTENSION IF NOT EXISTS citext;
+DO $$BEGIN
+ IF NOT EXISTS (SELECT 1 FROM pg_collation WHERE collname = 'ss_zh') THEN
+  CREATE COLLATION ss_zh (provider = icu, locale = 'zh-u-kr-digit-latn-hani');
+ END IF;
+END$$;
+CREATE TABLE IF NOT EXISTS ss_procs (name citext PRIMARY KEY, definition text NOT NULL);
+
+-- getdate(): one value per statement, datetime precision
+CREATE OR REPLACE FUNCTION ss_getdate() RETURNS timestamp(3) LANGUAGE sql STABLE AS $f$SELECT statement_timestamp()::timestamp(3)$f$;
+CREATE OR REPLACE FUNCTION ss_identity() RETURNS numeric LANGUAGE plpgsql VOLATILE AS $f$BEGIN RETURN lastval(); EXCEPTION WHEN others THEN RETURN NULL; END$f$;
+
+-- '+' on strings: concatenation, NULL gives NULL
+CREATE OR REPLACE FUNCTION ss_concat(a text, b text) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT (a || b)::citext$f$;
+-- datetime +/- number of days
+CREATE OR REPLACE FUNCTION ss_tsadd(a timestamp, b numeric) RETURNS timestamp(3) LANGUAGE sql IMMUTABLE AS $f$SELECT a + b * interval '1 day'$f$;
+CREATE OR REPLACE FUNCTION ss_tssub(a timestamp, b numeric) RETURNS timestamp(3) LANGUAGE sql IMMUTABLE AS $f$SELECT a - b * interval '1 day'$f$;
+
+-- str(n [,len [,dec]])
+CREATE OR REPLACE FUNCTION ss_str(n numeric, len int DEFAULT 10, scale int DEFAULT 0) RETURNS citext LANGUAGE sql IMMUTABLE AS
+$f$SELECT (CASE WHEN length(s) > len THEN repeat('*', len) ELSE lpad(s, len) END)::citext FROM (SELECT round(n, scale)::text AS s) x$f$;
+
+-- convert(char type, datetime, style)
+CREATE OR REPLACE FUNCTION ss_fmt(d timestamp, style int) RETURNS text LANGUAGE sql IMMUTABLE AS $f$SELECT CASE style
+ WHEN 1 THEN to_char(d,'MM/DD/YY') WHEN 101 THEN to_char(d,'MM/DD/YYYY')
+ WHEN 2 THEN to_char(d,'YY.MM.DD') WHEN 102 THEN to_char(d,'YYYY.MM.DD')
+ WHEN 3 THEN to_char(d,'DD/MM/YY') WHEN 103 THEN to_char(d,'DD/MM/YYYY')
+ WHEN 4 THEN to_char(d,'DD.MM.YY') WHEN 104 THEN to_char(d,'DD.MM.YYYY')
+ WHEN 5 THEN to_char(d,'DD-MM-YY') WHEN 105 THEN to_char(d,'DD-MM-YYYY')
+ WHEN 8 THEN to_char(d,'HH24:MI:SS') WHEN 108 THEN to_char(d,'HH24:MI:SS')
+ WHEN 10 THEN to_char(d,'MM-DD-YY') WHEN 110 THEN to_char(d,'MM-DD-YYYY')
+ WHEN 11 THEN to_char(d,'YY/MM/DD') WHEN 111 THEN to_char(d,'YYYY/MM/DD')
+ WHEN 12 THEN to_char(d,'YYMMDD') WHEN 112 THEN to_char(d,'YYYYMMDD')
+ WHEN 14 THEN to_char(d,'HH24:MI:SS:MS') WHEN 114 THEN to_char(d,'HH24:MI:SS:MS')
+ WHEN 20 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS') WHEN 120 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS')
+ WHEN 21 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS') WHEN 121 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS')
+ WHEN 23 THEN to_char(d,'YYYY-MM-DD') WHEN 126 THEN to_char(d,'YYYY-MM-DD"T"HH24:MI:SS.MS')
+ ELSE to_char(d,'Mon ') || lpad(to_char(d,'FMDD'),2) || to_char(d,' YYYY ') || lpad(to_char(d,'FMHH12'),2) || to_char(d,':MIAM') END$f$;
+CREATE OR REPLACE FUNCTION ss_tochar(x timestamp, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(ss_fmt(x, style), len)::citext$f$;
+-- datetime minus datetime is a datetime counted from 1900-01-01
+CREATE OR REPLACE FUNCTION ss_tochar(x interval, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(ss_fmt(timestamp '1900-01-01' + x, style), len)::citext$f$;
+CREATE OR REPLACE FUNCTION ss_tochar(x text, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x, len)::citext$f$;
+CREATE OR REPLACE FUNCTION ss_tochar(x integer, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
+CREATE OR REPLACE FUNCTION ss_tochar(x bigint, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
+CREATE OR REPLACE FUNCTION ss_tochar(x numeric, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
+CREATE OR REPLACE FUNCTION ss_tochar(x double precision, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
+CREATE OR REPLACE FUNCTION ss_tochar(x boolean, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(CASE WHEN x THEN '1' ELSE '0' END, len)::citext$f$;
+
+-- datediff counts the boundaries crossed
+CREATE OR REPLACE FUNCTION ss_datediff(p text, a timestamp, b timestamp) RETURNS int LANGUAGE sql IMMUTABLE AS $f$SELECT (CASE lower(p)
+ WHEN 'yy' THEN extract(year FROM b) - extract(year FROM a) WHEN 'yyyy' THEN extract(year FROM b) - extract(year FROM a) WHEN 'year' THEN extract(year FROM b) - extract(year FROM a)
+ WHEN 'qq' THEN (extract(year FROM b)*4 + extract(quarter FROM b)) - (extract(year FROM a)*4 + extract(quarter FROM a))
+ WHEN 'q' THEN (extract(year FROM b)*4 + extract(quarter FROM b)) - (extract(year FROM a)*4 + extract(quarter FROM a))
+ WHEN 'mm' THEN (extract(year FROM b)*12 + extract(month FROM b)) - (extract(year FROM a)*12 + extract(month FROM a))
+ WHEN 'm' THEN (extract(year FROM b)*12 + extract(month FROM b)) - (extract(year FROM a)*12 + extract(month FROM a))
+ WHEN 'month' THEN (extract(year FROM b)*12 + extract(month FROM b)) - (extract(year FROM a)*12 + extract(month FROM a))
+ WHEN 'wk' THEN ((b::date - extract(dow FROM b)::int) - (a::date - extract(dow FROM a)::int)) / 7
+ WHEN 'ww' THEN ((b::date - extract(dow FROM b)::int) - (a::date - extract(dow FROM a)::int)) / 7
+ WHEN 'week' THEN ((b::date - extract(dow FROM b)::int) - (a::date - extract(dow FROM a)::int)) / 7
+ WHEN 'hh' THEN (extract(epoch FROM date_trunc('hour', b)) - extract(epoch FROM date_trunc('hour', a))) / 3600
+ WHEN 'hour' THEN (extract(epoch FROM date_trunc('hour', b)) - extract(epoch FROM date_trunc('hour', a))) / 3600
+ WHEN 'mi' THEN (extract(epoch FROM date_trunc('minute', b)) - extract(epoch FROM date_trunc('minute', a))) / 60
+ WHEN 'n' THEN (extract(epoch FROM date_trunc('minute', b)) - extract(epoch FROM date_trunc('minute', a))) / 60
+ WHEN 'minute' THEN (extract(epoch FROM date_trunc('minute', b)) - extract(epoch FROM date_trunc('minute', a))) / 60
+ WHEN 'ss' THEN extract(epoch FROM date_trunc('second', b)) - extract(epoch FROM date_trunc('second', a))
+ WHEN 's' THEN extract(epoch FROM date_trunc('second', b)) - extract(epoch FROM date_trunc('second', a))
+ WHEN 'second' THEN extract(epoch FROM date_trunc('second', b)) - extract(epoch FROM date_trunc('second', a))
+ WHEN 'ms' THEN (extract(epoch FROM date_trunc('milliseconds', b)) - extract(epoch FROM date_trunc('milliseconds', a))) * 1000
+ ELSE b::date - a::date END)::int$f$;
+CREATE OR REPLACE FUNCTION ss_dateadd(p text, n numeric, d timestamp) RETURNS timestamp(3) LANGUAGE sql IMMUTABLE AS $f$SELECT d + n * (CASE lower(p)
+ WHEN 'yy' THEN interval '1 year' WHEN 'yyyy' THEN interval '1 year' WHEN 'year' THEN interval '1 year'
+ WHEN 'qq' THEN interval '3 month' WHEN 'q' THEN interval '3 month' WHEN 'quarter' THEN interval '3 month'
+ WHEN 'mm' THEN interval '1 month' WHEN 'm' THEN interval '1 month' WHEN 'month' THEN interval '1 month'
+ WHEN 'wk' THEN interval '7 day' WHEN 'ww' THEN interval '7 day' WHEN 'week' THEN interval '7 day'
+ WHEN 'hh' THEN interval '1 hour' WHEN 'hour' THEN interval '1 hour'
+ WHEN 'mi' THEN interval '1 minute' WHEN 'n' THEN interval '1 minute' WHEN 'minute' THEN interval '1 minute'
+ WHEN 'ss' THEN interval '1 second' WHEN 's' THEN interval '1 second' WHEN 'second' THEN interval '1 second'
+ WHEN 'ms' THEN interval '1 millisecond' ELSE interval '1 day' END)$f$;
+CREATE OR REPLACE FUNCTION ss_datepart(p text, d timestamp) RETURNS int LANGUAGE sql IMMUTABLE AS $f$SELECT (CASE lower(p)
+ WHEN 'yy' THEN extract(year FROM d) WHEN 'yyyy' THEN extract(year FROM d) WHEN 'year' THEN extract(year FROM d)
+ WHEN 'qq' THEN extract(quarter FROM d) WHEN 'q' THEN extract(quarter FROM d) WHEN 'quarter' THEN extract(quarter FROM d)
+ WHEN 'mm' THEN extract(month FROM d) WHEN 'm' THEN extract(month FROM d) WHEN 'month' THEN extract(month FROM d)
+ WHEN 'dy' THEN extract(doy FROM d) WHEN 'y' THEN extract(doy FROM d) WHEN 'dayofyear' THEN extract(doy FROM d)
+ WHEN 'wk' THEN extract(week FROM d) WHEN 'ww' THEN extract(week FROM d) WHEN 'week' THEN extract(week FROM d)
+ WHEN 'dw' THEN extract(dow FROM d) + 1 WHEN 'weekday' THEN extract(dow FROM d) + 1
+ WHEN 'hh' THEN extract(hour FROM d) WHEN 'hour' THEN extract(hour FROM d)
+ WHEN 'mi' THEN extract(minute FROM d) WHEN 'n' THEN extract(minute FROM d) WHEN 'minute' THEN extract(minute FROM d)
+ WHEN 'ss' THEN floor(extract(second FROM d)) WHEN 's' THEN floor(extract(second FROM d)) WHEN 'second' THEN floor(extract(second FROM d))
+ WHEN 'ms' THEN floor(extract(milliseconds FROM d)) % 1000 ELSE extract(day FROM d) END)::int$f$;
+
+-- implicit conversions SQL Server does in comparisons: datetime/int against strings, bit against int
+DO $$DECLARE o record; t record; fn text;
+BEGIN
+ FOR t IN SELECT * FROM (VALUES
+   ('timestamp','text','a %s b::timestamp','ts_tx'), ('text','timestamp','a::timestamp %s b','tx_ts'),
+   ('integer','text','a %s b::numeric','in_tx'), ('text','integer','a::numeric %s b','tx_in'),
+   ('boolean','integer','a::int %s b','bo_in'), ('integer','boolean','a %s b::int','in_bo')) v(l, r, body, tag)
+ LOOP
+  FOR o IN SELECT * FROM (VALUES ('=','eq'),('<>','ne'),('<','lt'),('>','gt'),('<=','le'),('>=','ge')) w(op, nm) LOOP
+   fn := 'ss_' || o.nm || '_' || t.tag;
+   EXECUTE format('CREATE OR REPLACE FUNCTION %s(a %s, b %s) RETURNS boolean LANGUAGE sql STABLE AS %L',
+     fn, t.l, t.r, 'SELECT ' || format(t.body, o.op));
+   IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = o.op AND oprleft = t.l::regtype AND oprright = t.r::regtype) THEN
+    EXECUTE format('CREATE OPERATOR %s (LEFTARG = %s, RIGHTARG = %s, FUNCTION = %s)', o.op, t.l, t.r, fn);
+   END IF;
+  END LOOP;
+ END LOOP;
+ IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = '+' AND oprleft = 'text'::regtype AND oprright = 'text'::regtype) THEN
+  CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = ss_concat);
+ END IF;
+ IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = '+' AND oprleft = 'timestamp'::regtype AND oprright = 'numeric'::regtype) THEN
+  CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = ss_tsadd);
+  CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = ss_tssub);
+ END IF;
+END$$;
+CREATE OR REPLACE FUNCTION ss_version() RETURNS text LANGUAGE sql IMMUTABLE AS $f$SELECT '@V'$f$;
+""";
+}
