@@ -28,8 +28,8 @@ wait_port() {
 }
 
 build() {
-	dotnet build "$ROOT/VELNORIA.slnx" -nologo -v q
-	dotnet build "$ROOT/stubs/SqlServer" -c Release -nologo -v q
+	dotnet build "$ROOT/VELNORIA.slnx" -nologo -v q -clp:ErrorsOnly
+	dotnet build "$ROOT/stubs/SqlServer" -c Release -nologo -v q -clp:ErrorsOnly
 }
 
 start() {

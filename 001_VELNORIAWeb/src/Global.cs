@@ -122,7 +122,7 @@ namespace VELNORIA.Web
 			try
 			{
 				string getkeys="";   
-				string strWebUrl="alert.aspx?code=2";  
+				string strWebUrl="~/alert.aspx?code=2";  
 				if (HttpContext.Current.Request.QueryString!=null)  
 				{   
 					for (int i=0;i<HttpContext.Current.Request.QueryString.Count;i++)  
@@ -144,7 +144,7 @@ namespace VELNORIA.Web
 						getkeys=HttpContext.Current.Request.Form.Keys[i];
 						// The view state field is skipped, so its encoded content is never tested
 						// against the keywords.
-						if (getkeys=="__VIEWSTATE")
+						if (getkeys=="__VIEWSTATE" || getkeys=="__PREVIOUSPAGE")
 						{
 							continue;
 						}

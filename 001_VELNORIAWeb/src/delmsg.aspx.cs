@@ -57,7 +57,7 @@ namespace VELNORIA.Web
 		  
           accountidCopy = AccountID;
           if (accountidCopy < 1)
-              Response.Redirect("../enable.aspx?frompage=response.aspx1p1p1pmid2p2p2p" + msgid);
+              Response.Redirect("../enable.aspx?frompage=response.aspx1p1p1pmsgid2p2p2p" + msgid);
 
           GetModerator();
           // GetModerator has to run first to fill moderatoruid1 and moderatoruid2. Their default
@@ -122,7 +122,7 @@ namespace VELNORIA.Web
             }
           }
           else
-            Response.Redirect("eventpage.aspx?code=23");
+            Response.Redirect("../eventpage.aspx?code=23");
         }
 
         #region Web 窗体设计器生成的代码

@@ -481,7 +481,7 @@ namespace VELNORIA.Web
 						rst = ws.MyExecuteNonQuery(sql);
 						if(rst.HasError)
 						{
-							Response.Redirect("../eventpage.aspx?code=13");
+							Response.Redirect("eventpage.aspx?code=13");
 						}
 						else
 						{
@@ -492,7 +492,7 @@ namespace VELNORIA.Web
 							rst = ws.MyExecuteNonQuery(sql);
 							if(rst.HasError)
 							{
-								Response.Redirect("../eventpage.aspx?code=13");
+								Response.Redirect("eventpage.aspx?code=13");
 							}
 						}
 					}
@@ -520,7 +520,7 @@ namespace VELNORIA.Web
 						rst = ws.MyExecuteNonQuery(sql);
 						if(rst.HasError)
 						{
-							Response.Redirect("../eventpage.aspx?code=13");
+							Response.Redirect("eventpage.aspx?code=13");
 						}
 						else
 						{
@@ -531,7 +531,7 @@ namespace VELNORIA.Web
 							rst = ws.MyExecuteNonQuery(sql);
 							if(rst.HasError)
 							{
-								Response.Redirect("../eventpage.aspx?code=13");
+								Response.Redirect("eventpage.aspx?code=13");
 							}
 						}
 					}
@@ -557,7 +557,7 @@ namespace VELNORIA.Web
 						rst = ws.MyExecuteNonQuery(sql);
 						if(rst.HasError)
 						{
-							Response.Redirect("../eventpage.aspx?code=13");
+							Response.Redirect("eventpage.aspx?code=13");
 						}
 						else
 						{
@@ -568,7 +568,7 @@ namespace VELNORIA.Web
 							rst = ws.MyExecuteNonQuery(sql);
 							if(rst.HasError)
 							{
-								Response.Redirect("../eventpage.aspx?code=13");
+								Response.Redirect("eventpage.aspx?code=13");
 							}
 						}
 					}
@@ -593,7 +593,7 @@ namespace VELNORIA.Web
 						rst = ws.MyExecuteNonQuery(sql);
 						if(rst.HasError)
 						{
-							Response.Redirect("../eventpage.aspx?code=13");
+							Response.Redirect("eventpage.aspx?code=13");
 						}
 						else
 						{
@@ -604,7 +604,7 @@ namespace VELNORIA.Web
 							rst = ws.MyExecuteNonQuery(sql);
 							if(rst.HasError)
 							{
-								Response.Redirect("../eventpage.aspx?code=13");
+								Response.Redirect("eventpage.aspx?code=13");
 							}
 						}
 					}

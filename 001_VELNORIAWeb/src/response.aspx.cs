@@ -178,14 +178,14 @@ namespace VELNORIA.Web
 					{
 						sql=" insert "+cMyConf.TNamePrefix+"_msgfocus (msgid,postuid,posttime) values ("+msgid+","+this.AccountID+",getdate())";
 						mycr=myAccount.MyExecuteNonQuery(sql);
-						if(mycr.HasError) Response.Redirect("../eventpage.aspx?code=13");
+						if(mycr.HasError) Response.Redirect("eventpage.aspx?code=13");
 						else
 						{
 							string adminnotesstr;
 							adminnotesstr="置顶留言（msgid:"+msgid+",内容:"+mod_web_utils.getmsgleftstr(ds.Tables[0].Rows[0]["content"].ToString(),8)+"）, 该留言由成员（"+ds.Tables[0].Rows[0]["username"].ToString()+"（id:"+ds.Tables[0].Rows[0]["postuid"].ToString()+"））发于"+ds.Tables[0].Rows[0]["posttime"].ToString();
 							sql=" insert into "+cMyConf.TNamePrefix+"_admlog (admlog,loguid,loguser,logtime) values ('"+cMyString.ToDBStr(adminnotesstr)+"',"+this.AccountID+",'"+cMyString.ToDBStr(this.AccountNickName)+"',getdate())";
 							mycr=myAccount.MyExecuteNonQuery(sql);
-							if(mycr.HasError) Response.Redirect("../eventpage.aspx?code=13");
+							if(mycr.HasError) Response.Redirect("eventpage.aspx?code=13");
 							else
 							{
 								is_focus=true;
@@ -197,14 +197,14 @@ namespace VELNORIA.Web
 					{
 						sql=" delete "+cMyConf.TNamePrefix+"_msgfocus where msgid="+msgid;
 						mycr=myAccount.MyExecuteNonQuery(sql);
-						if(mycr.HasError) Response.Redirect("../eventpage.aspx?code=13");
+						if(mycr.HasError) Response.Redirect("eventpage.aspx?code=13");
 						else
 						{
 							string adminnotesstr;
 							adminnotesstr="取消置顶留言（msgid:"+msgid+",内容:"+mod_web_utils.getmsgleftstr(ds.Tables[0].Rows[0]["content"].ToString(),8)+"）, 该留言由成员（"+ds.Tables[0].Rows[0]["username"].ToString()+"（id:"+ds.Tables[0].Rows[0]["postuid"].ToString()+"））发于"+ds.Tables[0].Rows[0]["posttime"].ToString();
 							sql=" insert into "+cMyConf.TNamePrefix+"_admlog (admlog,loguid,loguser,logtime) values ('"+cMyString.ToDBStr(adminnotesstr)+"',"+this.AccountID+",'"+cMyString.ToDBStr(this.AccountNickName)+"',getdate())";
 							mycr=myAccount.MyExecuteNonQuery(sql);
-							if(mycr.HasError) Response.Redirect("../eventpage.aspx?code=13");
+							if(mycr.HasError) Response.Redirect("eventpage.aspx?code=13");
 							else
 							{
 								is_focus=false;

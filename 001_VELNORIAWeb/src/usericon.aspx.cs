@@ -101,7 +101,7 @@ namespace VELNORIA.Web
 					return myresult;
 				}
 				string tempfile=imgpath+"-"+ufile;
-				string thumbfile=imgpath+"â"+ufile;
+				string thumbfile=imgpath+ufile;
 				fileImage.PostedFile.SaveAs(tempfile);
 				//检查文件高宽
 				System.Drawing.Image img=System.Drawing.Image.FromFile(tempfile); 

@@ -41,8 +41,8 @@ namespace VELNORIA.Web
 			}
 		}
 		#endregion
-		public bool boolshowipaddress=false;
-		public bool boolshowiplocation=false;
+		public bool boolshowipaddress{get{return this.ViewState["boolshowipaddress"]!=null && (bool)this.ViewState["boolshowipaddress"];}set{this.ViewState["boolshowipaddress"]=value;}}
+		public bool boolshowiplocation{get{return this.ViewState["boolshowiplocation"]!=null && (bool)this.ViewState["boolshowiplocation"];}set{this.ViewState["boolshowiplocation"]=value;}}
 		#endregion 变量声明
 	
 		private int timeoutminute

@@ -5,6 +5,11 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using VELNORIA.Commons;
+using VELNORIA.Utility;
+
+// the tests share one running site and its database: one at a time
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace VELNORIA.Tests
 {
@@ -12,6 +17,8 @@ namespace VELNORIA.Tests
 	// (hidden fields such as __VIEWSTATE/__EVENTVALIDATION, the inputs' current values, the button), cookies kept.
 	public class SiteClient
 	{
+		// settings are read before the first request: under Mono, reading them first after a web request finds none
+		static readonly string TNamePrefix = cMyConf.TNamePrefix;
 		public static readonly string BaseUrl = ReadBaseUrl();
 		public const string GateAnswer = "晨光中学";
 		public const string Password = "secret1";
@@ -67,7 +74,7 @@ namespace VELNORIA.Tests
 				foreach (var kv in form)
 					write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
 				write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + fileName
-					+ "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+					+ "\"\r\nContent-Type: " + ContentType(fileName) + "\r\n\r\n");
 				body.Write(file, 0, file.Length);
 				write("\r\n--" + boundary + "--\r\n");
 			}
@@ -96,6 +103,18 @@ namespace VELNORIA.Tests
 			return form;
 		}
 
+		// the type a browser sends with a file
+		static string ContentType(string fileName)
+		{
+			switch (Path.GetExtension(fileName).ToLower())
+			{
+				case ".png": return "image/png";
+				case ".gif": return "image/gif";
+				case ".jpg": case ".jpeg": return "image/jpeg";
+				default: return "application/octet-stream";
+			}
+		}
+
 		static string Attr(string tag, string name)
 		{
 			var m = Regex.Match(tag, "\\b" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);
@@ -105,6 +124,7 @@ namespace VELNORIA.Tests
 		string Send(HttpWebRequest req, byte[] body, string unused)
 		{
 			req.CookieContainer = cookies;
+			req.UserAgent = "Mozilla/5.0 (X11; Linux x86_64; rv:120.0) Gecko/20100101 Firefox/120.0";
 			req.AllowAutoRedirect = true;
 			req.Timeout = 120000;
 			if (body != null)
@@ -147,11 +167,23 @@ namespace VELNORIA.Tests
 		}
 
 		public string Email, Nick;
+		public int UserId;
 
 		public string Login(string password)
 		{
 			Get("enable.aspx");
-			return PostBack("btnLogin", "txtEmail", Email, "txtPwd", password);
+			PostBack("btnLogin", "txtEmail", Email, "txtPwd", password);
+			UserId = new Account().MyExecuteScalar("select userid from " + TNamePrefix + "_user where email='" + Email + "'");
+			return Html;
+		}
+
+		// makes this member the only one with votes (two), so the header and the pages count them a moderator
+		public SiteClient MakeModerator()
+		{
+			string election = TNamePrefix + "_election";
+			new Account().MyExecuteNonQuery("delete " + election + " insert into " + election + " (candiuid,voteuid,votetime) values ("
+				+ UserId + ",-1,getdate()) insert into " + election + " (candiuid,voteuid,votetime) values (" + UserId + ",-2,getdate())");
+			return this;
 		}
 	}
 }

@@ -25,7 +25,7 @@ namespace VELNORIA.Web.Mod
                 {
                     try
                     {
-                        string hosturl = this.Context.Request.Url.Host + this.Context.Request.ApplicationPath;
+                        string hosturl = this.Context.Request.Url.Authority + this.Context.Request.ApplicationPath;
                         if (VELNORIA.Utility.cMyConf.EnableSsl)
                             this.basePathPrefix = "https://" + hosturl;
                         else

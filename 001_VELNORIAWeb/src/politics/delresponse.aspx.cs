@@ -64,7 +64,7 @@ namespace VELNORIA.Web.politics
 
           accountidCopy = AccountID;
           if (accountidCopy < 1)
-            Response.Redirect("../enable.aspx?frompage=response.aspx1p1p1pmid2p2p2p" + mydataset.Tables[0].Rows[0]["msgid"].ToString());
+            Response.Redirect("../enable.aspx?frompage=response.aspx1p1p1pmsgid2p2p2p" + mydataset.Tables[0].Rows[0]["msgid"].ToString());
 			
           GetModerator();
           if (!IsModerator(AccountID))

@@ -1,0 +1,182 @@
+using System;
+using System.Data;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Web.Security;
+using VELNORIA.Commons;
+using VELNORIA.Utility;
+using Xunit;
+
+namespace VELNORIA.Tests
+{
+	// entry and member jobs (login, enable, regist, logout, updatepwd, editmybrief, usericon, addressbook,
+	// useronline, default) and the keyword filter's alert, over HTTP
+	public class EntryTests
+	{
+		// read the settings before any request: once the HTTP client has run first, this process finds no appSettings
+		readonly string P = cMyConf.TNamePrefix + "_";
+
+		static SiteClient Register(string email, string name)
+		{
+			var c = SiteClient.Guest();
+			c.Get("regist.aspx");
+			c.PostBack("txtReg", "txtEmail", email, "txtUsername", name, "txtPwd", SiteClient.Password,
+				"txtPwdConfirm", SiteClient.Password, "txtLocation", "上海", "txtTel", "555", "txtImaccount", "qq9");
+			return c;
+		}
+
+		[Fact]
+		public void GateAnswerMakesGuest()
+		{
+			var c = SiteClient.Guest();
+			Assert.EndsWith("/default.aspx", c.Url);
+			Assert.Contains("/regist.aspx'>注册</a>", c.Html);
+		}
+
+		[Fact]
+		public void WrongGateAnswerStaysAtGate()
+		{
+			var c = new SiteClient();
+			c.Get("login.aspx");
+			c.PostBack("btnGo", "txtAnswer", "不知道");
+			Assert.Contains("不知道&nbsp;? 不对喔", c.Html);
+			c.Get("default.aspx");
+			Assert.EndsWith("/login.aspx", c.Url);
+		}
+
+		[Fact]
+		public void RegisterStoresMember()
+		{
+			string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			var c = Register(name + "@Example.com", name);
+			Assert.Contains("eventpage.aspx?code=3", c.Url);
+			DataRow row = new Account().MyExecuteDataset("select * from " + P + "user where email='" + name + "@example.com'").Tables[0].Rows[0];
+			Assert.Equal(name, row["username"]);
+			Assert.Equal("上海", row["location"]);
+			Assert.Equal(1, Convert.ToInt32(row["usertype"]));
+			Assert.Equal(FormsAuthentication.HashPasswordForStoringInConfigFile(SiteClient.Password, "MD5"), row["pws"]);
+		}
+
+		[Fact]
+		public void DuplicateEmailIsRefused()
+		{
+			var m = SiteClient.Member();
+			var c = Register(m.Email, "dup");
+			Assert.Contains("所输入email地址已注册过", c.Html);
+			Assert.Equal(1, new Account().MyExecuteScalar("select count(*) from " + P + "user where email='" + m.Email + "'"));
+		}
+
+		[Fact]
+		public void LoginShowsMemberInHeader()
+		{
+			var m = SiteClient.Member();
+			Assert.EndsWith("/default.aspx", m.Url);
+			Assert.Contains("getmsglist.aspx?uid=" + m.UserId + "'><span class='text-name'>" + m.Nick + "</span>", m.Html);
+			Assert.Contains("/logout.aspx'>退出</a>", m.Html);
+		}
+
+		[Fact]
+		public void WrongPasswordIsRefused()
+		{
+			var m = SiteClient.Member();
+			var c = SiteClient.Guest();
+			c.Email = m.Email;
+			c.Login("wrong-pw");
+			Assert.Contains("enable.aspx", c.Url);
+			Assert.Contains("sorry :-(", c.Html);
+		}
+
+		[Fact]
+		public void ChangedPasswordLogsIn()
+		{
+			var m = SiteClient.Member();
+			m.Get("updatepwd.aspx");
+			m.PostBack("txtReg", "txtOldPwd", SiteClient.Password, "txtPwd", "newpw22", "txtPwdConfirm", "newpw22");
+			Assert.Contains("eventpage.aspx?code=2", m.Url);
+			var c = SiteClient.Guest();
+			c.Email = m.Email;
+			c.Login("newpw22");
+			Assert.Contains("<span class='text-name'>" + m.Nick + "</span>", c.Html);
+		}
+
+		[Fact]
+		public void EditedProfileShowsInPhoneBook()
+		{
+			var m = SiteClient.Member();
+			m.Get("editmybrief.aspx");
+			m.PostBack("btnSave", "txtLocation", "杭州西湖", "txtIntroduction", "我的博客 http://127.0.0.1/blog");
+			Assert.EndsWith("/addressbook.aspx", m.Url);
+			Assert.Contains("杭州西湖", m.Html);
+			Assert.Contains("<a href=\"http://127.0.0.1/blog\" target=\"_blank\">", m.Html);
+		}
+
+		[Fact]
+		public void UploadedPhotoShowsInPhoneBook()
+		{
+			var m = SiteClient.Member();
+			byte[] png;
+			using (var bmp = new Bitmap(500, 300))
+			using (var ms = new MemoryStream())
+			{
+				bmp.Save(ms, ImageFormat.Png);
+				png = ms.ToArray();
+			}
+			m.Get("usericon.aspx");
+			m.PostBackWithFile("btnSave", "fileImage", "me.png", png);
+			Assert.Contains("上传成功", m.Html);
+			m.Get("addressbook.aspx");
+			Assert.Contains("images/member/u" + m.UserId + ".png", m.Html);
+		}
+
+		[Fact]
+		public void MemberSeesThemselfOnline()
+		{
+			var m = SiteClient.Member();
+			m.Get("useronline.aspx");
+			m.PostBack("target:ddlOrdertype", "ddlOrdertype", "1");
+			Assert.Contains("getmsglist.aspx?uid=" + m.UserId + "'>" + m.Nick + "</a></td>\n<td valign=top>在线列表", m.Html);
+			Assert.Contains("<td valign=top>127.0.0.*</td><td valign=top>本机</td>", m.Html);
+		}
+
+		[Fact]
+		public void LogoutEndsAtBye()
+		{
+			var m = SiteClient.Member();
+			m.Get("logout.aspx");
+			Assert.EndsWith("/bye.htm", m.Url);
+			m.Get("default.aspx");
+			Assert.EndsWith("/login.aspx", m.Url);
+		}
+
+		[Fact]
+		public void BoardShowsMessageWithReplyCount()
+		{
+			var m = SiteClient.Member();
+			string text = "留言" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			m.Get("newmsg.aspx");
+			m.PostBack("txtReg", "txtContent", text);
+			Assert.EndsWith("/default.aspx", m.Url);
+			Assert.Contains(text, m.Html);
+			var a = new Account();
+			int msgid = a.MyExecuteScalar("select msgid from " + P + "msgboard where content='" + text + "'");
+			a.MyExecuteNonQuery("insert into " + P + "feedback (msgid,feedback,postuid,posttime,status) values (" + msgid + ",'re'," + m.UserId + ",getdate(),0)");
+			m.PostBack("target:ddlOrdertype", "ddlOrdertype", "3");
+			Assert.Contains(text, m.Html);
+			Assert.Contains("response.aspx?msgid=" + msgid + "'>回应</a>(1)", m.Html);
+			Assert.Matches("msgfocus.aspx\">置顶区</a>\\(\\d+\\)<br><a href=\"silkmagz.aspx\\?atype=2\">精华区</a>\\(\\d+\\)", m.Html);
+		}
+
+		[Fact]
+		public void KeywordFilterShowsNoticeFromAnyFolder()
+		{
+			var c = SiteClient.Guest();
+			c.Get("regist.aspx");
+			c.PostBack("txtReg", "txtUsername", "please delete me");
+			Assert.EndsWith("/alert.aspx?code=2", c.Url);
+			Assert.Contains("d-e-l-e-t-e", c.Html);
+			c.Get(SiteClient.BaseUrl + "politics/election.aspx?w=update");
+			Assert.Equal(SiteClient.BaseUrl + "alert.aspx?code=2", c.Url);
+		}
+	}
+}

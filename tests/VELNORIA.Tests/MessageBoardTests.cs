@@ -1,0 +1,312 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using VELNORIA.Commons;
+using VELNORIA.Utility;
+using Xunit;
+
+namespace VELNORIA.Tests
+{
+	// the message board (留言板): post, reply, edit, votes, pin, search and the moderator's deletes
+	public class MessageBoardTests
+	{
+		static readonly string P = cMyConf.TNamePrefix;
+
+		static int Scalar(string sql)
+		{
+			return new Account().MyExecuteScalar(sql);
+		}
+
+		static string Tag()
+		{
+			return Guid.NewGuid().ToString("N").Substring(0, 8);
+		}
+
+		// writes a message on newmsg.aspx and returns its msgid
+		static int Post(SiteClient c, string text)
+		{
+			c.Get("newmsg.aspx");
+			c.PostBack("txtReg", "txtContent", text);
+			return Scalar("select top 1 msgid from " + P + "_msgboard where postuid=" + c.UserId + " order by msgid desc");
+		}
+
+		// replies on response.aspx and returns the fid
+		static int Reply(SiteClient c, int msgid, string text)
+		{
+			c.Get("response.aspx?msgid=" + msgid);
+			c.PostBack("btnFeedBack", "txtFeedBack", text);
+			return Scalar("select top 1 fid from " + P + "_feedback where postuid=" + c.UserId + " order by fid desc");
+		}
+
+		static string MsgboardDir()
+		{
+			string dir = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(dir, "001_VELNORIAWeb"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			return Path.Combine(dir, "001_VELNORIAWeb", "src", "images", "msgboard");
+		}
+
+		// SiteClient's own requests carry neither a browser's User-Agent nor an image's Content-Type
+		static void Send(SiteClient c, HttpWebRequest req, byte[] body)
+		{
+			req.UserAgent = "Mozilla/5.0 (X11; Linux x86_64; rv:120.0) Gecko/20100101 Firefox/120.0";
+			typeof(SiteClient).GetMethod("Send", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { req, body, null });
+		}
+
+		// posts the message form with a picture sent as a browser sends a PNG
+		static void PostWithPicture(SiteClient c, string text, byte[] png)
+		{
+			var form = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, null);
+			form["txtReg"] = "x";
+			form["txtContent"] = text;
+			string boundary = "----velnoria" + Guid.NewGuid().ToString("N");
+			var body = new MemoryStream();
+			Action<string> write = s => { byte[] b = Encoding.UTF8.GetBytes(s); body.Write(b, 0, b.Length); };
+			foreach (var kv in form)
+				write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
+			write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"fileImage\"; filename=\"pic.png\"\r\nContent-Type: image/png\r\n\r\n");
+			body.Write(png, 0, png.Length);
+			write("\r\n--" + boundary + "--\r\n");
+			var req = (HttpWebRequest)WebRequest.Create(c.Url);
+			req.Method = "POST";
+			req.ContentType = "multipart/form-data; boundary=" + boundary;
+			Send(c, req, body.ToArray());
+		}
+
+		[Fact]
+		public void PostedMessageShowsOnBoardAndInMembersList()
+		{
+			var m = SiteClient.Member();
+			string text = "老同学好 hello " + Tag();
+			Post(m, text);
+			Assert.EndsWith("default.aspx", m.Url);
+			Assert.Contains(text, m.Html);
+			m.Get("getmsglist.aspx?uid=" + m.UserId);
+			Assert.Contains(text, m.Html);
+			Assert.Contains(m.Nick + "</span><span class=text-1> 的留言", m.Html);
+		}
+
+		[Fact]
+		public void EmptyMessageIsStoppedInTheBrowser()
+		{
+			var m = SiteClient.Member();
+			Send(m, (HttpWebRequest)WebRequest.Create(new Uri(new Uri(m.Url), "newmsg.aspx")), null);
+			Assert.Contains("rfvContent.controltovalidate = \"txtContent\"", m.Html);
+			Assert.Contains("ValidatorOnSubmit()", m.Html);
+		}
+
+		[Fact]
+		public void PictureIsShrunkAndGoesWhenAuthorBlanksMessage()
+		{
+			var m = SiteClient.Member();
+			byte[] png;
+			using (var bmp = new Bitmap(800, 100))
+			using (var ms = new MemoryStream())
+			{
+				bmp.Save(ms, ImageFormat.Png);
+				png = ms.ToArray();
+			}
+			m.Get("newmsg.aspx");
+			m.PostBack("btnLoadimg");
+			PostWithPicture(m, "带照片 " + Tag(), png);
+			int msgid = Scalar("select top 1 msgid from " + P + "_msgboard where postuid=" + m.UserId + " order by msgid desc");
+			string file = Path.Combine(MsgboardDir(), "m" + msgid + ".png");
+			using (var img = Image.FromFile(file)) Assert.Equal(600, img.Width);	// maxwidth_photo
+			m.Get("response.aspx?msgid=" + msgid);
+			Assert.Contains("images/msgboard/m" + msgid + ".png", m.Html);
+
+			m.Get("editmsg.aspx?mid=" + msgid);
+			m.PostBack("txtDel");
+			Assert.False(File.Exists(file));
+			m.Get("response.aspx?msgid=" + msgid);
+			Assert.Contains("此帖已被作者删除", m.Html);
+		}
+
+		[Fact]
+		public void PictureOfWrongTypeIsRefusedAndMessageDropped()
+		{
+			var m = SiteClient.Member();
+			m.Get("newmsg.aspx");
+			m.PostBack("btnLoadimg");
+			m.PostBackWithFile("txtReg", "fileImage", "notes.txt", Encoding.UTF8.GetBytes("hello"), "txtContent", "带附件");
+			Assert.Contains("上传的图形文件格式不正确", m.Html);
+			Assert.Equal(0, Scalar("select count(*) from " + P + "_msgboard where postuid=" + m.UserId));
+		}
+
+		[Fact]
+		public void ReplyRaisesReplyCount()
+		{
+			var a = SiteClient.Member();
+			int msgid = Post(a, "求回应 " + Tag());
+			var b = SiteClient.Member();
+			Reply(b, msgid, "来了 " + b.Nick);
+			Assert.Contains("来了 " + b.Nick, b.Html);
+			b.Get("getmsglist.aspx?uid=" + a.UserId);
+			Assert.Contains("response.aspx?msgid=" + msgid + "'>回应(1)", b.Html);
+		}
+
+		[Fact]
+		public void AuthorRevisesMessage()
+		{
+			var m = SiteClient.Member();
+			int msgid = Post(m, "初稿 " + Tag());
+			m.Get("editmsg.aspx?mid=" + msgid);
+			m.PostBack("txtReg", "txtContent", "定稿 " + m.Nick);
+			Assert.EndsWith("response.aspx?msgid=" + msgid, m.Url);
+			Assert.Contains("定稿 " + m.Nick, m.Html);
+		}
+
+		[Fact]
+		public void AuthorRevisesThenBlanksReply()
+		{
+			var m = SiteClient.Member();
+			int msgid = Post(m, "帖子 " + Tag());
+			int fid = Reply(m, msgid, "回应初稿");
+			m.Get("editresponse.aspx?fid=" + fid);
+			m.PostBack("txtReg", "txtResponse", "回应定稿 " + m.Nick);
+			Assert.Contains("回应定稿 " + m.Nick, m.Html);
+			m.Get("editresponse.aspx?fid=" + fid);
+			m.PostBack("txtDel");
+			Assert.EndsWith("response.aspx?msgid=" + msgid, m.Url);
+			Assert.DoesNotContain("回应定稿 " + m.Nick, m.Html);
+		}
+
+		[Fact]
+		public void EditingOthersOrAgedPostsIsRefused()
+		{
+			var a = SiteClient.Member();
+			int msgid = Post(a, "别动我 " + Tag());
+			int fid = Reply(a, msgid, "旧回应");
+			var b = SiteClient.Member();
+			b.Get("editmsg.aspx?mid=" + msgid);
+			Assert.EndsWith("eventpage.aspx?code=1", b.Url);
+
+			// past timewindow_hour_updatedata (72)
+			new Account().MyExecuteNonQuery("update " + P + "_feedback set posttime=dateadd(hh,-73,posttime) where fid=" + fid);
+			a.Get("editresponse.aspx?fid=" + fid);
+			Assert.EndsWith("eventpage.aspx?code=1", a.Url);
+		}
+
+		[Fact]
+		public void SilkAndBestOfVotesFillTheirAreas()
+		{
+			var a = SiteClient.Member();
+			string text = "投我一票 " + Tag();
+			int msgid = Post(a, text);
+			var b = SiteClient.Member();
+			foreach (var c in new[] { a, b })
+			{
+				c.Get("response.aspx?atype=1&msgid=" + msgid + "&votecode=1");
+				c.Get("response.aspx?atype=2&msgid=" + msgid + "&votecode=1");
+			}
+			Assert.Contains("收回精华投票", b.Html);
+			a.Get("silkmagz.aspx");
+			Assert.Contains(text, a.Html);
+			Assert.Contains("选票(丝刊(2))", a.Html);
+			a.Get("silkmagz.aspx?atype=2");
+			Assert.Contains(text, a.Html);
+
+			b.Get("response.aspx?atype=1&msgid=" + msgid + "&votecode=1");	// withdraws: below the threshold of 2
+			Assert.Contains("赞成选入丝刊", b.Html);
+			b.Get("silkmagz.aspx");
+			Assert.DoesNotContain(text, b.Html);
+		}
+
+		[Fact]
+		public void ModeratorPinsAndMovesToTop()
+		{
+			var a = SiteClient.Member();
+			string t1 = "置顶一 " + Tag(), t2 = "置顶二 " + Tag();
+			int m1 = Post(a, t1), m2 = Post(a, t2);
+			var mod = SiteClient.Member().MakeModerator();
+			mod.Get("response.aspx?fbit=1&msgid=" + m1);
+			mod.Get("response.aspx?fbit=1&msgid=" + m2);
+			Assert.EndsWith("msgfocus.aspx", mod.Url);
+			Assert.True(mod.Html.IndexOf(t2) < mod.Html.IndexOf(t1));
+			Assert.Equal(1, Scalar("select count(*) from " + P + "_admlog where loguid=" + mod.UserId + " and admlog like '置顶留言（msgid:" + m1 + ",%'"));
+
+			// pinned a minute earlier: the move writes the neighbour's time back to the second
+			new Account().MyExecuteNonQuery("update " + P + "_msgfocus set posttime=dateadd(mi,-1,posttime) where msgid=" + m1);
+			mod.Get("msgfocus.aspx?msgid=" + m1 + "&op=1");
+			Assert.True(mod.Html.IndexOf(t1) < mod.Html.IndexOf(t2));
+		}
+
+		[Fact]
+		public void ModeratorDeletesMessageWithRepliesAndLogsIt()
+		{
+			var a = SiteClient.Member();
+			int msgid = Post(a, "将被删除 " + Tag());
+			Reply(a, msgid, "连带回应");
+			var mod = SiteClient.Member().MakeModerator();
+			mod.Get("response.aspx?msgid=" + msgid);
+			Assert.Contains("politics/delmsg.aspx?mid=" + msgid, mod.Html);
+			mod.Get("politics/delmsg.aspx?mid=" + msgid);
+			Assert.Contains("eventpage.aspx?code=24", mod.Url);
+			Assert.Equal(0, Scalar("select count(*) from " + P + "_msgboard where msgid=" + msgid));
+			Assert.Equal(0, Scalar("select count(*) from " + P + "_feedback where msgid=" + msgid));
+			Assert.Equal(1, Scalar("select count(*) from " + P + "_admlog where loguid=" + mod.UserId + " and admlog like '删除留言板留言（msgid:" + msgid + ",%'"));
+		}
+
+		[Fact]
+		public void ModeratorDeletesReplyAndLogsIt()
+		{
+			var a = SiteClient.Member();
+			int msgid = Post(a, "留着 " + Tag());
+			int fid = Reply(a, msgid, "删掉这条");
+			var mod = SiteClient.Member().MakeModerator();
+			mod.Get("politics/delresponse.aspx?fid=" + fid);
+			Assert.Contains("eventpage.aspx?code=25", mod.Url);
+			Assert.Equal(0, Scalar("select count(*) from " + P + "_feedback where fid=" + fid));
+			Assert.Equal(1, Scalar("select count(*) from " + P + "_msgboard where msgid=" + msgid));
+			Assert.Equal(1, Scalar("select count(*) from " + P + "_admlog where admlog like '删除留言板回应（fid:" + fid + ",%'"));
+		}
+
+		[Fact]
+		public void DeleteIsRefusedToMembersAndAfterKillWindow()
+		{
+			var a = SiteClient.Member();
+			int msgid = Post(a, "删不掉 " + Tag());
+			a.Get("politics/delmsg.aspx?mid=" + msgid);
+			Assert.EndsWith("/eventpage.aspx?code=1", a.Url);
+
+			// past timewindow_hour_killdata (72)
+			new Account().MyExecuteNonQuery("update " + P + "_msgboard set posttime=dateadd(hh,-73,posttime) where msgid=" + msgid);
+			var mod = SiteClient.Member().MakeModerator();
+			mod.Get("politics/delmsg.aspx?mid=" + msgid);
+			Assert.Equal(SiteClient.BaseUrl + "eventpage.aspx?code=23", mod.Url);
+			Assert.Equal(1, Scalar("select count(*) from " + P + "_msgboard where msgid=" + msgid));
+		}
+
+		[Fact]
+		public void DeleteLinkWithoutLoginReturnsToThreadAfterLogin()
+		{
+			var a = SiteClient.Member();
+			int msgid = Post(a, "登录后返回 " + Tag());
+			var g = SiteClient.Guest();
+			g.Get("politics/delmsg.aspx?mid=" + msgid);
+			Assert.Contains("enable.aspx?frompage=", g.Url);
+			g.PostBack("btnLogin", "txtEmail", a.Email, "txtPwd", SiteClient.Password);
+			Assert.EndsWith("response.aspx?msgid=" + msgid, g.Url);
+		}
+
+		[Fact]
+		public void SearchFindsChineseAndLatinKeywords()
+		{
+			var m = SiteClient.Member();
+			string tag = Tag();
+			int msgid = Post(m, "毕业二十年聚会" + tag);
+			Reply(m, msgid, "see you at the reunion-" + tag);
+			m.Get("msgsearch.aspx");
+			m.PostBack("btnSearch", "txtSearch", "二十年聚会" + tag);
+			Assert.Contains("response.aspx?msgid=" + msgid + "'", m.Html);
+			m.PostBack("btnSearch", "txtSearch", "REUNION-" + tag);
+			Assert.Contains("response.aspx?msgid=" + msgid + "'", m.Html);
+			m.PostBack("btnSearch", "txtSearch", " ");
+			Assert.Contains("请输入搜索内容!", m.Html);
+		}
+	}
+}
