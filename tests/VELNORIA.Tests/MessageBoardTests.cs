@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Net;
-using System.Reflection;
 using System.Text;
 using VELNORIA.Commons;
 using VELNORIA.Utility;
@@ -50,33 +47,6 @@ namespace VELNORIA.Tests
 			return Path.Combine(dir, "001_VELNORIAWeb", "src", "images", "msgboard");
 		}
 
-		// SiteClient's own requests carry neither a browser's User-Agent nor an image's Content-Type
-		static void Send(SiteClient c, HttpWebRequest req, byte[] body)
-		{
-			req.UserAgent = "Mozilla/5.0 (X11; Linux x86_64; rv:120.0) Gecko/20100101 Firefox/120.0";
-			typeof(SiteClient).GetMethod("Send", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { req, body, null });
-		}
-
-		// posts the message form with a picture sent as a browser sends a PNG
-		static void PostWithPicture(SiteClient c, string text, byte[] png)
-		{
-			var form = (Dictionary<string, string>)typeof(SiteClient).GetMethod("FormFields", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, null);
-			form["txtReg"] = "x";
-			form["txtContent"] = text;
-			string boundary = "----velnoria" + Guid.NewGuid().ToString("N");
-			var body = new MemoryStream();
-			Action<string> write = s => { byte[] b = Encoding.UTF8.GetBytes(s); body.Write(b, 0, b.Length); };
-			foreach (var kv in form)
-				write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + kv.Key + "\"\r\n\r\n" + kv.Value + "\r\n");
-			write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"fileImage\"; filename=\"pic.png\"\r\nContent-Type: image/png\r\n\r\n");
-			body.Write(png, 0, png.Length);
-			write("\r\n--" + boundary + "--\r\n");
-			var req = (HttpWebRequest)WebRequest.Create(c.Url);
-			req.Method = "POST";
-			req.ContentType = "multipart/form-data; boundary=" + boundary;
-			Send(c, req, body.ToArray());
-		}
-
 		[Fact]
 		public void PostedMessageShowsOnBoardAndInMembersList()
 		{
@@ -94,7 +64,7 @@ namespace VELNORIA.Tests
 		public void EmptyMessageIsStoppedInTheBrowser()
 		{
 			var m = SiteClient.Member();
-			Send(m, (HttpWebRequest)WebRequest.Create(new Uri(new Uri(m.Url), "newmsg.aspx")), null);
+			m.Get("newmsg.aspx");
 			Assert.Contains("rfvContent.controltovalidate = \"txtContent\"", m.Html);
 			Assert.Contains("ValidatorOnSubmit()", m.Html);
 		}
@@ -112,7 +82,7 @@ namespace VELNORIA.Tests
 			}
 			m.Get("newmsg.aspx");
 			m.PostBack("btnLoadimg");
-			PostWithPicture(m, "带照片 " + Tag(), png);
+			m.PostBackWithFile("txtReg", "fileImage", "pic.png", png, "txtContent", "带照片 " + Tag());
 			int msgid = Scalar("select top 1 msgid from " + P + "_msgboard where postuid=" + m.UserId + " order by msgid desc");
 			string file = Path.Combine(MsgboardDir(), "m" + msgid + ".png");
 			using (var img = Image.FromFile(file)) Assert.Equal(600, img.Width);	// maxwidth_photo
