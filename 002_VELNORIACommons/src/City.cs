@@ -311,7 +311,7 @@ namespace VELNORIA.Commons
 					break;
 				case 3:
 					strTable="Group_Info";
-					strPK="RegID";
+					strPK="GID";
 					break;
 				case 4:
 					strTable="Province_Info";

@@ -247,7 +247,7 @@ namespace VELNORIA.Commons
 		/// <returns>行</returns>
 		public DataRow NewCityRow()
 		{
-			return NewTableRow("City");
+			return NewTableRow("City_Info");
 		}
 
 		/// <summary>

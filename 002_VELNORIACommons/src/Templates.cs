@@ -125,7 +125,7 @@ namespace VELNORIA.Commons {
             int result = (int) ExecuteScalar(SqlString);
             if (result != 0) throw new Exception("该名称已经存在！");
             SqlString =
-                "insert into templates(IsAuto,Temp_name,Update_time,Author_id,Soft_id,Status,Temp_desc) values("
+                "insert into templates(IsAuto,Temp_name,Update_time,Status,Temp_desc) values("
                 + _IsAuto + ",'" + cMyString.ToDBStr(_Temp_name) + "','" +
                 cMyString.ToDBStr(_Update_time.ToString()) + "','" +
                 cMyString.ToDBStr(_Status.ToString()) + "','" +
