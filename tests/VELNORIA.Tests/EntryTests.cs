@@ -115,15 +115,8 @@ namespace VELNORIA.Tests
 		public void UploadedPhotoShowsInPhoneBook()
 		{
 			var m = SiteClient.Member();
-			byte[] png;
-			using (var bmp = new Bitmap(500, 300))
-			using (var ms = new MemoryStream())
-			{
-				bmp.Save(ms, ImageFormat.Png);
-				png = ms.ToArray();
-			}
 			m.Get("usericon.aspx");
-			m.PostBackWithFile("btnSave", "fileImage", "me.png", png);
+			m.PostBackWithFile("btnSave", "fileImage", "me.png", SiteClient.Png(500, 300));
 			Assert.Contains("上传成功", m.Html);
 			m.Get("addressbook.aspx");
 			Assert.Contains("images/member/u" + m.UserId + ".png", m.Html);

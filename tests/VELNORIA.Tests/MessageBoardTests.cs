@@ -40,13 +40,6 @@ namespace VELNORIA.Tests
 			return Scalar("select top 1 fid from " + P + "_feedback where postuid=" + c.UserId + " order by fid desc");
 		}
 
-		static string MsgboardDir()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "001_VELNORIAWeb"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-			return Path.Combine(dir, "001_VELNORIAWeb", "src", "images", "msgboard");
-		}
-
 		[Fact]
 		public void PostedMessageShowsOnBoardAndInMembersList()
 		{
@@ -73,18 +66,12 @@ namespace VELNORIA.Tests
 		public void PictureIsShrunkAndGoesWhenAuthorBlanksMessage()
 		{
 			var m = SiteClient.Member();
-			byte[] png;
-			using (var bmp = new Bitmap(800, 100))
-			using (var ms = new MemoryStream())
-			{
-				bmp.Save(ms, ImageFormat.Png);
-				png = ms.ToArray();
-			}
+			byte[] png = SiteClient.Png(800, 100);
 			m.Get("newmsg.aspx");
 			m.PostBack("btnLoadimg");
 			m.PostBackWithFile("txtReg", "fileImage", "pic.png", png, "txtContent", "带照片 " + Tag());
 			int msgid = Scalar("select top 1 msgid from " + P + "_msgboard where postuid=" + m.UserId + " order by msgid desc");
-			string file = Path.Combine(MsgboardDir(), "m" + msgid + ".png");
+			string file = Path.Combine(SiteClient.ImagesDir("msgboard"), "m" + msgid + ".png");
 			using (var img = Image.FromFile(file)) Assert.Equal(600, img.Width);	// maxwidth_photo
 			m.Get("response.aspx?msgid=" + msgid);
 			Assert.Contains("images/msgboard/m" + msgid + ".png", m.Html);

@@ -28,31 +28,11 @@ namespace VELNORIA.Tests
 			return int.Parse(Regex.Match(c.Url, "billid=(\\d+)").Groups[1].Value);
 		}
 
-		// a real PNG, wider than maxwidth_photo (600) so that the page shrinks it
-		static byte[] Png(int width, int height)
-		{
-			using (var bmp = new Bitmap(width, height))
-			using (var g = Graphics.FromImage(bmp))
-			using (var ms = new MemoryStream())
-			{
-				g.Clear(Color.SteelBlue);
-				bmp.Save(ms, ImageFormat.Png);
-				return ms.ToArray();
-			}
-		}
-
 		static int NewPhoto(SiteClient c)
 		{
 			c.Get("wmipost.aspx");
-			c.PostBackWithFile("btnSave", "fileImage", "me.png", Png(700, 40));
+			c.PostBackWithFile("btnSave", "fileImage", "me.png", SiteClient.Png(700, 40));
 			return Scalar("select top 1 pid from " + P + "_whoami where postuid=" + c.UserId + " order by pid desc");
-		}
-
-		static string WhoamiDir()
-		{
-			string dir = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(dir, "001_VELNORIAWeb"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
-			return Path.Combine(dir, "001_VELNORIAWeb", "src", "images", "whoami");
 		}
 
 		[Fact]
@@ -165,7 +145,7 @@ namespace VELNORIA.Tests
 			string photo = "w" + pid + ".png";
 			Assert.Contains("src='images/whoami/" + photo + "'", a.Html);
 			Assert.Contains("guess.aspx?pid=" + pid + "'>" + (pid - 100000) + "号选手</a>&nbsp;(0)", a.Html);
-			using (var img = Image.FromFile(Path.Combine(WhoamiDir(), photo)))
+			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), photo)))
 				Assert.Equal(600, img.Width);
 
 			var b = SiteClient.Member();
@@ -194,7 +174,7 @@ namespace VELNORIA.Tests
 			a.Get("guess.aspx?pid=" + pid + "&op=0");
 			Assert.Contains("指定项目已删除", a.Html);
 			Assert.Equal(0, Scalar("select count(*) from " + P + "_whoami where pid=" + pid));
-			Assert.False(File.Exists(Path.Combine(WhoamiDir(), "w" + pid + ".png")));
+			Assert.False(File.Exists(Path.Combine(SiteClient.ImagesDir("whoami"), "w" + pid + ".png")));
 		}
 
 		[Fact]

@@ -19,7 +19,6 @@ namespace VELNORIA.Tests
 	{
 		// settings are read before the first request: under Mono, reading them first after a web request finds none
 		static readonly string TNamePrefix = cMyConf.TNamePrefix;
-		public static readonly string BaseUrl = ReadBaseUrl();
 		public const string GateAnswer = "晨光中学";
 		public const string Password = "secret1";
 
@@ -27,12 +26,37 @@ namespace VELNORIA.Tests
 		public string Url;
 		public string Html;
 
-		static string ReadBaseUrl()
+		static readonly string Root = FindRoot();
+		public static readonly string BaseUrl = ReadBaseUrl();
+
+		static string FindRoot()
 		{
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(dir, "site.conf"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+			return dir;
+		}
+
+		// the site's folder of uploaded pictures (member, msgboard, whoami)
+		public static string ImagesDir(string folder)
+		{
+			return Path.Combine(Root, "001_VELNORIAWeb", "src", "images", folder);
+		}
+
+		// a real PNG image of the given size
+		public static byte[] Png(int width, int height)
+		{
+			using (var bmp = new System.Drawing.Bitmap(width, height))
+			using (var ms = new MemoryStream())
+			{
+				bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+				return ms.ToArray();
+			}
+		}
+
+		static string ReadBaseUrl()
+		{
 			var conf = new Dictionary<string, string>();
-			foreach (string line in File.ReadAllLines(Path.Combine(dir, "site.conf")))
+			foreach (string line in File.ReadAllLines(Path.Combine(Root, "site.conf")))
 				if (line.Contains("=") && !line.StartsWith("#")) conf[line.Split('=')[0]] = line.Split('=')[1];
 			return "http://" + conf["HOST"] + ":" + conf["WEB_PORT"] + "/";
 		}
