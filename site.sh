@@ -3,7 +3,7 @@
 # schema (db/), fastcgi-mono-server4 and nginx.
 #   ./site.sh start   build if needed, start everything, print the address
 #   ./site.sh stop    stop everything
-#   ./site.sh test    start on a fresh database, run the tests, stop
+#   ./site.sh test    stop the site, start on a fresh database (in run-test/), run the tests, stop
 set -e
 ROOT=$(cd "$(dirname "$0")" && pwd)
 . "$ROOT/site.conf"
@@ -73,7 +73,8 @@ case "$1" in
 start) build; start ;;
 stop) stop ;;
 test)
-	build; stop; rm -rf "$RUN"; start
+	build; stop
+	RUN="$ROOT/run-test"; rm -rf "$RUN"; start
 	set +e
 	dotnet test "$ROOT/tests/VELNORIA.Tests" --no-build -nologo
 	rc=$?
