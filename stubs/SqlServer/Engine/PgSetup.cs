@@ -49,21 +49,10 @@ CREATE OR REPLACE FUNCTION ss_tssub(a timestamp, b numeric) RETURNS timestamp(3)
 CREATE OR REPLACE FUNCTION ss_str(n numeric, len int DEFAULT 10, scale int DEFAULT 0) RETURNS citext LANGUAGE sql IMMUTABLE AS
 $f$SELECT (CASE WHEN length(s) > len THEN repeat('*', len) ELSE lpad(s, len) END)::citext FROM (SELECT round(n, scale)::text AS s) x$f$;
 
--- convert(char type, datetime, style)
+-- convert(char type, datetime, style): the styles the project uses, else the default style
 CREATE OR REPLACE FUNCTION ss_fmt(d timestamp, style int) RETURNS text LANGUAGE sql IMMUTABLE AS $f$SELECT CASE style
- WHEN 1 THEN to_char(d,'MM/DD/YY') WHEN 101 THEN to_char(d,'MM/DD/YYYY')
- WHEN 2 THEN to_char(d,'YY.MM.DD') WHEN 102 THEN to_char(d,'YYYY.MM.DD')
- WHEN 3 THEN to_char(d,'DD/MM/YY') WHEN 103 THEN to_char(d,'DD/MM/YYYY')
- WHEN 4 THEN to_char(d,'DD.MM.YY') WHEN 104 THEN to_char(d,'DD.MM.YYYY')
- WHEN 5 THEN to_char(d,'DD-MM-YY') WHEN 105 THEN to_char(d,'DD-MM-YYYY')
- WHEN 8 THEN to_char(d,'HH24:MI:SS') WHEN 108 THEN to_char(d,'HH24:MI:SS')
- WHEN 10 THEN to_char(d,'MM-DD-YY') WHEN 110 THEN to_char(d,'MM-DD-YYYY')
- WHEN 11 THEN to_char(d,'YY/MM/DD') WHEN 111 THEN to_char(d,'YYYY/MM/DD')
- WHEN 12 THEN to_char(d,'YYMMDD') WHEN 112 THEN to_char(d,'YYYYMMDD')
- WHEN 14 THEN to_char(d,'HH24:MI:SS:MS') WHEN 114 THEN to_char(d,'HH24:MI:SS:MS')
- WHEN 20 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS') WHEN 120 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS')
+ WHEN 110 THEN to_char(d,'MM-DD-YYYY') WHEN 114 THEN to_char(d,'HH24:MI:SS:MS')
  WHEN 21 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS') WHEN 121 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS')
- WHEN 23 THEN to_char(d,'YYYY-MM-DD') WHEN 126 THEN to_char(d,'YYYY-MM-DD"T"HH24:MI:SS.MS')
  ELSE to_char(d,'Mon ') || lpad(to_char(d,'FMDD'),2) || to_char(d,' YYYY ') || lpad(to_char(d,'FMHH12'),2) || to_char(d,':MIAM') END$f$;
 CREATE OR REPLACE FUNCTION ss_tochar(x timestamp, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(ss_fmt(x, style), len)::citext$f$;
 -- datetime minus datetime is a datetime counted from 1900-01-01
