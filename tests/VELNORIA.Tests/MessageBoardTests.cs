@@ -24,14 +24,6 @@ namespace VELNORIA.Tests
 			return Guid.NewGuid().ToString("N").Substring(0, 8);
 		}
 
-		// writes a message on newmsg.aspx and returns its msgid
-		static int Post(SiteClient c, string text)
-		{
-			c.Get("newmsg.aspx");
-			c.PostBack("txtReg", "txtContent", text);
-			return Scalar("select top 1 msgid from " + P + "_msgboard where postuid=" + c.UserId + " order by msgid desc");
-		}
-
 		// replies on response.aspx and returns the fid
 		static int Reply(SiteClient c, int msgid, string text)
 		{
@@ -45,7 +37,7 @@ namespace VELNORIA.Tests
 		{
 			var m = SiteClient.Member();
 			string text = "老同学好 hello " + Tag();
-			Post(m, text);
+			m.PostMessage(text);
 			Assert.EndsWith("default.aspx", m.Url);
 			Assert.Contains(text, m.Html);
 			m.Get("getmsglist.aspx?uid=" + m.UserId);
@@ -98,7 +90,7 @@ namespace VELNORIA.Tests
 		public void ReplyRaisesReplyCount()
 		{
 			var a = SiteClient.Member();
-			int msgid = Post(a, "求回应 " + Tag());
+			int msgid = a.PostMessage("求回应 " + Tag());
 			var b = SiteClient.Member();
 			Reply(b, msgid, "来了 " + b.Nick);
 			Assert.Contains("来了 " + b.Nick, b.Html);
@@ -110,7 +102,7 @@ namespace VELNORIA.Tests
 		public void AuthorRevisesMessage()
 		{
 			var m = SiteClient.Member();
-			int msgid = Post(m, "初稿 " + Tag());
+			int msgid = m.PostMessage("初稿 " + Tag());
 			m.Get("editmsg.aspx?mid=" + msgid);
 			m.PostBack("txtReg", "txtContent", "定稿 " + m.Nick);
 			Assert.EndsWith("response.aspx?msgid=" + msgid, m.Url);
@@ -121,7 +113,7 @@ namespace VELNORIA.Tests
 		public void AuthorRevisesThenBlanksReply()
 		{
 			var m = SiteClient.Member();
-			int msgid = Post(m, "帖子 " + Tag());
+			int msgid = m.PostMessage("帖子 " + Tag());
 			int fid = Reply(m, msgid, "回应初稿");
 			m.Get("editresponse.aspx?fid=" + fid);
 			m.PostBack("txtReg", "txtResponse", "回应定稿 " + m.Nick);
@@ -136,7 +128,7 @@ namespace VELNORIA.Tests
 		public void EditingOthersOrAgedPostsIsRefused()
 		{
 			var a = SiteClient.Member();
-			int msgid = Post(a, "别动我 " + Tag());
+			int msgid = a.PostMessage("别动我 " + Tag());
 			int fid = Reply(a, msgid, "旧回应");
 			var b = SiteClient.Member();
 			b.Get("editmsg.aspx?mid=" + msgid);
@@ -153,7 +145,7 @@ namespace VELNORIA.Tests
 		{
 			var a = SiteClient.Member();
 			string text = "投我一票 " + Tag();
-			int msgid = Post(a, text);
+			int msgid = a.PostMessage(text);
 			var b = SiteClient.Member();
 			foreach (var c in new[] { a, b })
 			{
@@ -178,7 +170,7 @@ namespace VELNORIA.Tests
 		{
 			var a = SiteClient.Member();
 			string t1 = "置顶一 " + Tag(), t2 = "置顶二 " + Tag();
-			int m1 = Post(a, t1), m2 = Post(a, t2);
+			int m1 = a.PostMessage(t1), m2 = a.PostMessage(t2);
 			var mod = SiteClient.Member().MakeModerator();
 			mod.Get("response.aspx?fbit=1&msgid=" + m1);
 			mod.Get("response.aspx?fbit=1&msgid=" + m2);
@@ -196,7 +188,7 @@ namespace VELNORIA.Tests
 		public void ModeratorDeletesMessageWithRepliesAndLogsIt()
 		{
 			var a = SiteClient.Member();
-			int msgid = Post(a, "将被删除 " + Tag());
+			int msgid = a.PostMessage("将被删除 " + Tag());
 			Reply(a, msgid, "连带回应");
 			var mod = SiteClient.Member().MakeModerator();
 			mod.Get("response.aspx?msgid=" + msgid);
@@ -212,7 +204,7 @@ namespace VELNORIA.Tests
 		public void ModeratorDeletesReplyAndLogsIt()
 		{
 			var a = SiteClient.Member();
-			int msgid = Post(a, "留着 " + Tag());
+			int msgid = a.PostMessage("留着 " + Tag());
 			int fid = Reply(a, msgid, "删掉这条");
 			var mod = SiteClient.Member().MakeModerator();
 			mod.Get("politics/delresponse.aspx?fid=" + fid);
@@ -226,7 +218,7 @@ namespace VELNORIA.Tests
 		public void DeleteIsRefusedToMembersAndAfterKillWindow()
 		{
 			var a = SiteClient.Member();
-			int msgid = Post(a, "删不掉 " + Tag());
+			int msgid = a.PostMessage("删不掉 " + Tag());
 			a.Get("politics/delmsg.aspx?mid=" + msgid);
 			Assert.EndsWith("/eventpage.aspx?code=1", a.Url);
 
@@ -242,7 +234,7 @@ namespace VELNORIA.Tests
 		public void DeleteLinkWithoutLoginReturnsToThreadAfterLogin()
 		{
 			var a = SiteClient.Member();
-			int msgid = Post(a, "登录后返回 " + Tag());
+			int msgid = a.PostMessage("登录后返回 " + Tag());
 			var g = SiteClient.Guest();
 			g.Get("politics/delmsg.aspx?mid=" + msgid);
 			Assert.Contains("enable.aspx?frompage=", g.Url);
@@ -255,7 +247,7 @@ namespace VELNORIA.Tests
 		{
 			var m = SiteClient.Member();
 			string tag = Tag();
-			int msgid = Post(m, "毕业二十年聚会" + tag);
+			int msgid = m.PostMessage("毕业二十年聚会" + tag);
 			Reply(m, msgid, "see you at the reunion-" + tag);
 			m.Get("msgsearch.aspx");
 			m.PostBack("btnSearch", "txtSearch", "二十年聚会" + tag);

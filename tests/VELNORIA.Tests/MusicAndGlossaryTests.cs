@@ -99,9 +99,7 @@ namespace VELNORIA.Tests
 		{
 			var c = SiteClient.Member();
 			string text = Unique("留言");
-			c.Get("newmsg.aspx");
-			c.PostBack("txtReg", "txtContent", text);
-			int msgid = new Account().MyExecuteScalar(" select top 1 msgid from " + P + "_msgboard where postuid=" + c.UserId);
+			int msgid = c.PostMessage(text);
 			int wid = AddWord(c, Unique("词"));
 			c.Get("wordsource.aspx?op=1&wid=" + wid);
 			c.PostBack("btnOn", "txtMsgid", msgid.ToString());

@@ -201,6 +201,14 @@ namespace VELNORIA.Tests
 			return Html;
 		}
 
+		// writes a message on newmsg.aspx and returns its msgid
+		public int PostMessage(string text)
+		{
+			Get("newmsg.aspx");
+			PostBack("txtReg", "txtContent", text);
+			return new Account().MyExecuteScalar("select top 1 msgid from " + TNamePrefix + "_msgboard where postuid=" + UserId + " order by msgid desc");
+		}
+
 		// makes this member the only one with votes (two), so the header and the pages count them a moderator
 		public SiteClient MakeModerator()
 		{
