@@ -497,9 +497,9 @@ namespace VELNORIA.Web
                     cMyConf.TNamePrefix + "_feedback group by msgid) t1";
                 cMyString.AddToWhereSQL(ref strwhereSQL, "m.msgid=t1.msgid", "and");
                 this.sqlparam[2] = strwhereSQL;
-                // This key uses the same layout, with the count raised by 10000 before STR pads it
-                // to width 10.
-                this.sqlparam[3] = "str(10000+cnt)+convert(varchar(23),posttime,21)";
+                // Sort key: the reply count (rspcnt) raised by 10000 and padded by STR to width 10,
+                // then the post time, so that the most answered come first.
+                this.sqlparam[3] = "str(10000+rspcnt)+convert(varchar(23),posttime,21)";
                 this.sqlparam[5] = "desc";//原来的默认升序/降序,asc/desc
             }
             // Any change of ordering restarts at page 1, because the old index may lie past the

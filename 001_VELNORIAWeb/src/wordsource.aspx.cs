@@ -394,9 +394,7 @@ namespace VELNORIA.Web
                 Response.Redirect("enable.aspx?frompage=wordsource.aspx1p1p1pwid=" + wordID);
             accountidCopy = this.AccountID;
             lblMsg.Text = "";
-            // The pattern is not anchored, so it only requires six or seven digits somewhere in
-            // the text. Convert.ToInt32 below can still throw on input such as "123456x".
-            string pattern = @"\d{6,7}";
+            string pattern = @"^\d{6,7}$";
             Regex r = new Regex(pattern);
             if (!r.IsMatch(txtMsgid.Text))
             {
@@ -458,7 +456,7 @@ namespace VELNORIA.Web
                 Response.Redirect("enable.aspx?frompage=wordsource.aspx1p1p1pwid=" + wordID);
             accountidCopy = this.AccountID;
             lblMsg.Text = "";
-            string pattern = @"\d{6,7}";
+            string pattern = @"^\d{6,7}$";
             Regex r = new Regex(pattern);
             if (!r.IsMatch(txtMsgid.Text))
             {

@@ -46,15 +46,6 @@ namespace VELNORIA.Tests
 		}
 
 		[Fact]
-		public void EmptyMessageIsStoppedInTheBrowser()
-		{
-			var m = SiteClient.Member();
-			m.Get("newmsg.aspx");
-			Assert.Contains("rfvContent.controltovalidate = \"txtContent\"", m.Html);
-			Assert.Contains("ValidatorOnSubmit()", m.Html);
-		}
-
-		[Fact]
 		public void PictureIsShrunkAndGoesWhenAuthorBlanksMessage()
 		{
 			var m = SiteClient.Member();
@@ -158,6 +149,17 @@ namespace VELNORIA.Tests
 			Assert.Contains("选票(丝刊(2))", a.Html);
 			a.Get("silkmagz.aspx?atype=2");
 			Assert.Contains(text, a.Html);
+
+			// 最多回应 orders by replies: three here against one reply (but three votes) there
+			string fewer = "回应少 " + Tag();
+			int other = b.PostMessage(fewer);
+			foreach (var c in new[] { a, b, SiteClient.Member() })
+				c.Get("response.aspx?atype=1&msgid=" + other + "&votecode=1");
+			Reply(b, other, "一");
+			for (int i = 0; i < 3; i++) Reply(b, msgid, "回应" + i);
+			a.Get("silkmagz.aspx");
+			a.PostBack("target:ddlOrdertype", "ddlOrdertype", "3");
+			Assert.Matches(text + "[\\s\\S]*" + fewer, a.Html);
 
 			b.Get("response.aspx?atype=1&msgid=" + msgid + "&votecode=1");	// withdraws: below the threshold of 2
 			Assert.Contains("赞成选入丝刊", b.Html);

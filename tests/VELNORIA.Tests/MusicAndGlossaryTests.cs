@@ -118,6 +118,8 @@ namespace VELNORIA.Tests
 			c.Get("wordsource.aspx?op=1&wid=" + wid);
 			c.PostBack("btnOn", "txtMsgid", "9999999");
 			Assert.Contains("无此id!", c.Html);
+			c.PostBack("btnOn", "txtMsgid", "100001x");
+			Assert.Contains("格式错误!", c.Html);
 		}
 
 		[Fact]
