@@ -4,8 +4,8 @@ namespace SqlServerStandIn;
 /// <summary>One item produced while running a batch or an RPC, in the order SQL Server would send it.</summary>
 public abstract class Result { }
 
-/// <summary>A result set. Column types are CLR types: int, short, byte, long, bool, decimal, double,
-/// DateTime, string, byte[]. Rows hold DBNull.Value for NULL.</summary>
+/// <summary>A result set. Column types are CLR types: int, short, bool, decimal, DateTime, string.
+/// Rows hold DBNull.Value for NULL.</summary>
 public sealed class ResultSet : Result
 {
 	public List<(string Name, Type Type)> Columns = new();

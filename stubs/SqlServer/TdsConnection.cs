@@ -1,6 +1,5 @@
 // Part of the stand-in for Microsoft SQL Server: one TDS 7.4 client connection (requests in, responses out).
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 
 namespace SqlServerStandIn;
@@ -11,13 +10,6 @@ sealed class TdsConnection
 	static readonly string[] ProcIds = { "", "sp_cursor", "sp_cursoropen", "sp_cursorprepare", "sp_cursorexecute",
 		"sp_cursorprepexec", "sp_cursorunprepare", "sp_cursorfetch", "sp_cursoroption", "sp_cursorclose",
 		"sp_executesql", "sp_prepare", "sp_execute", "sp_prepexec", "sp_prepexecrpc", "sp_unprepare" };
-	static readonly Encoding Ansi;   // code page of the collation (varchar/text parameters)
-
-	static TdsConnection()
-	{
-		Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
-		Ansi = Encoding.GetEncoding(936);
-	}
 
 	readonly TcpClient client;
 	readonly Stream net;
@@ -182,7 +174,7 @@ sealed class TdsConnection
 		}
 	}
 
-	// TYPE_INFO followed by the value, as SqlClient writes a parameter.
+	// TYPE_INFO followed by the value, as SqlClient writes a parameter of the project's values (int, bool, DateTime, string).
 	static (Type, object) ReadValue(Reader r)
 	{
 		byte t = r.U8();
@@ -196,69 +188,22 @@ sealed class TdsConnection
 			case 0x68:   // BITN
 				r.U8(); len = r.U8();
 				return (typeof(bool), len == 0 ? DBNull.Value : r.U8() != 0);
-			case 0x6A: case 0x6C: case 0x37: case 0x3F:   // DECIMAL / NUMERIC
-			{
-				r.U8(); r.U8(); byte scale = r.U8(); len = r.U8();
-				if (len == 0) return (typeof(decimal), DBNull.Value);
-				bool neg = r.U8() == 0;
-				var mag = new BigInteger(r.Bytes(len - 1), isUnsigned: true);
-				decimal d = (decimal)mag / (decimal)BigInteger.Pow(10, scale);
-				return (typeof(decimal), neg ? -d : d);
-			}
-			case 0x6D:   // FLTN
-				r.U8(); len = r.U8();
-				return (typeof(double), len == 0 ? DBNull.Value : len == 4 ? (double)BitConverter.ToSingle(r.Bytes(4)) : BitConverter.ToDouble(r.Bytes(8)));
-			case 0x6E:   // MONEYN
-				r.U8(); len = r.U8();
-				if (len == 0) return (typeof(decimal), DBNull.Value);
-				long money = len == 4 ? r.I32() : ((long)r.I32() << 32) | (uint)r.I32();
-				return (typeof(decimal), money / 10000m);
 			case 0x6F:   // DATETIMN
 				r.U8(); len = r.U8();
 				if (len == 0) return (typeof(DateTime), DBNull.Value);
-				if (len == 4) return (typeof(DateTime), new DateTime(1900, 1, 1).AddDays(r.U16()).AddMinutes(r.U16()));
 				int days = r.I32(), ticks = r.I32();
 				return (typeof(DateTime), new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(Math.Round(ticks * 10 / 3.0)));
-			case 0x28:   // DATEN
-				len = r.U8();
-				return (typeof(DateTime), len == 0 ? DBNull.Value : DateTime.MinValue.AddDays(r.UInt(3)));
-			case 0x2A:   // DATETIME2N
+			case 0xE7:   // NVARCHAR
 			{
-				byte scale = r.U8(); len = r.U8();
-				if (len == 0) return (typeof(DateTime), DBNull.Value);
-				long time = r.UInt(len - 3) * (long)Math.Pow(10, 7 - scale);
-				return (typeof(DateTime), DateTime.MinValue.AddDays(r.UInt(3)).AddTicks(time));
-			}
-			case 0x24:   // GUID
-				r.U8(); len = r.U8();
-				return (typeof(Guid), len == 0 ? DBNull.Value : new Guid(r.Bytes(16)));
-			case 0xE7: case 0xEF: case 0xA7: case 0xAF:   // NVARCHAR NCHAR VARCHAR CHAR
-			case 0xA5: case 0xAD:                         // VARBINARY BINARY
-			{
-				bool text = t != 0xA5 && t != 0xAD;
 				int maxLen = r.U16();
-				if (text) r.Bytes(5);   // collation
+				r.Bytes(5);   // collation
 				byte[] data;
 				if (maxLen == 0xFFFF) data = r.Plp();
 				else { len = r.U16(); data = len == 0xFFFF ? null : r.Bytes(len); }
-				return Bin(t, data);
-			}
-			case 0x63: case 0x23: case 0x22:   // NTEXT TEXT IMAGE
-			{
-				r.I32();
-				if (t != 0x22) r.Bytes(5);
-				len = r.I32();
-				return Bin(t, len == -1 ? null : r.Bytes(len));
+				return (typeof(string), data == null ? DBNull.Value : Encoding.Unicode.GetString(data));
 			}
 		}
 		throw new NotSupportedException("SQL Server stand-in: unsupported parameter type 0x" + t.ToString("X2"));
-	}
-
-	static (Type, object) Bin(byte t, byte[] data)
-	{
-		if (t == 0xA5 || t == 0xAD || t == 0x22) return (typeof(byte[]), (object)data ?? DBNull.Value);
-		var enc = t == 0xE7 || t == 0xEF || t == 0x63 ? Encoding.Unicode : Ansi;
-		return (typeof(string), data == null ? DBNull.Value : enc.GetString(data));
 	}
 
 	sealed class Reader
@@ -270,7 +215,6 @@ sealed class TdsConnection
 		public int U16() { P += 2; return BitConverter.ToUInt16(m, P - 2); }
 		public int I32() { P += 4; return BitConverter.ToInt32(m, P - 4); }
 		public long I64() { P += 8; return BitConverter.ToInt64(m, P - 8); }
-		public long UInt(int n) { long v = 0; for (int i = 0; i < n; i++) v |= (long)m[P++] << (8 * i); return v; }
 		public byte[] Bytes(int n) { var b = m.AsSpan(P, n).ToArray(); P += n; return b; }
 		public string Str(int chars) => Encoding.Unicode.GetString(Bytes(chars * 2));
 		public byte[] Plp()

@@ -108,8 +108,7 @@ sealed class TdsWriter
 
 	struct Col { public Type T; public bool Max; public byte Scale; }
 
-	static readonly Type[] Known = { typeof(int), typeof(short), typeof(byte), typeof(long), typeof(bool), typeof(decimal),
-		typeof(double), typeof(float), typeof(DateTime), typeof(byte[]) };
+	static readonly Type[] Known = { typeof(int), typeof(short), typeof(bool), typeof(decimal), typeof(DateTime) };
 
 	static Col Describe(Type t, IEnumerable<object> values)
 	{
@@ -118,7 +117,6 @@ sealed class TdsWriter
 		{
 			if (v == null || v is DBNull) continue;
 			if (c.T == typeof(string)) c.Max |= Str(v).Length > 4000;
-			else if (c.T == typeof(byte[])) c.Max |= ((byte[])v).Length > 8000;
 			else if (c.T == typeof(decimal)) c.Scale = Math.Max(c.Scale, (byte)((decimal.GetBits(Convert.ToDecimal(v))[3] >> 16) & 0xFF));
 		}
 		return c;
@@ -131,13 +129,9 @@ sealed class TdsWriter
 		var t = c.T;
 		if (t == typeof(int)) { B(0x26); B(4); }
 		else if (t == typeof(short)) { B(0x26); B(2); }
-		else if (t == typeof(byte)) { B(0x26); B(1); }
-		else if (t == typeof(long)) { B(0x26); B(8); }
 		else if (t == typeof(bool)) { B(0x68); B(1); }
 		else if (t == typeof(decimal)) { B(0x6A); B(17); B(38); B(c.Scale); }
-		else if (t == typeof(double) || t == typeof(float)) { B(0x6D); B(8); }
 		else if (t == typeof(DateTime)) { B(0x6F); B(8); }
-		else if (t == typeof(byte[])) { B(0xA5); U16(c.Max ? 0xFFFF : 8000); }
 		else { B(0xE7); U16(c.Max ? 0xFFFF : 8000); Bytes(Collation); }
 	}
 
@@ -145,9 +139,9 @@ sealed class TdsWriter
 	{
 		var t = c.T;
 		bool isNull = v == null || v is DBNull;
-		if (t == typeof(string) || t == typeof(byte[]))
+		if (t == typeof(string))
 		{
-			byte[] b = isNull ? null : t == typeof(string) ? Encoding.Unicode.GetBytes(Str(v)) : (byte[])v;
+			byte[] b = isNull ? null : Encoding.Unicode.GetBytes(Str(v));
 			if (!c.Max) { U16(b == null ? 0xFFFF : b.Length); if (b != null) Bytes(b); }
 			else if (b == null) I64(-1);   // PLP NULL
 			else { I64(b.Length); if (b.Length > 0) { I32(b.Length); Bytes(b); } I32(0); }
@@ -156,10 +150,7 @@ sealed class TdsWriter
 		if (isNull) { B(0); return; }
 		if (t == typeof(int)) { B(4); I32(Convert.ToInt32(v)); }
 		else if (t == typeof(short)) { B(2); U16(Convert.ToInt16(v)); }
-		else if (t == typeof(byte)) { B(1); B(Convert.ToByte(v)); }
-		else if (t == typeof(long)) { B(8); I64(Convert.ToInt64(v)); }
 		else if (t == typeof(bool)) { B(1); B(Convert.ToBoolean(v) ? 1 : 0); }
-		else if (t == typeof(double) || t == typeof(float)) { B(8); I64(BitConverter.DoubleToInt64Bits(Convert.ToDouble(v))); }
 		else if (t == typeof(DateTime))
 		{
 			var dt = Convert.ToDateTime(v);

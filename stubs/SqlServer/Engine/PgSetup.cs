@@ -41,9 +41,6 @@ CREATE OR REPLACE FUNCTION ss_identity() RETURNS numeric LANGUAGE plpgsql VOLATI
 
 -- '+' on strings: concatenation, NULL gives NULL
 CREATE OR REPLACE FUNCTION ss_concat(a text, b text) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT (a || b)::citext$f$;
--- datetime +/- number of days
-CREATE OR REPLACE FUNCTION ss_tsadd(a timestamp, b numeric) RETURNS timestamp(3) LANGUAGE sql IMMUTABLE AS $f$SELECT a + b * interval '1 day'$f$;
-CREATE OR REPLACE FUNCTION ss_tssub(a timestamp, b numeric) RETURNS timestamp(3) LANGUAGE sql IMMUTABLE AS $f$SELECT a - b * interval '1 day'$f$;
 
 -- str(n [,len [,dec]])
 CREATE OR REPLACE FUNCTION ss_str(n numeric, len int DEFAULT 10, scale int DEFAULT 0) RETURNS citext LANGUAGE sql IMMUTABLE AS
@@ -52,59 +49,21 @@ $f$SELECT (CASE WHEN length(s) > len THEN repeat('*', len) ELSE lpad(s, len) END
 -- convert(char type, datetime, style): the styles the project uses, else the default style
 CREATE OR REPLACE FUNCTION ss_fmt(d timestamp, style int) RETURNS text LANGUAGE sql IMMUTABLE AS $f$SELECT CASE style
  WHEN 110 THEN to_char(d,'MM-DD-YYYY') WHEN 114 THEN to_char(d,'HH24:MI:SS:MS')
- WHEN 21 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS') WHEN 121 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS')
+ WHEN 21 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS')
  ELSE to_char(d,'Mon ') || lpad(to_char(d,'FMDD'),2) || to_char(d,' YYYY ') || lpad(to_char(d,'FMHH12'),2) || to_char(d,':MIAM') END$f$;
 CREATE OR REPLACE FUNCTION ss_tochar(x timestamp, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(ss_fmt(x, style), len)::citext$f$;
 -- datetime minus datetime is a datetime counted from 1900-01-01
 CREATE OR REPLACE FUNCTION ss_tochar(x interval, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(ss_fmt(timestamp '1900-01-01' + x, style), len)::citext$f$;
-CREATE OR REPLACE FUNCTION ss_tochar(x text, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x, len)::citext$f$;
 CREATE OR REPLACE FUNCTION ss_tochar(x integer, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
-CREATE OR REPLACE FUNCTION ss_tochar(x bigint, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
-CREATE OR REPLACE FUNCTION ss_tochar(x numeric, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
-CREATE OR REPLACE FUNCTION ss_tochar(x double precision, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(x::text, len)::citext$f$;
-CREATE OR REPLACE FUNCTION ss_tochar(x boolean, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(CASE WHEN x THEN '1' ELSE '0' END, len)::citext$f$;
 
--- datediff counts the boundaries crossed
+-- datediff counts the boundaries crossed; the project uses hh, mi and d (the ELSE)
 CREATE OR REPLACE FUNCTION ss_datediff(p text, a timestamp, b timestamp) RETURNS int LANGUAGE sql IMMUTABLE AS $f$SELECT (CASE lower(p)
- WHEN 'yy' THEN extract(year FROM b) - extract(year FROM a) WHEN 'yyyy' THEN extract(year FROM b) - extract(year FROM a) WHEN 'year' THEN extract(year FROM b) - extract(year FROM a)
- WHEN 'qq' THEN (extract(year FROM b)*4 + extract(quarter FROM b)) - (extract(year FROM a)*4 + extract(quarter FROM a))
- WHEN 'q' THEN (extract(year FROM b)*4 + extract(quarter FROM b)) - (extract(year FROM a)*4 + extract(quarter FROM a))
- WHEN 'mm' THEN (extract(year FROM b)*12 + extract(month FROM b)) - (extract(year FROM a)*12 + extract(month FROM a))
- WHEN 'm' THEN (extract(year FROM b)*12 + extract(month FROM b)) - (extract(year FROM a)*12 + extract(month FROM a))
- WHEN 'month' THEN (extract(year FROM b)*12 + extract(month FROM b)) - (extract(year FROM a)*12 + extract(month FROM a))
- WHEN 'wk' THEN ((b::date - extract(dow FROM b)::int) - (a::date - extract(dow FROM a)::int)) / 7
- WHEN 'ww' THEN ((b::date - extract(dow FROM b)::int) - (a::date - extract(dow FROM a)::int)) / 7
- WHEN 'week' THEN ((b::date - extract(dow FROM b)::int) - (a::date - extract(dow FROM a)::int)) / 7
  WHEN 'hh' THEN (extract(epoch FROM date_trunc('hour', b)) - extract(epoch FROM date_trunc('hour', a))) / 3600
- WHEN 'hour' THEN (extract(epoch FROM date_trunc('hour', b)) - extract(epoch FROM date_trunc('hour', a))) / 3600
  WHEN 'mi' THEN (extract(epoch FROM date_trunc('minute', b)) - extract(epoch FROM date_trunc('minute', a))) / 60
- WHEN 'n' THEN (extract(epoch FROM date_trunc('minute', b)) - extract(epoch FROM date_trunc('minute', a))) / 60
- WHEN 'minute' THEN (extract(epoch FROM date_trunc('minute', b)) - extract(epoch FROM date_trunc('minute', a))) / 60
- WHEN 'ss' THEN extract(epoch FROM date_trunc('second', b)) - extract(epoch FROM date_trunc('second', a))
- WHEN 's' THEN extract(epoch FROM date_trunc('second', b)) - extract(epoch FROM date_trunc('second', a))
- WHEN 'second' THEN extract(epoch FROM date_trunc('second', b)) - extract(epoch FROM date_trunc('second', a))
- WHEN 'ms' THEN (extract(epoch FROM date_trunc('milliseconds', b)) - extract(epoch FROM date_trunc('milliseconds', a))) * 1000
  ELSE b::date - a::date END)::int$f$;
+-- dateadd: hh and mi, else days
 CREATE OR REPLACE FUNCTION ss_dateadd(p text, n numeric, d timestamp) RETURNS timestamp(3) LANGUAGE sql IMMUTABLE AS $f$SELECT d + n * (CASE lower(p)
- WHEN 'yy' THEN interval '1 year' WHEN 'yyyy' THEN interval '1 year' WHEN 'year' THEN interval '1 year'
- WHEN 'qq' THEN interval '3 month' WHEN 'q' THEN interval '3 month' WHEN 'quarter' THEN interval '3 month'
- WHEN 'mm' THEN interval '1 month' WHEN 'm' THEN interval '1 month' WHEN 'month' THEN interval '1 month'
- WHEN 'wk' THEN interval '7 day' WHEN 'ww' THEN interval '7 day' WHEN 'week' THEN interval '7 day'
- WHEN 'hh' THEN interval '1 hour' WHEN 'hour' THEN interval '1 hour'
- WHEN 'mi' THEN interval '1 minute' WHEN 'n' THEN interval '1 minute' WHEN 'minute' THEN interval '1 minute'
- WHEN 'ss' THEN interval '1 second' WHEN 's' THEN interval '1 second' WHEN 'second' THEN interval '1 second'
- WHEN 'ms' THEN interval '1 millisecond' ELSE interval '1 day' END)$f$;
-CREATE OR REPLACE FUNCTION ss_datepart(p text, d timestamp) RETURNS int LANGUAGE sql IMMUTABLE AS $f$SELECT (CASE lower(p)
- WHEN 'yy' THEN extract(year FROM d) WHEN 'yyyy' THEN extract(year FROM d) WHEN 'year' THEN extract(year FROM d)
- WHEN 'qq' THEN extract(quarter FROM d) WHEN 'q' THEN extract(quarter FROM d) WHEN 'quarter' THEN extract(quarter FROM d)
- WHEN 'mm' THEN extract(month FROM d) WHEN 'm' THEN extract(month FROM d) WHEN 'month' THEN extract(month FROM d)
- WHEN 'dy' THEN extract(doy FROM d) WHEN 'y' THEN extract(doy FROM d) WHEN 'dayofyear' THEN extract(doy FROM d)
- WHEN 'wk' THEN extract(week FROM d) WHEN 'ww' THEN extract(week FROM d) WHEN 'week' THEN extract(week FROM d)
- WHEN 'dw' THEN extract(dow FROM d) + 1 WHEN 'weekday' THEN extract(dow FROM d) + 1
- WHEN 'hh' THEN extract(hour FROM d) WHEN 'hour' THEN extract(hour FROM d)
- WHEN 'mi' THEN extract(minute FROM d) WHEN 'n' THEN extract(minute FROM d) WHEN 'minute' THEN extract(minute FROM d)
- WHEN 'ss' THEN floor(extract(second FROM d)) WHEN 's' THEN floor(extract(second FROM d)) WHEN 'second' THEN floor(extract(second FROM d))
- WHEN 'ms' THEN floor(extract(milliseconds FROM d)) % 1000 ELSE extract(day FROM d) END)::int$f$;
+ WHEN 'hh' THEN interval '1 hour' WHEN 'mi' THEN interval '1 minute' ELSE interval '1 day' END)$f$;
 
 -- implicit conversions SQL Server does in comparisons: datetime/int against strings, bit against int
 DO $$DECLARE o record; t record; fn text;
@@ -125,10 +84,6 @@ BEGIN
  END LOOP;
  IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = '+' AND oprleft = 'text'::regtype AND oprright = 'text'::regtype) THEN
   CREATE OPERATOR + (LEFTARG = text, RIGHTARG = text, FUNCTION = ss_concat);
- END IF;
- IF NOT EXISTS (SELECT 1 FROM pg_operator WHERE oprname = '+' AND oprleft = 'timestamp'::regtype AND oprright = 'numeric'::regtype) THEN
-  CREATE OPERATOR + (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = ss_tsadd);
-  CREATE OPERATOR - (LEFTARG = timestamp, RIGHTARG = numeric, FUNCTION = ss_tssub);
  END IF;
 END$$;
 CREATE OR REPLACE FUNCTION ss_version() RETURNS text LANGUAGE sql IMMUTABLE AS $f$SELECT '@V'$f$;

@@ -36,16 +36,13 @@ sealed class Session : ISession
 		public bool Output, IsDefault;
 		public ProcedureParameter Param;
 	}
-	enum Flow { Next, Break, Continue, Return }
+	enum Flow { Next, Return }
 
 	readonly NpgsqlConnection conn;
 	readonly Dictionary<string, List<Col>> colCache = new();
 	static readonly ConcurrentDictionary<string, ProcedureStatementBodyBase> procCache = new();
 	List<Result> output = new();
 	string batchText;
-	bool noCount;
-	int rowLimit;
-	public int RowCount, TranDepth;
 
 	public Session(string cs)
 	{
@@ -88,11 +85,6 @@ sealed class Session : ISession
 			var e = ex as SqlError ?? new SqlError(50000, "SQL Server stand-in: " + ex.Message);
 			if (ex is not SqlError) Console.Error.WriteLine(ex);
 			output.Add(new ErrorResult { Number = e.Number, Message = e.Message });
-			if (TranDepth > 0)
-			{
-				TranDepth = 0;
-				try { new NpgsqlCommand("ROLLBACK", conn).ExecuteNonQuery(); } catch (Exception) { }
-			}
 		}
 		return output;
 	}
@@ -156,55 +148,14 @@ sealed class Session : ISession
 				if (Cond(i.Predicate, f)) return Run(i.ThenStatement, f);
 				if (i.ElseStatement != null) return Run(i.ElseStatement, f);
 				break;
-			case WhileStatement w:
-				while (Cond(w.Predicate, f))
-				{
-					var fl = Run(w.Statement, f);
-					if (fl == Flow.Break) break;
-					if (fl == Flow.Return) return fl;
-				}
-				break;
-			case BreakStatement: return Flow.Break;
-			case ContinueStatement: return Flow.Continue;
 			case BeginEndBlockStatement b: return RunList(b.StatementList.Statements, f);
 			case ReturnStatement r:
 				f.Return = r.Expression != null && Eval(r.Expression, TType.Int, f) is int rv ? rv : 0;
 				return Flow.Return;
 			case ExecuteStatement x: Exec(x.ExecuteSpecification, f); break;
-			case ProcedureStatementBody p: StoreProc(p); break;
-			case DropProcedureStatement d:
-				foreach (var o in d.Objects)
-					if (NonQuery("DELETE FROM ss_procs WHERE name = $1", P(o.BaseIdentifier.Value.ToLowerInvariant())) == 0 && !d.IsIfExists)
-						throw new SqlError(3701, $"Cannot drop the procedure '{o.BaseIdentifier.Value}', because it does not exist or you do not have permission.");
-				Done(-1);
-				break;
+			case CreateProcedureStatement p: StoreProc(p); break;
 			case CreateTableStatement c: Ddl(tr.CreateTable(c)); break;
-			case DropTableStatement d:
-				Ddl("DROP TABLE " + (d.IsIfExists ? "IF EXISTS " : "") + string.Join(", ", d.Objects.Select(Translator.Table)));
-				break;
-			case AlterTableAddTableElementStatement a: foreach (var sql in tr.AlterTableAdd(a)) Ddl(sql); break;
-			case CreateIndexStatement c: Ddl(tr.CreateIndex(c)); break;
-			case TruncateTableStatement t: Ddl("TRUNCATE TABLE " + Translator.Table(t.TableName) + " RESTART IDENTITY"); break;
-			case PredicateSetStatement p:
-				if (p.Options.HasFlag(SetOptions.NoCount)) noCount = p.IsOn;
-				break;
-			case SetRowCountStatement rc: rowLimit = (int)Eval(rc.NumberRows, TType.Int, f); break;
-			case SetOnOffStatement or SetCommandStatement or SetTransactionIsolationLevelStatement or SetTextSizeStatement or UseStatement or PrintStatement: break;
-			case RaiseErrorStatement re:
-				int sev = (int)Eval(re.SecondParameter, TType.Int, f);
-				if (sev > 10)
-					output.Add(new ErrorResult { Message = Convert.ToString(Eval(re.FirstParameter, TType.String, f)), Severity = (byte)Math.Min(sev, 16) });
-				break;
-			case BeginTransactionStatement:
-				if (TranDepth++ == 0) NonQuery("BEGIN", new());
-				break;
-			case CommitTransactionStatement:
-				if (TranDepth > 0 && --TranDepth == 0) NonQuery("COMMIT", new());
-				break;
-			case RollbackTransactionStatement:
-				if (TranDepth > 0) NonQuery("ROLLBACK", new());
-				TranDepth = 0;
-				break;
+			case PredicateSetStatement: break;   // SET FMTONLY / NO_BROWSETABLE, sent by SqlClient around FillSchema
 			default: throw new SqlError(50000, $"The SQL Server stand-in does not support {st.GetType().Name} (line {st.StartLine}).");
 		}
 		return Flow.Next;
@@ -232,13 +183,6 @@ sealed class Session : ISession
 			Done(n, true);
 			return;
 		}
-		if (s.Into != null)
-		{
-			string t = Translator.Table(s.Into);
-			Dml((t.StartsWith("\"#") ? "CREATE TEMP TABLE " : "CREATE TABLE ") + t + " AS " + tr.Query(q, false), tr);
-			colCache.Clear();
-			return;
-		}
 		string text = tr.TopQuery(q);
 		Done(Pg(text, tr.Params, cmd =>
 		{
@@ -252,7 +196,7 @@ sealed class Session : ISession
 				rs.Columns.Add((name.StartsWith("__c") ? "" : name, t));
 				conv[i] = c;
 			}
-			while (r.Read() && (rowLimit <= 0 || rs.Rows.Count < rowLimit))
+			while (r.Read())
 			{
 				var row = new object[r.FieldCount];
 				for (int i = 0; i < row.Length; i++) row[i] = conv[i](r.GetValue(i));
@@ -272,11 +216,7 @@ sealed class Session : ISession
 		Done(-1);
 	}
 
-	void Done(int count, bool select = false)
-	{
-		if (count >= 0) RowCount = count;
-		output.Add(new StatementDone { Count = noCount ? -1 : count, IsSelect = select });
-	}
+	void Done(int count, bool select = false) => output.Add(new StatementDone { Count = count, IsSelect = select });
 
 	bool Cond(BooleanExpression b, Frame f)
 	{
@@ -354,16 +294,12 @@ sealed class Session : ISession
 		return procCache.GetOrAdd(def, d => Parse(d).FirstOrDefault() as ProcedureStatementBodyBase ?? throw new SqlError($"Stored procedure '{name}' is damaged."));
 	}
 
-	void StoreProc(ProcedureStatementBody p)
+	void StoreProc(CreateProcedureStatement p)
 	{
 		string name = ProcName(p.ProcedureReference.Name.BaseIdentifier.Value);
 		string def = batchText.Substring(p.StartOffset, p.FragmentLength);
-		if (p is CreateProcedureStatement)
-		{
-			if (NonQuery("INSERT INTO ss_procs (name, definition) VALUES ($1, $2) ON CONFLICT DO NOTHING", P(name, def)) == 0)
-				throw new SqlError(2714, $"There is already an object named '{name}' in the database.");
-		}
-		else NonQuery("INSERT INTO ss_procs (name, definition) VALUES ($1, $2) ON CONFLICT (name) DO UPDATE SET definition = excluded.definition", P(name, def));
+		if (NonQuery("INSERT INTO ss_procs (name, definition) VALUES ($1, $2) ON CONFLICT DO NOTHING", P(name, def)) == 0)
+			throw new SqlError(2714, $"There is already an object named '{name}' in the database.");
 		Done(-1);
 	}
 
@@ -398,9 +334,7 @@ sealed class Session : ISession
 	{
 		var body = LoadProc(name);
 		var pf = Bind(name, body.Parameters, args, caller);
-		bool nc = noCount;   // SET options set inside a procedure end with it
-		try { RunList(body.StatementList?.Statements ?? new List<TSqlStatement>(), pf); }
-		finally { noCount = nc; }
+		RunList(body.StatementList?.Statements ?? new List<TSqlStatement>(), pf);
 		return (pf.Return, pf);
 	}
 

@@ -26,7 +26,6 @@ sealed class TType
 	public static readonly TType Int = T("integer", typeof(int), NpgsqlDbType.Integer);
 	public static readonly TType String = T("citext", typeof(string), NpgsqlDbType.Text, "citext COLLATE ss_zh");
 	public static readonly TType DateTime = T("timestamp(3)", typeof(DateTime), NpgsqlDbType.Timestamp);
-	public static readonly TType Decimal = T("numeric", typeof(decimal), NpgsqlDbType.Numeric);
 
 	public static TType From(DataTypeReference d)
 	{
@@ -35,26 +34,14 @@ sealed class TType
 		int P(int i, int def) => ps.Count > i && ps[i] is IntegerLiteral l ? int.Parse(l.Value) : def;
 		switch (n)
 		{
-			case "int": case "integer": return Int;
-			case "smallint": case "tinyint": return T("smallint", typeof(short), NpgsqlDbType.Smallint);
-			case "bigint": return T("bigint", typeof(long), NpgsqlDbType.Bigint);
+			case "int": return Int;
+			case "smallint": return T("smallint", typeof(short), NpgsqlDbType.Smallint);
 			case "bit": return T("boolean", typeof(bool), NpgsqlDbType.Boolean);
-			case "decimal": case "numeric":
-				return ps.Count == 0 ? T("numeric(18,0)", typeof(decimal), NpgsqlDbType.Numeric) : T($"numeric({P(0, 18)},{P(1, 0)})", typeof(decimal), NpgsqlDbType.Numeric);
-			case "money": return T("numeric(19,4)", typeof(decimal), NpgsqlDbType.Numeric);
-			case "smallmoney": return T("numeric(10,4)", typeof(decimal), NpgsqlDbType.Numeric);
-			case "float": return T("double precision", typeof(double), NpgsqlDbType.Double);
-			case "real": return T("real", typeof(double), NpgsqlDbType.Real);
-			case "datetime": case "datetime2": return DateTime;
-			case "smalldatetime": return T("timestamp(0)", typeof(DateTime), NpgsqlDbType.Timestamp);
-			case "date": return T("date", typeof(DateTime), NpgsqlDbType.Date);
-			case "char": case "varchar": case "nchar": case "nvarchar": case "sysname": case "text": case "ntext":
+			case "datetime": return DateTime;
+			case "varchar": case "nvarchar":
 				var s = T("citext", typeof(string), NpgsqlDbType.Text, "citext COLLATE ss_zh");
-				s.Len = n == "text" || n == "ntext" || ps.Count > 0 && ps[0] is MaxLiteral ? -1 : n == "sysname" ? 128 : P(0, 1);
+				s.Len = ps.Count > 0 && ps[0] is MaxLiteral ? -1 : P(0, 1);
 				return s;
-			case "binary": case "varbinary": case "image": case "timestamp": case "rowversion":
-				return T("bytea", typeof(byte[]), NpgsqlDbType.Bytea);
-			case "uniqueidentifier": return T("uuid", typeof(Guid), NpgsqlDbType.Uuid);
 		}
 		throw new SqlError(2715, $"Column, parameter, or variable: cannot find data type {n}.");
 	}
@@ -82,13 +69,11 @@ sealed class TType
 				str = str.Trim();
 				if (Clr == typeof(DateTime)) return ParseDate(str);
 				if (Clr == typeof(bool)) return str != "0" && !str.Equals("false", StringComparison.OrdinalIgnoreCase);
-				if (Clr == typeof(Guid)) return Guid.Parse(str);
-				if (Clr == typeof(byte[])) return System.Text.Encoding.UTF8.GetBytes(str);
 				v = decimal.Parse(str, NumberStyles.Float, CultureInfo.InvariantCulture);
 			}
 			if (Clr == typeof(bool)) return Convert.ToDecimal(v) != 0;
 			if (v is bool bv) v = bv ? 1 : 0;
-			if (Clr == typeof(int) || Clr == typeof(short) || Clr == typeof(long)) v = Math.Truncate(Convert.ToDecimal(v, CultureInfo.InvariantCulture));
+			if (Clr == typeof(int) || Clr == typeof(short)) v = Math.Truncate(Convert.ToDecimal(v, CultureInfo.InvariantCulture));
 			return Convert.ChangeType(v, Clr, CultureInfo.InvariantCulture);
 		}
 		catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
@@ -109,10 +94,7 @@ sealed class TType
 
 	/// <summary>A CLR value read from PostgreSQL, as the type the client expects.</summary>
 	public static (Type, Func<object, object>) ForClient(Type t) =>
-		t == typeof(int) || t == typeof(short) || t == typeof(long) || t == typeof(decimal) || t == typeof(double) ||
-		t == typeof(bool) || t == typeof(DateTime) || t == typeof(string) || t == typeof(byte[]) || t == typeof(byte)
+		t == typeof(int) || t == typeof(short) || t == typeof(decimal) || t == typeof(bool) || t == typeof(DateTime) || t == typeof(string)
 			? (t, v => v)
-			: t == typeof(float) ? (typeof(double), v => v is DBNull ? v : (double)(float)v)
-			: t == typeof(DateOnly) ? (typeof(DateTime), v => v is DateOnly d ? d.ToDateTime(TimeOnly.MinValue) : v)
 			: (typeof(string), v => v is DBNull ? v : Convert.ToString(v, CultureInfo.InvariantCulture));
 }

@@ -71,14 +71,12 @@ sealed class Translator
 		if (q.FromClause != null)
 			from = conj.Any(IsOuterJoin) ? OuterJoins(q.FromClause.TableReferences, conj, out star) : string.Join(", ", q.FromClause.TableReferences.Select(TableRef));
 		var sb = new StringBuilder("SELECT ");
-		if (q.UniqueRowFilter == UniqueRowFilter.Distinct) sb.Append("DISTINCT ");
 		sb.Append(string.Join(", ", q.SelectElements.Select(e => Element(e, top, star))));
 		if (from != null) sb.Append(" FROM ").Append(from);
 		if (conj.Count > 0) sb.Append(" WHERE ").Append(string.Join(" AND ", conj.Select(Bool)));
 		if (q.GroupByClause != null)
 			sb.Append(" GROUP BY ").Append(string.Join(", ", q.GroupByClause.GroupingSpecifications.Select(g =>
 				g is ExpressionGroupingSpecification eg ? E(eg.Expression) : throw Unsupported(g))));
-		if (q.HavingClause != null) sb.Append(" HAVING ").Append(Bool(q.HavingClause.SearchCondition));
 		sb.Append(OrderAndLimit(q, q.TopRowFilter));
 		return sb.ToString();
 	}
@@ -120,12 +118,6 @@ sealed class Translator
 		{
 			QualifiedJoinType.Inner => " JOIN ", QualifiedJoinType.LeftOuter => " LEFT JOIN ", QualifiedJoinType.RightOuter => " RIGHT JOIN ", _ => " FULL JOIN "
 		} + TableRef(j.SecondTableReference) + " ON " + Bool(j.SearchCondition),
-		UnqualifiedJoin u => TableRef(u.FirstTableReference) + u.UnqualifiedJoinType switch
-		{
-			UnqualifiedJoinType.CrossJoin => " CROSS JOIN " + TableRef(u.SecondTableReference),
-			UnqualifiedJoinType.CrossApply => " CROSS JOIN LATERAL " + TableRef(u.SecondTableReference),
-			_ => " LEFT JOIN LATERAL " + TableRef(u.SecondTableReference) + " ON true"
-		},
 		JoinParenthesisTableReference p => "(" + TableRef(p.Join) + ")",
 		_ => throw Unsupported(t)
 	};
@@ -272,11 +264,7 @@ sealed class Translator
 		// T-SQL LIKE is case-insensitive under a CI collation and has no escape character by default
 		LikePredicate l => E(l.FirstExpression) + (l.NotDefined ? " NOT ILIKE " : " ILIKE ") + E(l.SecondExpression) +
 			" ESCAPE " + (l.EscapeExpression != null ? E(l.EscapeExpression) : "''"),
-		BooleanTernaryExpression t => E(t.FirstExpression) + (t.TernaryExpressionType == BooleanTernaryExpressionType.NotBetween ? " NOT BETWEEN " : " BETWEEN ") +
-			E(t.SecondExpression) + " AND " + E(t.ThirdExpression),
 		ExistsPredicate x => "EXISTS (" + Query(x.Subquery.QueryExpression, false) + ")",
-		SubqueryComparisonPredicate sq => E(sq.Expression) + Cmp(sq.ComparisonType, sq) +
-			(sq.SubqueryComparisonPredicateType == SubqueryComparisonPredicateType.All ? "ALL (" : "ANY (") + Query(sq.Subquery.QueryExpression, false) + ")",
 		_ => throw Unsupported(b)
 	};
 
@@ -301,11 +289,9 @@ sealed class Translator
 		IntegerLiteral l => l.Value,
 		NumericLiteral l => l.Value,
 		RealLiteral l => l.Value,
-		MoneyLiteral l => l.Value.TrimStart('$'),
 		StringLiteral l => Str(l.Value),
 		NullLiteral => "NULL",
 		DefaultLiteral => "DEFAULT",
-		BinaryLiteral l => "'\\x" + l.Value.Substring(2) + "'::bytea",
 		VariableReference v => Var(v.Name),
 		GlobalVariableExpression g => Global(g.Name),
 		ColumnReferenceExpression c => Col(c),
@@ -325,18 +311,9 @@ sealed class Translator
 		} + E(b.SecondExpression) + ")",
 		ScalarSubquery q => "(" + Query(q.QueryExpression, false) + ")",
 		FunctionCall fc => Func(fc),
-		CastCall c => Convert(c.DataType, c.Parameter, null),
 		ConvertCall c => Convert(c.DataType, c.Parameter, c.Style),
-		CoalesceExpression c => "coalesce(" + string.Join(", ", c.Expressions.Select(E)) + ")",
-		NullIfExpression n => "nullif(" + E(n.FirstExpression) + ", " + E(n.SecondExpression) + ")",
-		SearchedCaseExpression c => "CASE" + string.Concat(c.WhenClauses.Select(w => " WHEN " + Bool(w.WhenExpression) + " THEN " + E(w.ThenExpression))) +
-			(c.ElseExpression != null ? " ELSE " + E(c.ElseExpression) : "") + " END",
 		SimpleCaseExpression c => "CASE " + E(c.InputExpression) + string.Concat(c.WhenClauses.Select(w => " WHEN " + E(w.WhenExpression) + " THEN " + E(w.ThenExpression))) +
 			(c.ElseExpression != null ? " ELSE " + E(c.ElseExpression) : "") + " END",
-		IIfCall i => "CASE WHEN " + Bool(i.Predicate) + " THEN " + E(i.ThenExpression) + " ELSE " + E(i.ElseExpression) + " END",
-		LeftFunctionCall l => $"CAST(left(CAST({E(l.Parameters[0])} AS text), {E(l.Parameters[1])}) AS citext)",
-		RightFunctionCall r => $"CAST(right(CAST({E(r.Parameters[0])} AS text), {E(r.Parameters[1])}) AS citext)",
-		ParameterlessCall p => p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? "ss_getdate()" : "'dbo'",
 		_ => throw Unsupported(e)
 	};
 
@@ -361,17 +338,9 @@ sealed class Translator
 		return $"CAST(${i} AS {v.Type.Pg})";
 	}
 
-	string Global(string n) => n.ToLowerInvariant() switch
-	{
-		"@@identity" => "ss_identity()",
-		"@@rowcount" => s.RowCount.ToString(),
-		"@@error" => "0",
-		"@@trancount" => s.TranDepth.ToString(),
-		"@@spid" => "pg_backend_pid()",
-		"@@version" => "'Microsoft SQL Server 2000 - 8.00 (stand-in on PostgreSQL)'",
-		"@@servername" => "'localhost'",
-		_ => throw new SqlError(137, $"Must declare the scalar variable \"{n}\".")
-	};
+	// a failed statement ends the batch, so a statement that reads @@error finds 0
+	static string Global(string n) => n.Equals("@@error", StringComparison.OrdinalIgnoreCase) ? "0"
+		: throw new SqlError(137, $"Must declare the scalar variable \"{n}\".");
 
 	static string DatePart(ScalarExpression e) => Str(e switch
 	{
@@ -387,49 +356,22 @@ sealed class Translator
 		string A(int i) => E(ps[i]);
 		string T(int i) => $"CAST({A(i)} AS text)";
 		string Ts(int i) => $"CAST({A(i)} AS timestamp)";
-		string distinct = fc.UniqueRowFilter == UniqueRowFilter.Distinct ? "DISTINCT " : "";
-		string over = fc.OverClause == null ? "" : " OVER (" +
-			(fc.OverClause.Partitions.Count > 0 ? "PARTITION BY " + string.Join(", ", fc.OverClause.Partitions.Select(E)) + " " : "") +
-			(fc.OverClause.OrderByClause != null ? "ORDER BY " + string.Join(", ", fc.OverClause.OrderByClause.OrderByElements.Select(o =>
-				E(o.Expression) + (o.SortOrder == SortOrder.Descending ? " DESC NULLS LAST" : " ASC NULLS FIRST"))) : "") + ")";
 		switch (n)
 		{
-			case "count": return $"(count({distinct}{A(0)}){over})::int";   // count(*) is int in SQL Server
-			case "count_big": return $"count({distinct}{A(0)}){over}";
-			case "sum": case "avg": case "max": case "min": return $"{n}({distinct}{A(0)}){over}";
-			case "row_number": case "rank": case "dense_rank": return $"{n}(){over}";
+			case "count": return $"(count({A(0)}))::int";   // count(*) is int in SQL Server
+			case "max": case "min": return $"{n}({A(0)})";
 			// isnull takes the type of its first argument
 			case "isnull": return ps[0] is VariableReference v ? $"coalesce({A(0)}, CAST({A(1)} AS {VarOf(v.Name).Type.Pg}))" : $"coalesce({A(0)}, {A(1)})";
-			case "getdate": case "sysdatetime": return "ss_getdate()";
-			case "getutcdate": return "(statement_timestamp() AT TIME ZONE 'UTC')::timestamp(3)";
+			case "getdate": return "ss_getdate()";
 			case "datediff": return $"ss_datediff({DatePart(ps[0])}, {Ts(1)}, {Ts(2)})";
 			case "dateadd": return $"ss_dateadd({DatePart(ps[0])}, {A(1)}, {Ts(2)})";
-			case "datepart": return $"ss_datepart({DatePart(ps[0])}, {Ts(1)})";
-			case "year": case "month": case "day": return $"CAST(extract({n} FROM {Ts(0)}) AS integer)";
+			case "year": case "month": return $"CAST(extract({n} FROM {Ts(0)}) AS integer)";
 			case "str": return $"ss_str({string.Join(", ", ps.Select(E))})";
-			case "len": return $"length(rtrim({T(0)}))";
-			case "datalength": return $"octet_length({T(0)})";
-			case "upper": case "lower": case "ltrim": case "rtrim": case "reverse": return $"CAST({n}({T(0)}) AS citext)";
-			case "substring": return $"CAST(substr({T(0)}, {A(1)}, {A(2)}) AS citext)";
-			case "left": case "right": return $"CAST({n}({T(0)}, {A(1)}) AS citext)";
+			case "lower": case "ltrim": case "rtrim": return $"CAST({n}({T(0)}) AS citext)";
 			case "replace": return $"CAST(replace({T(0)}, {A(1)}, {A(2)}) AS citext)";
-			case "charindex":
-				return ps.Count > 2 ? $"(CASE WHEN strpos(lower(substr({T(1)}, {A(2)})), lower({T(0)})) = 0 THEN 0 ELSE strpos(lower(substr({T(1)}, {A(2)})), lower({T(0)})) + {A(2)} - 1 END)"
-					: $"strpos(lower({T(1)}), lower({T(0)}))";
-			case "space": return $"CAST(repeat(' ', {A(0)}) AS citext)";
-			case "replicate": return $"CAST(repeat({T(0)}, {A(1)}) AS citext)";
-			case "char": case "nchar": return $"CAST(chr({A(0)}) AS citext)";
-			case "ascii": case "unicode": return $"ascii({T(0)})";
-			case "ceiling": return $"ceil({A(0)})";
-			case "round": return $"round(CAST({A(0)} AS numeric), {A(1)})";
-			case "rand": return "random()";
-			case "newid": return "gen_random_uuid()";
-			case "scope_identity": case "ident_current": return "ss_identity()";
-			case "db_name": return "current_database()";
-			case "isnumeric": return $"(CASE WHEN {T(0)} ~ '^\\s*[-+]?([0-9]+\\.?[0-9]*|\\.[0-9]+)\\s*$' THEN 1 ELSE 0 END)";
-			case "object_id": return $"to_regclass(lower({T(0)}))";
+			case "scope_identity": return "ss_identity()";
 		}
-		return $"{Id(n)}({distinct}{string.Join(", ", ps.Select(E))}){over}";
+		throw new SqlError(195, $"'{fc.FunctionName.Value}' is not a recognized built-in function name.");
 	}
 
 	string Convert(DataTypeReference dt, ScalarExpression x, ScalarExpression style)
@@ -509,7 +451,7 @@ sealed class Translator
 	{
 		string name = Table(c.SchemaObjectName);
 		var parts = c.Definition.ColumnDefinitions.Select(Column).Concat(c.Definition.TableConstraints.Select(Constraint).Where(x => x != null));
-		return (name.StartsWith("\"#") ? "CREATE TEMP TABLE " : "CREATE TABLE ") + name + " (" + string.Join(", ", parts) + ")";
+		return "CREATE TABLE " + name + " (" + string.Join(", ", parts) + ")";
 	}
 
 	string Column(ColumnDefinition cd)
@@ -542,17 +484,4 @@ sealed class Translator
 			_ => null
 		};
 	}
-
-	public IEnumerable<string> AlterTableAdd(AlterTableAddTableElementStatement a)
-	{
-		string t = Table(a.SchemaObjectName);
-		foreach (var cd in a.Definition.ColumnDefinitions) yield return $"ALTER TABLE {t} ADD COLUMN {Column(cd)}";
-		foreach (var k in a.Definition.TableConstraints)
-			if (k is DefaultConstraintDefinition d) yield return $"ALTER TABLE {t} ALTER COLUMN {Id(d.Column.Value)} SET DEFAULT {E(d.Expression)}";
-			else if (Constraint(k) is { } c) yield return $"ALTER TABLE {t} ADD {c}";
-	}
-
-	public string CreateIndex(CreateIndexStatement c) =>
-		(c.Unique ? "CREATE UNIQUE INDEX " : "CREATE INDEX ") + Id(Table(c.OnName).Trim('"') + "_" + c.Name.Value) + " ON " + Table(c.OnName) +
-		" (" + string.Join(", ", c.Columns.Select(x => Id(ColName(x.Column)) + (x.SortOrder == SortOrder.Descending ? " DESC" : ""))) + ")";
 }
