@@ -3,7 +3,7 @@
 # schema (db/), fastcgi-mono-server4 and nginx.
 #   ./site.sh start   build if needed, start everything, print the address
 #   ./site.sh stop    stop everything
-#   ./site.sh test    stop the site, start on a fresh database (in run-test/), run the tests, stop
+#   ./site.sh test    stop the site, start a copy of it on a fresh database (in run-test/), run the tests, stop
 set -e
 ROOT=$(cd "$(dirname "$0")" && pwd)
 . "$ROOT/site.conf"
@@ -45,6 +45,8 @@ start() {
 	if [ -n "$FRESH" ]; then
 		as_pg "$PGBIN/createdb" -h $HOST -p $PG_PORT -U postgres velnoria
 		for f in "$ROOT"/db/*.sql; do dotnet "$STANDIN" load --pg "$PG" "$f"; done
+		# photos uploaded for an earlier database go; the placeholders stay
+		find "$SITE/images" -mindepth 2 -type f ! -name '*noimg.jpg' -delete
 	fi
 	dotnet "$STANDIN" serve --listen "$SQL_HOST:$SQL_PORT" --pg "$PG" > "$RUN/standin.log" 2>&1 &
 	echo $! > "$RUN/standin.pid"
@@ -74,7 +76,9 @@ start) build; start ;;
 stop) stop ;;
 test)
 	build; stop
-	RUN="$ROOT/run-test"; rm -rf "$RUN"; start
+	RUN="$ROOT/run-test"; rm -rf "$RUN"; mkdir -p "$RUN"
+	# the tests upload into and change their own copy of the site
+	cp -a "$SITE" "$RUN/site"; SITE="$RUN/site"; start
 	set +e
 	dotnet test "$ROOT/tests/VELNORIA.Tests" --no-build -nologo
 	rc=$?

@@ -143,7 +143,8 @@ namespace VELNORIA.Web
 					{    
 						getkeys=HttpContext.Current.Request.Form.Keys[i];
 						// The view state field is skipped, so its encoded content is never tested
-						// against the keywords.
+						// against the keywords. So is __PREVIOUSPAGE: it serves the page's client script,
+						// and Mono posts the page's own path in it as plain text (/updatepwd.aspx holds "update").
 						if (getkeys=="__VIEWSTATE" || getkeys=="__PREVIOUSPAGE")
 						{
 							continue;

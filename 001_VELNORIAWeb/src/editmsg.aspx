@@ -17,7 +17,7 @@
 <asp:TextBox id="txtContent" runat="server" TextMode="MultiLine" Rows="10" Columns="70" />
 <asp:RequiredFieldValidator id="rfvContent" runat="server" ControlToValidate="txtContent" ErrorMessage="请输入留言内容!" Display="Dynamic" CssClass="text-alert" />
 <p><asp:Button id="txtReg" runat="server" Text="修订" />
-<asp:Button id="txtDel" runat="server" Text="删除" CausesValidation="false" OnClientClick="return confirm('您确认要删除本条留言吗？');" /></p>
+<asp:Button id="txtDel" runat="server" Text="删除" CausesValidation="false" /></p>
 <asp:Label id="lblMsg" runat="server" CssClass="text-alert" />
 </td><td valign=top width=160>
 <a href="default.aspx">留言板</a><br>

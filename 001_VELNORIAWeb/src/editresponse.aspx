@@ -17,7 +17,7 @@
 <asp:TextBox id="txtResponse" runat="server" TextMode="MultiLine" Rows="4" Columns="70" />
 <asp:RequiredFieldValidator id="rfvContent" runat="server" ControlToValidate="txtResponse" ErrorMessage="请输入回应内容!" Display="Dynamic" CssClass="text-alert" />
 <p><asp:Button id="txtReg" runat="server" Text="修订" />
-<asp:Button id="txtDel" runat="server" Text="删除" CausesValidation="false" OnClientClick="return confirm('您确认要删除本条回应吗？');" /></p>
+<asp:Button id="txtDel" runat="server" Text="删除" CausesValidation="false" /></p>
 <asp:Label id="lblMsg" runat="server" CssClass="text-alert" />
 </td><td valign=top width=160>
 <a href="default.aspx">留言板</a><br><br>

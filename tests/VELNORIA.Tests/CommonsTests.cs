@@ -120,7 +120,9 @@ namespace VELNORIA.Tests
 			Assert.True(adm.WriteLog((int)row["Admin_ID"], "F" + tag, "10.0.0.5", "日志"));
 			Assert.Equal("a" + tag, adm.GetLogList("Admin_Log.Cat_FCode='F" + tag + "'").Tables[0].Rows[0]["Admin_Name"]);
 			Assert.Equal("可用", adm.GetAdminUserList("Admin_Name='a" + tag + "'").Tables[0].Rows[0]["Admin_Status_Name"]);
-			Assert.False(adm.CheckMacAddress("00-11"));
+			new Account().MyExecuteNonQuery("insert into maclist (macadd) values ('00-11-" + tag + "')");
+			Assert.True(adm.CheckMacAddress("00-11-" + tag));
+			Assert.False(adm.CheckMacAddress("00-12-" + tag));
 			adm.Delete("a" + tag);
 			Assert.Equal("AdminUser.NotExistAccount", adm.ChangePassword("a" + tag, false, "", "x").ErrorCode);
 		}

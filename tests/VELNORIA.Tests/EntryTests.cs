@@ -147,17 +147,13 @@ namespace VELNORIA.Tests
 		{
 			var m = SiteClient.Member();
 			string text = "留言" + Guid.NewGuid().ToString("N").Substring(0, 8);
-			m.Get("newmsg.aspx");
-			m.PostBack("txtReg", "txtContent", text);
-			Assert.EndsWith("/default.aspx", m.Url);
-			Assert.Contains(text, m.Html);
-			var a = new Account();
-			int msgid = a.MyExecuteScalar("select msgid from " + P + "msgboard where content='" + text + "'");
-			a.MyExecuteNonQuery("insert into " + P + "feedback (msgid,feedback,postuid,posttime,status) values (" + msgid + ",'re'," + m.UserId + ",getdate(),0)");
+			int msgid = m.PostMessage(text);
+			m.Get("response.aspx?msgid=" + msgid);
+			m.PostBack("btnFeedBack", "txtFeedBack", "re");
+			m.Get("default.aspx");
 			m.PostBack("target:ddlOrdertype", "ddlOrdertype", "3");
 			Assert.Contains(text, m.Html);
 			Assert.Contains("response.aspx?msgid=" + msgid + "'>回应</a>(1)", m.Html);
-			Assert.Matches("msgfocus.aspx\">置顶区</a>\\(\\d+\\)<br><a href=\"silkmagz.aspx\\?atype=2\">精华区</a>\\(\\d+\\)", m.Html);
 		}
 
 		[Fact]

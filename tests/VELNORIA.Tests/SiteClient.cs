@@ -36,10 +36,13 @@ namespace VELNORIA.Tests
 			return dir;
 		}
 
+		// the copy of the site that ./site.sh test serves
+		public static readonly string SiteDir = Path.Combine(Root, "run-test", "site");
+
 		// the site's folder of uploaded pictures (member, msgboard, whoami)
 		public static string ImagesDir(string folder)
 		{
-			return Path.Combine(Root, "001_VELNORIAWeb", "src", "images", folder);
+			return Path.Combine(SiteDir, "images", folder);
 		}
 
 		// a real PNG image of the given size
@@ -63,7 +66,7 @@ namespace VELNORIA.Tests
 
 		public string Get(string path)
 		{
-			return Send((HttpWebRequest)WebRequest.Create(new Uri(new Uri(Url ?? BaseUrl), path)), null, null);
+			return Send((HttpWebRequest)WebRequest.Create(new Uri(new Uri(Url ?? BaseUrl), path)), null);
 		}
 
 		// Posts the current page's form with the named button (or the __EVENTTARGET of a LinkButton /
@@ -102,7 +105,7 @@ namespace VELNORIA.Tests
 				body.Write(file, 0, file.Length);
 				write("\r\n--" + boundary + "--\r\n");
 			}
-			return Send(req, body.ToArray(), null);
+			return Send(req, body.ToArray());
 		}
 
 		// the values a browser would submit from the current page's form
@@ -145,7 +148,7 @@ namespace VELNORIA.Tests
 			return m.Success ? HttpUtility.HtmlDecode(m.Groups[1].Value) : null;
 		}
 
-		string Send(HttpWebRequest req, byte[] body, string unused)
+		string Send(HttpWebRequest req, byte[] body)
 		{
 			req.CookieContainer = cookies;
 			req.UserAgent = "Mozilla/5.0 (X11; Linux x86_64; rv:120.0) Gecko/20100101 Firefox/120.0";

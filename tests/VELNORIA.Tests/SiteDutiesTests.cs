@@ -17,14 +17,6 @@ namespace VELNORIA.Tests
 
 		static SiteClient Moderator() { return SiteClient.Member().MakeModerator(); }
 
-		// a message stored with the SQL newmsg.aspx.cs sends
-		static int Post(SiteClient m, string text)
-		{
-			Db.MyExecuteNonQuery(" insert into " + P + "_msgboard (content,postuid,posttime,lastrsptime,status) values ('"
-				+ cMyString.ToDBStr(text) + "'," + m.UserId + ",getdate(),getdate(),0)");
-			return Db.MyExecuteScalar(" select top 1 msgid from " + P + "_msgboard where postuid=" + m.UserId + " order by msgid desc");
-		}
-
 		// follows the link of the current page that matches the pattern, as a click would
 		static string Follow(SiteClient c, string pattern)
 		{
@@ -58,7 +50,7 @@ namespace VELNORIA.Tests
 		{
 			var mod = Moderator();
 			var x = SiteClient.Member();
-			Post(x, "将被删除的留言");
+			x.PostMessage("将被删除的留言");
 			mod.Get(Page("useradm.aspx?op=0&uid=") + x.UserId);
 			Assert.Contains("eventpage.aspx?code=21", mod.Url);
 			Assert.Equal(0, Db.MyExecuteScalar("select count(*) from " + P + "_msgboard where postuid=" + x.UserId));
@@ -80,7 +72,7 @@ namespace VELNORIA.Tests
 		{
 			var from = SiteClient.Member();
 			var to = SiteClient.Member();
-			int msgid = Post(from, "合并前的留言");
+			int msgid = from.PostMessage("合并前的留言");
 			var mod = Moderator();
 			mod.Get(Page("usermigrate.aspx?from=") + from.UserId);
 			Follow(mod, "usermigrate\\.aspx\\?from=" + from.UserId + "&to=" + to.UserId);
@@ -162,9 +154,7 @@ namespace VELNORIA.Tests
 				// settings first: once a request has been sent, this Mono's ConfigurationManager answers none
 				Assert.NotEmpty(P);
 				this.today = today;
-				file = AppDomain.CurrentDomain.BaseDirectory;
-				while (!File.Exists(Path.Combine(file, "site.conf"))) file = Path.GetDirectoryName(file.TrimEnd('/'));
-				file = Path.Combine(file, "001_VELNORIAWeb", "src", "web.config");
+				file = Path.Combine(SiteClient.SiteDir, "web.config");
 				int now = ((int)DateTime.Now.DayOfWeek + 6) % 7 + 1;	// Monday=1..Sunday=7
 				string text = File.ReadAllText(file);
 				string day = Regex.Match(text, "key=\"electionday\" value=\"(\\d)\"").Groups[1].Value;
