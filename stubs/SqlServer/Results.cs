@@ -26,7 +26,6 @@ public sealed class StatementDone : Result
 public sealed class ErrorResult : Result
 {
 	public int Number = 50000;
-	public byte Severity = 16;
 	public byte State = 1;
 	public string Message = "";
 }

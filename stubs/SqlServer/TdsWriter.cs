@@ -65,12 +65,12 @@ sealed class TdsWriter
 				case ErrorResult e:
 					string msg = e.Message.Length > 4000 ? e.Message[..4000] : e.Message, server = Environment.MachineName;
 					proc ??= "";
-					B(e.Severity > 10 ? 0xAA : 0xAB);   // ERROR or INFO
+					B(0xAA);   // ERROR, severity 16
 					U16(16 + 2 * (msg.Length + server.Length + proc.Length));
-					I32(e.Number); B(e.State); B(e.Severity);
+					I32(e.Number); B(e.State); B(16);
 					U16(msg.Length); Bytes(Encoding.Unicode.GetBytes(msg));
 					BVarChar(server); BVarChar(proc); I32(1);
-					error |= e.Severity > 10;
+					error = true;
 					break;
 				case ReturnStatus s:
 					B(0x79); I32(s.Value); status = true;
