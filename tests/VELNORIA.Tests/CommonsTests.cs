@@ -19,7 +19,7 @@ namespace VELNORIA.Tests
 	{
 		// read the settings before anything goes over the network (see SiteClient)
 		static readonly string Smtp = cMyConf.MailSmtpServer;
-		readonly string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+		readonly string tag = SiteClient.Unique("");
 		readonly Station st = new Station();
 
 		// a value the call put into its result from the procedure's output parameter

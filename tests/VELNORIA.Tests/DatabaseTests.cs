@@ -15,7 +15,7 @@ namespace VELNORIA.Tests
 		[Fact]
 		public void GetMyListCountsAndPagesInBothOrders()
 		{
-			string tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+			string tag = SiteClient.Unique("");
 			for (int i = 1; i <= 5; i++)
 				db.MyExecuteNonQuery("insert into " + P + "_song (songname,singer,songurl,lyric,postuid,posttime) values ('" + tag + i + "','s','u','l',0,getdate())");
 			string filter = "songname like '" + tag + "%'";

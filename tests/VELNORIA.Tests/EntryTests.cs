@@ -48,7 +48,7 @@ namespace VELNORIA.Tests
 		[Fact]
 		public void RegisterStoresMember()
 		{
-			string name = "r" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string name = SiteClient.Unique("r");
 			var c = Register(name + "@Example.com", name);
 			Assert.Contains("eventpage.aspx?code=3", c.Url);
 			DataRow row = new Account().MyExecuteDataset("select * from " + P + "user where email='" + name + "@example.com'").Tables[0].Rows[0];
@@ -146,7 +146,7 @@ namespace VELNORIA.Tests
 		public void BoardShowsMessageWithReplyCount()
 		{
 			var m = SiteClient.Member();
-			string text = "留言" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string text = SiteClient.Unique("留言");
 			int msgid = m.PostMessage(text);
 			m.Get("response.aspx?msgid=" + msgid);
 			m.PostBack("btnFeedBack", "txtFeedBack", "re");

@@ -19,11 +19,6 @@ namespace VELNORIA.Tests
 			return new Account().MyExecuteScalar(sql);
 		}
 
-		static string Tag()
-		{
-			return Guid.NewGuid().ToString("N").Substring(0, 8);
-		}
-
 		// replies on response.aspx and returns the fid
 		static int Reply(SiteClient c, int msgid, string text)
 		{
@@ -36,7 +31,7 @@ namespace VELNORIA.Tests
 		public void PostedMessageShowsOnBoardAndInMembersList()
 		{
 			var m = SiteClient.Member();
-			string text = "老同学好 hello " + Tag();
+			string text = SiteClient.Unique("老同学好 hello ");
 			m.PostMessage(text);
 			Assert.EndsWith("default.aspx", m.Url);
 			Assert.Contains(text, m.Html);
@@ -52,7 +47,7 @@ namespace VELNORIA.Tests
 			byte[] png = SiteClient.Png(800, 100);
 			m.Get("newmsg.aspx");
 			m.PostBack("btnLoadimg");
-			m.PostBackWithFile("txtReg", "fileImage", "pic.png", png, "txtContent", "带照片 " + Tag());
+			m.PostBackWithFile("txtReg", "fileImage", "pic.png", png, "txtContent", SiteClient.Unique("带照片 "));
 			int msgid = Scalar("select top 1 msgid from " + P + "_msgboard where postuid=" + m.UserId + " order by msgid desc");
 			string file = Path.Combine(SiteClient.ImagesDir("msgboard"), "m" + msgid + ".png");
 			using (var img = Image.FromFile(file)) Assert.Equal(600, img.Width);	// maxwidth_photo
@@ -81,7 +76,7 @@ namespace VELNORIA.Tests
 		public void ReplyRaisesReplyCount()
 		{
 			var a = SiteClient.Member();
-			int msgid = a.PostMessage("求回应 " + Tag());
+			int msgid = a.PostMessage(SiteClient.Unique("求回应 "));
 			var b = SiteClient.Member();
 			Reply(b, msgid, "来了 " + b.Nick);
 			Assert.Contains("来了 " + b.Nick, b.Html);
@@ -93,7 +88,7 @@ namespace VELNORIA.Tests
 		public void AuthorRevisesMessage()
 		{
 			var m = SiteClient.Member();
-			int msgid = m.PostMessage("初稿 " + Tag());
+			int msgid = m.PostMessage(SiteClient.Unique("初稿 "));
 			m.Get("editmsg.aspx?mid=" + msgid);
 			m.PostBack("txtReg", "txtContent", "定稿 " + m.Nick);
 			Assert.EndsWith("response.aspx?msgid=" + msgid, m.Url);
@@ -104,7 +99,7 @@ namespace VELNORIA.Tests
 		public void AuthorRevisesThenBlanksReply()
 		{
 			var m = SiteClient.Member();
-			int msgid = m.PostMessage("帖子 " + Tag());
+			int msgid = m.PostMessage(SiteClient.Unique("帖子 "));
 			int fid = Reply(m, msgid, "回应初稿");
 			m.Get("editresponse.aspx?fid=" + fid);
 			m.PostBack("txtReg", "txtResponse", "回应定稿 " + m.Nick);
@@ -119,7 +114,7 @@ namespace VELNORIA.Tests
 		public void EditingOthersOrAgedPostsIsRefused()
 		{
 			var a = SiteClient.Member();
-			int msgid = a.PostMessage("别动我 " + Tag());
+			int msgid = a.PostMessage(SiteClient.Unique("别动我 "));
 			int fid = Reply(a, msgid, "旧回应");
 			var b = SiteClient.Member();
 			b.Get("editmsg.aspx?mid=" + msgid);
@@ -135,7 +130,7 @@ namespace VELNORIA.Tests
 		public void SilkAndBestOfVotesFillTheirAreas()
 		{
 			var a = SiteClient.Member();
-			string text = "投我一票 " + Tag();
+			string text = SiteClient.Unique("投我一票 ");
 			int msgid = a.PostMessage(text);
 			var b = SiteClient.Member();
 			foreach (var c in new[] { a, b })
@@ -151,7 +146,7 @@ namespace VELNORIA.Tests
 			Assert.Contains(text, a.Html);
 
 			// 最多回应 orders by replies: three here against one reply (but three votes) there
-			string fewer = "回应少 " + Tag();
+			string fewer = SiteClient.Unique("回应少 ");
 			int other = b.PostMessage(fewer);
 			foreach (var c in new[] { a, b, SiteClient.Member() })
 				c.Get("response.aspx?atype=1&msgid=" + other + "&votecode=1");
@@ -171,7 +166,7 @@ namespace VELNORIA.Tests
 		public void ModeratorPinsAndMovesToTop()
 		{
 			var a = SiteClient.Member();
-			string t1 = "置顶一 " + Tag(), t2 = "置顶二 " + Tag();
+			string t1 = SiteClient.Unique("置顶一 "), t2 = SiteClient.Unique("置顶二 ");
 			int m1 = a.PostMessage(t1), m2 = a.PostMessage(t2);
 			var mod = SiteClient.Member().MakeModerator();
 			mod.Get("response.aspx?fbit=1&msgid=" + m1);
@@ -190,7 +185,7 @@ namespace VELNORIA.Tests
 		public void ModeratorDeletesMessageWithRepliesAndLogsIt()
 		{
 			var a = SiteClient.Member();
-			int msgid = a.PostMessage("将被删除 " + Tag());
+			int msgid = a.PostMessage(SiteClient.Unique("将被删除 "));
 			Reply(a, msgid, "连带回应");
 			var mod = SiteClient.Member().MakeModerator();
 			mod.Get("response.aspx?msgid=" + msgid);
@@ -206,7 +201,7 @@ namespace VELNORIA.Tests
 		public void ModeratorDeletesReplyAndLogsIt()
 		{
 			var a = SiteClient.Member();
-			int msgid = a.PostMessage("留着 " + Tag());
+			int msgid = a.PostMessage(SiteClient.Unique("留着 "));
 			int fid = Reply(a, msgid, "删掉这条");
 			var mod = SiteClient.Member().MakeModerator();
 			mod.Get("politics/delresponse.aspx?fid=" + fid);
@@ -220,7 +215,7 @@ namespace VELNORIA.Tests
 		public void DeleteIsRefusedToMembersAndAfterKillWindow()
 		{
 			var a = SiteClient.Member();
-			int msgid = a.PostMessage("删不掉 " + Tag());
+			int msgid = a.PostMessage(SiteClient.Unique("删不掉 "));
 			a.Get("politics/delmsg.aspx?mid=" + msgid);
 			Assert.EndsWith("/eventpage.aspx?code=1", a.Url);
 
@@ -236,7 +231,7 @@ namespace VELNORIA.Tests
 		public void DeleteLinkWithoutLoginReturnsToThreadAfterLogin()
 		{
 			var a = SiteClient.Member();
-			int msgid = a.PostMessage("登录后返回 " + Tag());
+			int msgid = a.PostMessage(SiteClient.Unique("登录后返回 "));
 			var g = SiteClient.Guest();
 			g.Get("politics/delmsg.aspx?mid=" + msgid);
 			Assert.Contains("enable.aspx?frompage=", g.Url);
@@ -248,7 +243,7 @@ namespace VELNORIA.Tests
 		public void SearchFindsChineseAndLatinKeywords()
 		{
 			var m = SiteClient.Member();
-			string tag = Tag();
+			string tag = SiteClient.Unique("");
 			int msgid = m.PostMessage("毕业二十年聚会" + tag);
 			Reply(m, msgid, "see you at the reunion-" + tag);
 			m.Get("msgsearch.aspx");

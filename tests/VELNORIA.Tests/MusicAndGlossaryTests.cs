@@ -12,8 +12,6 @@ namespace VELNORIA.Tests
 		// read before any page is fetched: once System.Web has run, the settings read empty under Mono
 		readonly string P = cMyConf.TNamePrefix;
 
-		static string Unique(string prefix) { return prefix + Guid.NewGuid().ToString("N").Substring(0, 8); }
-
 		// adds a song through regsong.aspx and returns its id as the newest-first list links it
 		static int AddSong(SiteClient c, string name)
 		{
@@ -37,7 +35,7 @@ namespace VELNORIA.Tests
 		public void AddedSongAppearsInNewestList()
 		{
 			var c = SiteClient.Member();
-			string name = Unique("歌");
+			string name = SiteClient.Unique("歌");
 			int sid = AddSong(c, name);
 			Assert.Contains("songlist.aspx?op=0&sid=" + sid, c.Html);
 		}
@@ -45,7 +43,7 @@ namespace VELNORIA.Tests
 		[Fact]
 		public void PlayingSongAddsListenerAndBecomesRecentlyPlayed()
 		{
-			string name = Unique("歌");
+			string name = SiteClient.Unique("歌");
 			int sid = AddSong(SiteClient.Member(), name);
 			var listener = SiteClient.Member();
 			listener.Get("playsong.aspx?sid=" + sid);
@@ -60,7 +58,7 @@ namespace VELNORIA.Tests
 		[Fact]
 		public void EditedSongShowsNewSinger()
 		{
-			string name = Unique("歌");
+			string name = SiteClient.Unique("歌");
 			int sid = AddSong(SiteClient.Member(), name);
 			var editor = SiteClient.Member();
 			editor.Get("editsong.aspx?sid=" + sid);
@@ -73,7 +71,7 @@ namespace VELNORIA.Tests
 		[Fact]
 		public void ModeratorKillsSong()
 		{
-			string name = Unique("歌");
+			string name = SiteClient.Unique("歌");
 			int sid = AddSong(SiteClient.Member(), name);
 			var mod = SiteClient.Member().MakeModerator();
 			mod.Get("songlist.aspx?op=k&sid=" + sid);
@@ -85,7 +83,7 @@ namespace VELNORIA.Tests
 		[Fact]
 		public void PlainMemberCannotDeleteSomeoneElsesSong()
 		{
-			string name = Unique("歌");
+			string name = SiteClient.Unique("歌");
 			int sid = AddSong(SiteClient.Member(), name);
 			var other = SiteClient.Member();
 			other.Get("songlist.aspx?op=0&sid=" + sid);
@@ -98,9 +96,9 @@ namespace VELNORIA.Tests
 		public void WordLinksAndUnlinksMessage()
 		{
 			var c = SiteClient.Member();
-			string text = Unique("留言");
+			string text = SiteClient.Unique("留言");
 			int msgid = c.PostMessage(text);
-			int wid = AddWord(c, Unique("词"));
+			int wid = AddWord(c, SiteClient.Unique("词"));
 			c.Get("wordsource.aspx?op=1&wid=" + wid);
 			c.PostBack("btnOn", "txtMsgid", msgid.ToString());
 			Assert.Contains("添加成功!", c.Html);
@@ -114,7 +112,7 @@ namespace VELNORIA.Tests
 		public void LinkingMissingMessageIsRefused()
 		{
 			var c = SiteClient.Member();
-			int wid = AddWord(c, Unique("词"));
+			int wid = AddWord(c, SiteClient.Unique("词"));
 			c.Get("wordsource.aspx?op=1&wid=" + wid);
 			c.PostBack("btnOn", "txtMsgid", "9999999");
 			Assert.Contains("无此id!", c.Html);
@@ -126,7 +124,7 @@ namespace VELNORIA.Tests
 		public void AuthorDeletesWord()
 		{
 			var c = SiteClient.Member();
-			string name = Unique("词");
+			string name = SiteClient.Unique("词");
 			int wid = AddWord(c, name);
 			c.Get("glossary.aspx");
 			c.PostBack("target:ddlOrdertype", "ddlOrdertype", "1");

@@ -183,7 +183,7 @@ namespace VELNORIA.Tests
 		public static SiteClient Member(string nick = null)
 		{
 			var c = Guest();
-			nick = nick ?? "m" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			nick = nick ?? Unique("m");
 			c.Email = nick + "@example.com";
 			c.Nick = nick;
 			c.Get("regist.aspx");
@@ -192,6 +192,9 @@ namespace VELNORIA.Tests
 			c.Login(Password);
 			return c;
 		}
+
+		// the prefix and 8 random hex digits, so that each test's names and texts stand apart
+		public static string Unique(string prefix) { return prefix + Guid.NewGuid().ToString("N").Substring(0, 8); }
 
 		public string Email, Nick;
 		public int UserId;
