@@ -108,8 +108,8 @@ namespace VELNORIA.Commons
 
             //验证登录通过，初始化用户信息会话对象.
             cMyUserSession userSession = new cMyUserSession();
-            userSession.Account = "admin"; //账户
-            userSession.AccountID = 1;
+            userSession.Account = dt.Tables[0].Rows[0]["Admin_Name"].ToString(); //账户
+            userSession.AccountID = cMyString.ToInt(dt.Tables[0].Rows[0]["Admin_ID"], 1);
             userSession.RealName = dt.Tables[0].Rows[0]["Real_Name"].ToString();
 
             int adminID = cMyString.ToInt(dt.Tables[0].Rows[0]["Admin_ID"], 1);
@@ -207,7 +207,7 @@ namespace VELNORIA.Commons
                 return true;
 
             if (this.VerifyIPRang(strValidIPsector) == false)
-                return true;
+                return false;
 
             bool RV = false;
 

@@ -174,10 +174,10 @@ namespace VELNORIA.Commons
 			}
 
 			int k = System.Convert.ToInt16(I3);
+			if (k > 9999)
+				k = k%10000;
 			if (k < 1000)
-					k += 1000;
-					else if (k > 9999)
-						k = k%10000;
+				k += 1000;
 			//i3有效代码从1000开始，并且为四位
 			bookNo = k.ToString().Substring(1, 3) + s4;
 			return bookNo;
@@ -320,13 +320,13 @@ namespace VELNORIA.Commons
 		{
 			string strSQL = "";
 			strSQL = " select top " + topNum + " b.* from book_info b,(select bid,count(*) as cnt from note_info where btype=2 group by bid) t";
-			strSQL += " where b.bid=t.bid order by str(t.cnt)+convert(varchar(8),touch_dt,110)+convert(varchar(20),touch_dt,114) desc";
+			strSQL += " where b.bid=t.bid order by str(t.cnt)+convert(varchar(23),touch_dt,21) desc";
 			return ExecuteDataset(strSQL);
 		}
 
 		public DataSet GetTopnum(int topNum)
 		{
-			string strSQL = "select book_info.*,topinfo.cnt from book_info, ";
+			string strSQL = "select top " + topNum + " book_info.*,topinfo.cnt from book_info, ";
 			strSQL += " (select BID,count(*) as cnt from note_info where BType=2 group by BID) as topinfo ";
 			strSQL += " where book_info.bid=topinfo.bid order by topinfo.cnt desc";
 			return ExecuteDataset(strSQL);

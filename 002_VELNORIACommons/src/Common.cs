@@ -206,8 +206,8 @@ namespace VELNORIA.Commons
 				// target and as the visible text.
 				Templates Email=new Templates(Common.MailToAccountReg);
 				string str="";
-				str="<a href='http://www.bookdrift.example/reg_activate.aspx?r="+email.ToString()+"&c="+ConfirmCode+"' target=_blank>";
-				str+="http://www.bookdrift.example/reg_activate.aspx?r="+email.ToString()+"&c="+ConfirmCode;
+				str="<a href='http://www.bookdrift.example/reg_activate.aspx?r="+System.Web.HttpUtility.UrlEncode(email)+"&c="+ConfirmCode+"' target=_blank>";
+				str+="http://www.bookdrift.example/reg_activate.aspx?r="+System.Web.HttpUtility.UrlEncode(email)+"&c="+ConfirmCode;
 				str+="</a>";
 				Email.SetValue("<{$address}>",str);
 				Email.SetValue("<{$question}>","support@bookdrift.example");
@@ -247,8 +247,6 @@ namespace VELNORIA.Commons
 				
 				Mailing MyMail=new Mailing();
 				MyMail.SendWebMail(email,"图书漂流网：忘记密码。",Email.GetText(),myResult);
-				
-				myResult.HasError=false;
 			}
 			catch(Exception ex)
 			{

@@ -50,6 +50,10 @@ namespace VELNORIA.Commons
 
 			strTmp="select top " + topNum.ToString();
 			strTmp=strTmp+ " * from forum_info where Status=0 and is_top=1";
+			if (filterSQL !="")
+			{
+				strTmp=strTmp +" and "+filterSQL;
+			}
 
 			strTmp=strTmp+ " order by Forum_Info.LastBack desc";
 			return ExecuteDataset(strTmp);

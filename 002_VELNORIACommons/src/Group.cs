@@ -168,7 +168,7 @@ namespace VELNORIA.Commons
 		{
 			string strTmp="";
 			strTmp="select top "+topNum.ToString()+" book_info.* from shelf_info,book_shelf_rel,book_info where ";
-			strTmp=strTmp+" shelf_info.BloneID="+GID.ToString()+" and shelf_info.SID=book_shelf_rel.SID and book_shelf_rel.BID=book_info.BID";
+			strTmp=strTmp+" shelf_info.SType=2 and shelf_info.BloneID="+GID.ToString()+" and shelf_info.SID=book_shelf_rel.SID and book_shelf_rel.BID=book_info.BID";
 			strTmp=strTmp+" order by book_info.create_dt Desc";
 			return ExecuteDataset(strTmp);
 		}

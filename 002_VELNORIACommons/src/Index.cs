@@ -34,7 +34,7 @@ namespace VELNORIA.Commons
 				strTmp=strTmp + filterSQL;
 			}
 
-			strTmp=strTmp+ " order by str(backcount)+convert(varchar(8),lastback,110)+convert(varchar(20),lastback,114) desc";
+			strTmp=strTmp+ " order by str(backcount)+convert(varchar(23),lastback,21) desc";
 
 			return ExecuteDataset(strTmp);
 		}
@@ -96,7 +96,7 @@ namespace VELNORIA.Commons
 
 			strTmp=" select top " + topNum.ToString();
 			strTmp=strTmp+" nid,btype,postdt,r.myflag,r.r_type,b.title,r.regid,b.bid,b.cno from note_info n,book_info b,reg_info r";
-			strTmp=strTmp+" where n.n_accountid=r.regid and n.bid=b.bid and n.btype=2 order by n.postdt desc";
+			strTmp=strTmp+" where n.n_accountid=r.regid and n.bid=b.bid and n.btype=2" + filterSQL + " order by n.postdt desc";
 			return ExecuteDataset(strTmp);
 		}
 	}

@@ -17,22 +17,28 @@ namespace VELNORIA.Commons
 		{
 			string sql="select * from lodge where id='"+id+"'";
 			IDataReader reader=ExecuteReader(sql);
-			if(reader.Read())
+			try
 			{
-				_id=(int)reader["id"];
-				_submittime=(DateTime)reader["submittime"];
-				_disposetime=(DateTime)reader["disposetime"];
-				_status=(int)reader["status"];
-				_level=(int)reader["level"];
-				_orderid=(string)reader["orderid"];
-				_linkman=(string)reader["linkman"];
-				_linknumber=(string)reader["linknumber"];
-				_email=(string)reader["email"];
-				_result=(string)reader["result"];
-				_content=(string)reader["content"];
-				_checker=(int)reader["checker"];
+				if(reader.Read())
+				{
+					_id=(int)reader["id"];
+					_submittime=(DateTime)reader["submittime"];
+					_disposetime=(DateTime)reader["disposetime"];
+					_status=(int)reader["status"];
+					_level=(int)reader["level"];
+					_orderid=(string)reader["orderid"];
+					_linkman=(string)reader["linkman"];
+					_linknumber=(string)reader["linknumber"];
+					_email=(string)reader["email"];
+					_result=(string)reader["result"];
+					_content=(string)reader["content"];
+					_checker=(int)reader["checker"];
+				}
 			}
-			reader.Close();
+			finally
+			{
+				reader.Close();
+			}
 			reader=null;
 		}
 

@@ -251,7 +251,7 @@ namespace VELNORIA.Utility
 
 			try
 			{
-				return decimal.Parse(amt.ToString()).ToString("F");
+				return decimal.Parse(amt.ToString()).ToString((thousandSep ? "N" : "F") + precision);
 			}
 			catch
 			{
@@ -282,7 +282,7 @@ namespace VELNORIA.Utility
 					return cMyString.ToDBStr(defaultStr);
 			}
 
-			return cMyString.ToDBStr((string)str);
+			return cMyString.ToDBStr(str.ToString());
 		}
 
 		public static string ToDBStr(object str){
@@ -304,7 +304,7 @@ namespace VELNORIA.Utility
 					return cMyString.QuotedToDBStr(defaultStr);
 			}
 
-			return cMyString.QuotedToDBStr((string)str);
+			return cMyString.QuotedToDBStr(str.ToString());
 		}
 
 		public static string QuotedToDBStr(object str){
@@ -327,7 +327,7 @@ namespace VELNORIA.Utility
 		}
 
 		/// <summary>
-		/// 将TAG转换成页面格式，主要实现规则有(扩展标签语言)：
+		/// 将TAG转换成页面格式，源文先做HTML编码，主要实现规则有(扩展标签语言)：
 		/// 	1：换行符转成HTML格式
 		/// 	2：空格转成HTML格式
 		/// 	3：*n1 ---》换行符<br>
@@ -350,6 +350,7 @@ namespace VELNORIA.Utility
 								   {"*colorend","</font>"},{"*colortext","'>"},{"*color","<font color='"}};
 
 			//处理
+			sourceString = HttpUtility.HtmlEncode(sourceString);
 			for (int i=0;i<mapTag.GetLength(0);i++){
 				sourceString = sourceString.Replace(mapTag[i,0],mapTag[i,1]);
 			}

@@ -27,7 +27,7 @@ namespace VELNORIA.Utility
 
 		public static string CreateClientAlertMessage( string message)
 		{
-			return cMyWebUtil.CreateClientScriptBlock( "alert(\"" + message +"\"); " );
+			return cMyWebUtil.CreateClientScriptBlock( "alert(\"" + HttpUtility.JavaScriptStringEncode(message) +"\"); " );
 		}
 
 		/// <summary>
@@ -40,10 +40,13 @@ namespace VELNORIA.Utility
 			StringBuilder sb=new StringBuilder();
 			
 			sb.Append("<script language=\"javascript\">");
-			sb.Append("  try{ ");
-			sb.Append("\t\topener.RefreshForm(); "); 
-			sb.Append("\t\topener.focus(); ");
-			sb.Append("\t}catch(e){} ");
+			if (bIsRefreshOpenner)
+			{
+				sb.Append("  try{ ");
+				sb.Append("\t\topener.RefreshForm(); "); 
+				sb.Append("\t\topener.focus(); ");
+				sb.Append("\t}catch(e){} ");
+			}
 			sb.Append("\t\twindow.close(); ");
 			sb.Append("    </script> ");
 			return sb.ToString();

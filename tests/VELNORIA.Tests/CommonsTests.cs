@@ -109,11 +109,17 @@ namespace VELNORIA.Tests
 			Assert.Equal(row["Admin_ID"], Out(res, "Admin_ID"));
 			Assert.Equal("AdminUser.ExistUser", adm.Insert(r).ErrorCode);
 
-			Assert.False(adm.Login("a" + tag, "pw", "10.0.0.5", "").HasError);
+			var session = (cMyUserSession)adm.Login("a" + tag, "pw", "10.0.0.5", "").ReturnObject;
+			Assert.Equal("a" + tag, session.Account);
+			Assert.Equal(row["Admin_ID"], session.AccountID);
 			Assert.Equal("AdminUser.IncorrectPassword", adm.Login("a" + tag, "bad", "10.0.0.5", "").ErrorCode);
 			Assert.Equal(1, Int(adm.GetAdminUserInfo("a" + tag), "Login_Count"));
 			// limited to a range that leaves the address out
 			row["Is_IP_Limit"] = true; row["Limit_IPs"] = "10.0.0.1-10.0.0.4";
+			Assert.False(adm.Update(row).HasError);
+			Assert.Equal("AdminUser.Locked", adm.Login("a" + tag, "pw", "10.0.0.5", "").ErrorCode);
+			// a list that is no address range lets no address in
+			row["Limit_IPs"] = "10.0.0";
 			Assert.False(adm.Update(row).HasError);
 			Assert.Equal("AdminUser.Locked", adm.Login("a" + tag, "pw", "10.0.0.5", "").ErrorCode);
 
@@ -187,10 +193,14 @@ namespace VELNORIA.Tests
 		{
 			var ix = new Index();
 			int owner = Register("i" + tag);
-			int bid = NewBook(owner, "I" + tag);
+			int other = NewBook(owner, "J" + tag), bid = NewBook(owner, "I" + tag);
+			new Note().NewNote(other, owner, "转", "漂", 2, 0);
 			new Note().NewNote(bid, owner, "转", "漂", 2, 0);
 			Assert.Equal(bid, Int(ix.GetNewBook(DateTime.Now, 1), "BID"));
 			Assert.Equal(bid, Int(ix.GetCaughtInfo("", 1), "bid"));
+			Assert.Equal(other, Int(ix.GetCaughtInfo(" and b.bid=" + other, 5), "bid"));
+			Assert.Single(ix.GetCaughtInfo(" and b.bid=" + other, 5).Tables[0].Rows);
+			Assert.Single(new Book().GetTopnum(1).Tables[0].Rows);
 			Assert.Single(ix.GetNoteInfo(" and Note_Info.BID=" + bid, 5).Tables[0].Rows);
 			NewGroup(owner, "ig" + tag);
 			Assert.NotEmpty(ix.GetGroupTop(DateTime.Now, 1).Tables[0].Rows);
@@ -315,6 +325,10 @@ namespace VELNORIA.Tests
 			Assert.Equal(creator, Int(g.GetGroupAccount(5, gid), "regid"));
 			Assert.True(g.OutGroup(creator, gid));
 			Assert.Equal(0, g.GroupUCnt(gid));
+			// a member's own shelf whose owner id is the group's id is no group shelf
+			new Book().MyExecuteNonQuery("insert into shelf_info (stype,bloneid) values (1," + gid + ") insert into book_shelf_rel (sid,bid) values ((select max(sid) from shelf_info),"
+				+ NewBook(creator, "G" + tag) + ")");
+			Assert.Empty(g.GetGroupShelf(5, gid).Tables[0].Rows);
 		}
 
 		[Fact]
@@ -498,8 +512,10 @@ namespace VELNORIA.Tests
 			string text = ReceiveMail(() => res = cm.SendPwdMail("p" + tag + "@example.com", "NEW" + tag));
 			Assert.False(res.HasError, res.Message);
 			Assert.Contains("NEW" + tag, text);
+			// no mail server answers now
+			Assert.True(cm.SendPwdMail("p" + tag + "@example.com", "NEW" + tag).HasError);
 			text = ReceiveMail(() => res = cm.SendRegConfirmMail("r" + tag + "@example.com", "", "C" + tag));
-			Assert.Contains("reg_activate.aspx?r=r" + tag + "@example.com&c=C" + tag, text);
+			Assert.Contains("reg_activate.aspx?r=r" + tag + "%40example.com&c=C" + tag, text);
 			text = ReceiveMail(() => res = cm.SendStationRegSuccessMail("s" + tag + "@example.com", "SP" + tag));
 			Assert.Contains("SP" + tag, text);
 			ReceiveMail(() => res = cm.SendStationRegFailMail("f" + tag + "@example.com"));
