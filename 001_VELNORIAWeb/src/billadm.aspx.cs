@@ -113,8 +113,8 @@ namespace VELNORIA.Web
 						Response.Redirect("eventpage.aspx?code=23");
 				}
 				
-				if (VELNORIA.Utility.cMyString.ToInt(dsTableResult.Tables[0].Rows[0]["status"],-1)!= 0 || VELNORIA.Utility.cMyString.ToInt(dsTableResult.Tables[0].Rows[0]["postuid"],-100)!=AccountID)
-					Response.Redirect("eventpage.aspx?code=1");  //curser cannot operate this BILL if it is closed or it is not his (or her) own bill
+				if (op =="k" || VELNORIA.Utility.cMyString.ToInt(dsTableResult.Tables[0].Rows[0]["status"],-1)!= 0 || VELNORIA.Utility.cMyString.ToInt(dsTableResult.Tables[0].Rows[0]["postuid"],-100)!=AccountID)
+					Response.Redirect("eventpage.aspx?code=1");  //curser cannot operate this BILL if it is closed or it is not his (or her) own bill; k is the moderators' alone
 
 				strSql = " select count(*) from " + cMyConf.TNamePrefix + "_vote where billid=" + billid;
 				int iCountVote = MyAccount.MyExecuteScalar(strSql);

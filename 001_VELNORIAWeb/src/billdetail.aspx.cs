@@ -224,9 +224,9 @@ namespace VELNORIA.Web
 				{
 					strResult += "<tr><td valign=top width=20px>"+(i+1)+"</td><td valign=top width=160px><a href='"+GetUserImageUrl(ds.Tables[0].Rows[i]["photo"])
 						+"' target=_blank><img class=img-member src='"+GetUserImageUrl(ds.Tables[0].Rows[i]["photo"])+"'></a>";
-					strResult += "&nbsp; &nbsp;<a href='addressbook.aspx'>"+ds.Tables[0].Rows[i]["username"].ToString()+"</a></td>";
+					strResult += "&nbsp; &nbsp;<a href='addressbook.aspx'>"+Server.HtmlEncode(ds.Tables[0].Rows[i]["username"].ToString())+"</a></td>";
 					strResult += "<td valign=top align=left>" +GetVoteMind(ds.Tables[0].Rows[i]["votemind"]);
-					strResult += "&nbsp; &nbsp;"+GetVoteComment(ds.Tables[0].Rows[i]["votemind"],ds.Tables[0].Rows[i]["comment"])+"</td>";
+					strResult += "&nbsp; &nbsp;"+Server.HtmlEncode(GetVoteComment(ds.Tables[0].Rows[i]["votemind"],ds.Tables[0].Rows[i]["comment"]))+"</td>";
 					strResult += "<td valign=top width=70px>"+GetShortDT(ds.Tables[0].Rows[i]["posttime"])+"</td></tr>";
 				}
 				strResult += "</table></div></center>";

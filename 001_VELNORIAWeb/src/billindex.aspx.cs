@@ -188,17 +188,9 @@ namespace VELNORIA.Web
                 sqlparam[5].ToString(),
                 pagesize, pageIndex, 1);
             // The count query (last argument 1) is expected to return the total row count in the
-            // first cell of the first table. The second call with 0 fetches the rows for the
-            // requested page.
+            // first cell of the first table. The second call with 0, made after the clamp below,
+            // fetches the rows for the page shown.
             this.total = myDataSetCount.Tables[0].Rows[0][0].ToString();
-            DataSet myDataSet = a.GetMyList(
-                sqlparam[0].ToString(),
-                sqlparam[1].ToString(),
-                sqlparam[2].ToString(),
-                sqlparam[3].ToString(),
-                sqlparam[4].ToString(),
-                sqlparam[5].ToString(),
-                pagesize, pageIndex, 0);
 
             //计算出总页数
             pageCount = int.Parse(Math.Ceiling((double)Convert.ToInt32(this.total) / pagesize).ToString());
@@ -237,6 +229,14 @@ namespace VELNORIA.Web
                 btnPrevPage2.Enabled = false;
             }
 
+            DataSet myDataSet = a.GetMyList(
+                sqlparam[0].ToString(),
+                sqlparam[1].ToString(),
+                sqlparam[2].ToString(),
+                sqlparam[3].ToString(),
+                sqlparam[4].ToString(),
+                sqlparam[5].ToString(),
+                pagesize, pageIndex, 0);
             DataView myDataView = myDataSet.Tables[0].DefaultView;
             this.dlBill.DataSource = myDataView;
             this.dlBill.DataBind();

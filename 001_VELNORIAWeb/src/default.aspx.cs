@@ -227,8 +227,6 @@ namespace VELNORIA.Web
             DataSet dsh = myObj.GetMyList(sqlparam[0].ToString(), sqlparam[1].ToString(), sqlparam[2].ToString(),
                 sqlparam[3].ToString(), sqlparam[4].ToString(), sqlparam[5].ToString(), iPageSize, pageIndex, 1);
             total = dsh.Tables[0].Rows[0][0].ToString();
-            DataSet ds = myObj.GetMyList(sqlparam[0].ToString(), sqlparam[1].ToString(), sqlparam[2].ToString(),
-                sqlparam[3].ToString(), sqlparam[4].ToString(), sqlparam[5].ToString(), iPageSize, pageIndex, 0);
 
             // Round the page count up, e.g. 101 rows at 50 per page gives 3 pages; an empty result
             // still counts as one page.
@@ -269,6 +267,8 @@ namespace VELNORIA.Web
                 btnPrevPage2.Enabled = false;
             }
 
+            DataSet ds = myObj.GetMyList(sqlparam[0].ToString(), sqlparam[1].ToString(), sqlparam[2].ToString(),
+                sqlparam[3].ToString(), sqlparam[4].ToString(), sqlparam[5].ToString(), iPageSize, pageIndex, 0);
             DataView MyDataView = ds.Tables[0].DefaultView;
             //* 绑定执行数据 *
             dlMsgboard.DataSource = MyDataView;
@@ -439,10 +439,9 @@ namespace VELNORIA.Web
             //m11 stands for dataset end month
             for (int i = NewRecordTime.Year; i >= FirstRecordTime.Year; i--)
             {
-                // Start month of the last full cycle block in a year: with cyc=5, (12/5-1)*5+1 =
-                // 6, so blocks start at 6 and 1 and months 11-12 fall outside every block when 12
-                // is not a multiple of cyc.
-                m2 = (12 / cyc - 1) * cyc + 1;
+                // Start month of the block holding December: with cyc=5, (11/5)*5+1 = 11, so
+                // blocks start at 11, 6 and 1 and no month of a past year is left out.
+                m2 = (12 - 1) / cyc * cyc + 1;
                 // The newest year starts from the block holding the current month, and the oldest
                 // year stops at the block holding the first post's month, so no empty future or
                 // pre-history blocks are listed.

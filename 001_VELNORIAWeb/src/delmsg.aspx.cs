@@ -118,7 +118,7 @@ namespace VELNORIA.Web
               if (result.HasError)
                 Response.Redirect("../eventpage.aspx?code=13");
               else
-                Response.Redirect("../eventpage.aspx?code=24&parm1="+mmm);
+                Response.Redirect("../eventpage.aspx?code=24&parm1="+Server.UrlEncode(mmm));
             }
           }
           else

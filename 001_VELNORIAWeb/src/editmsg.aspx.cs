@@ -266,9 +266,9 @@ namespace VELNORIA.Web
 
 			for(int i=end.Year;i>=start.Year;i--)
 			{
-				// For years other than the current one, the loop starts at the last full period
-				// start. With cyc=2 that is (6-1)*2+1 = 11, so the first period is 11-12.
-				int intLargeMonth=(12/cyc-1)*cyc+1;
+				// For years other than the current one, the loop starts at the period that holds
+				// December. With cyc=2 that is (11/2)*2+1 = 11, so the first period is 11-12.
+				int intLargeMonth=((12-1)/cyc)*cyc+1;
 				if(i==end.Year) intLargeMonth=intTmpMonth2;
 
 				int intSmallMonth = 1;

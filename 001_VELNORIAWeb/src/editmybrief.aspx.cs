@@ -126,7 +126,8 @@ namespace VELNORIA.Web
 		#region User Event
 		private void btnSave_Click(object sender, System.EventArgs e)
 		{
-			
+			if(!Page.IsValid) return;
+
 			Account objAccount	=new Account();
 			cMyResult er		=new cMyResult();
 			string strSQL		="";

@@ -14,7 +14,7 @@
 <uc:header id="header" runat="server" />
 <asp:Label id="lblMsg" runat="server" />
 <table>
-<tr><td>歌名</td><td><asp:TextBox id="txtSongname" runat="server" ReadOnly="true" />
+<tr><td>歌名</td><td><asp:TextBox id="txtSongname" runat="server" MaxLength="100" />
 <asp:RequiredFieldValidator id="rfdSongname" runat="server" ControlToValidate="txtSongname" ErrorMessage="请填写歌名" /></td></tr>
 <tr><td>演唱</td><td><asp:TextBox id="txtSinger" runat="server" MaxLength="100" />
 <asp:RequiredFieldValidator id="rfdSinger" runat="server" ControlToValidate="txtSinger" ErrorMessage="请填写歌星" /></td></tr>

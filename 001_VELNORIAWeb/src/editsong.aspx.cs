@@ -103,7 +103,8 @@ namespace VELNORIA.Web
 			VELNORIA.Utility.cMyResult rstat = new cMyResult();
 			string sql, serr;
 			
-			sql = " update "+VELNORIA.Utility.cMyConf.TNamePrefix+"_song set singer='";
+			sql = " update "+VELNORIA.Utility.cMyConf.TNamePrefix+"_song set songname='";
+			sql += VELNORIA.Utility.cMyString.ToDBStr(txtSongname.Text) + "',singer='";
 			sql += VELNORIA.Utility.cMyString.ToDBStr(txtSinger.Text) + "'";
 			sql +=",songurl='" + VELNORIA.Utility.cMyString.ToDBStr(txtUrl.Text) + "'";
 			sql +=",lyric='" + VELNORIA.Utility.cMyString.ToDBStr(txtLyric.Text) + "'";

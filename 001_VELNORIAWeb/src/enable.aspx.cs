@@ -44,9 +44,11 @@ namespace VELNORIA.Web
 			}
 		}
 
+		// 登录后只回到本站的页面(相对地址)
 		public string LoginSucessPageUrl{
 			get {
-				if (mLoginSucessPage == null || mLoginSucessPage.Trim()==""){
+				string localPage = (mLoginSucessPage == null) ? "" : mLoginSucessPage.Trim().Split('?')[0];
+				if (mLoginSucessPage == null || mLoginSucessPage.Trim()=="" || localPage.IndexOf(':') >= 0 || localPage.StartsWith("/") || localPage.StartsWith("\\")){
 					return "default.aspx";
 				}else{
 					return mLoginSucessPage;

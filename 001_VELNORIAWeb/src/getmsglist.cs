@@ -274,7 +274,6 @@ namespace VELNORIA.Web
 			// first cell, and 0 returns the rows of the requested page.
 			DataSet ds1=myop.GetMyList((string)sqlparam[0],(string)sqlparam[1],(string)sqlparam[2],(string)sqlparam[3],(string)sqlparam[4],(string)sqlparam[5],pagesize,pageIndex,1);
 			this.total=ds1.Tables[0].Rows[0][0].ToString();
-			DataSet ds=myop.GetMyList((string)sqlparam[0],(string)sqlparam[1],(string)sqlparam[2],(string)sqlparam[3],(string)sqlparam[4],(string)sqlparam[5],pagesize,pageIndex,0);
 			//计算pageCount
 			pageCount = int.Parse(Math.Ceiling((1.0*System.Convert.ToInt32(total)/pagesize)).ToString());
 			if(pageCount <=1) 
@@ -311,6 +310,7 @@ namespace VELNORIA.Web
 				this.btnPrevPage2.Enabled=false;
 			}
 
+			DataSet ds=myop.GetMyList((string)sqlparam[0],(string)sqlparam[1],(string)sqlparam[2],(string)sqlparam[3],(string)sqlparam[4],(string)sqlparam[5],pagesize,pageIndex,0);
 			DataView dv=ds.Tables[0].DefaultView;
 			this.dlMsgboard.DataSource=dv;
 			this.dlMsgboard.DataBind();
@@ -503,9 +503,9 @@ namespace VELNORIA.Web
 			int emonth=((dtnow.Month-1)/cyc)*cyc+1;
 			for(int i=dtnow.Year;i>=dtstart.Year;i--)
 			{
-				// In a full year the walk starts at the last cycle start, e.g. 11 for cyc 2 and 10
-				// for cyc 3, and counts down in steps of cyc.
-				int beginmonth=(12/cyc-1)*cyc+1;
+				// In a full year the walk starts at the cycle start that holds December, e.g. 11
+				// for cyc 2, 10 for cyc 3 and 11 for cyc 5, and counts down in steps of cyc.
+				int beginmonth=((12-1)/cyc)*cyc+1;
 				if(i==dtnow.Year)
 					beginmonth=emonth;
 				int endmonth=1;

@@ -94,7 +94,7 @@ namespace VELNORIA.Web {
 				#endregion
 
 				#region Delete records with 0 or k
-				if (op == "0" || op == "k") {
+				if ((op == "0" || op == "k") && HasActionToken) {
 					if (wordid > 0)
 						DeleteWord (wordid, op);
 				}
@@ -177,14 +177,6 @@ namespace VELNORIA.Web {
 			
 			total = dataset.Tables[0].Rows[0][0].ToString();
 			
-			DataSet mydataset = Obj.GetMyList(sqlparam[0].ToString(),//snames
-											  sqlparam[1].ToString(),//tablename4
-											  sqlparam[2].ToString(),//myfiter
-											  sqlparam[3].ToString(),//myfield
-											  sqlparam[4].ToString(),//myfieldtype
-											  sqlparam[5].ToString(),//myorder
-											  pageSize,pageIndex,0);
-			
 			pageCount = int.Parse (Math.Ceiling ( 1.0 * Convert.ToInt32 (total) / pageSize).ToString());
 			
 			//--动态控制PageIndex--
@@ -227,6 +219,13 @@ namespace VELNORIA.Web {
 				btnPrevPage2.Enabled =false;
 			}
 			
+			DataSet mydataset = Obj.GetMyList(sqlparam[0].ToString(),//snames
+											  sqlparam[1].ToString(),//tablename4
+											  sqlparam[2].ToString(),//myfiter
+											  sqlparam[3].ToString(),//myfield
+											  sqlparam[4].ToString(),//myfieldtype
+											  sqlparam[5].ToString(),//myorder
+											  pageSize,pageIndex,0);
 			DataView dataview = mydataset.Tables[0].DefaultView;
 			
 			//--绑定数据--
@@ -366,13 +365,13 @@ namespace VELNORIA.Web {
 					strReturn = strReturn + "&nbsp;";
 				else
 					strReturn = strReturn + "&nbsp;|&nbsp;";
-				strReturn = strReturn + "<span class='action-1'><a href='glossary.aspx?op=0&wid=" + wordid.ToString() +"'";
+				strReturn = strReturn + "<span class='action-1'><a href='glossary.aspx?op=0&wid=" + wordid.ToString() +"&tk=" + ActionToken +"'";
 				strReturn = strReturn + "onclick='return confirm(\"您确认要删除本条词汇吗？\")'>删除</a></span>";
 			}
 
 			//管理员
 			if (candelete) {
-				strReturn = strReturn + "&nbsp;&nbsp;<span class='action-5'><a href='glossary.aspx?op=k&wid=" + wordid.ToString() +"' onclick='return confirm(\"您确认要删除本词条吗? 您的操作将被记录\")'>k</a></span>";
+				strReturn = strReturn + "&nbsp;&nbsp;<span class='action-5'><a href='glossary.aspx?op=k&wid=" + wordid.ToString() +"&tk=" + ActionToken +"' onclick='return confirm(\"您确认要删除本词条吗? 您的操作将被记录\")'>k</a></span>";
 			}
 
 			#endregion
@@ -437,7 +436,7 @@ namespace VELNORIA.Web {
 								this.lblMsg.Text += "<br><br>strSQL is: " + strSQL;
 								this.lblMsg.Text += "<br><br>烦请将以上信息发送至 "+txlwebmaster+"，以便尽快解决问题．谢谢！<br><br>";
 							} else
-								Response.Redirect("eventpage.aspx?code=30&parm1="+log);
+								Response.Redirect("eventpage.aspx?code=30&parm1="+Server.UrlEncode(log));
 						} else
 							Response.Redirect ("eventpage.aspx?code=11");
 					}

@@ -93,11 +93,11 @@ namespace VELNORIA.Web
 				
 				GetModerator();
 
-				if(op=="0" || op=="k") 
+				if((op=="0" || op=="k") && HasActionToken) 
 				{
 					if (GID<1) DeletePicture(PID, op);
 				}
-				if (op=="k" && GID>0) DeleteResponse(PID, GID, op);
+				if (op=="k" && GID>0 && HasActionToken) DeleteResponse(PID, GID, op);
 				
 
 				header.selindex = "6";
@@ -122,14 +122,14 @@ namespace VELNORIA.Web
 				if (ds.Tables[0].Rows[0]["postuid"].ToString()==AccountID.ToString()
 					&& theDtSpan.TotalMinutes<=updatedatatimewindow*60)
 				{
-					lblInfo.Text +="&nbsp;&nbsp;[<span class='action-1'><a href='guess.aspx?pid="+PID.ToString()+"&op=0'";
+					lblInfo.Text +="&nbsp;&nbsp;[<span class='action-1'><a href='guess.aspx?pid="+PID.ToString()+"&op=0&tk="+ActionToken+"'";
 					lblInfo.Text +="onclick='return confirm(\"您确认要删除本照片及其所有回应吗？\")'>删除</a></span>]";
 				}
 
 				if (IsModerator(AccountID) 
 					&& theDtSpan.TotalMinutes<=killdatatimewindow*60)
 				{
-					lblInfo.Text +="&nbsp;&nbsp;<span class='action-5'><a href='guess.aspx?pid="+PID.ToString()+"&op=k'";
+					lblInfo.Text +="&nbsp;&nbsp;<span class='action-5'><a href='guess.aspx?pid="+PID.ToString()+"&op=k&tk="+ActionToken+"'";
 					lblInfo.Text +="onclick='return confirm(\"您确认要删除本照片及其所有回应吗?  您的操作将被记录!\")'>k</a></span>";
 				}
 
@@ -222,7 +222,7 @@ namespace VELNORIA.Web
 			if (IsModerator(AccountID) 
 				&& theDtSpan.TotalMinutes<=killdatatimewindow*60)
 			{
-				rv+="&nbsp;&nbsp;<span class='action-5'><a href='guess.aspx?op=k&gid="+objGuessid.ToString()+"&pid="+objPhotoid+"'";
+				rv+="&nbsp;&nbsp;<span class='action-5'><a href='guess.aspx?op=k&gid="+objGuessid.ToString()+"&pid="+objPhotoid+"&tk="+ActionToken+"'";
 				rv+="onclick='return confirm(\"您确认要删除本条评论吗? 您的操作将被记录!\")'>k</a></span>";
 			}
 			return rv;
@@ -310,7 +310,7 @@ namespace VELNORIA.Web
 							lblMsg.Text+="<br><br>strSQL is: " + strSQL;
 							lblMsg.Text+="<br><br>烦请将以上信息发送至 " + webmasteremail + "，以便尽快解决问题．谢谢！<br><br>";
 						}
-						else Response.Redirect("eventpage.aspx?code=26&parm1="+AdmLog); 						
+						else Response.Redirect("eventpage.aspx?code=26&parm1="+Server.UrlEncode(AdmLog)); 						
 					}
 					else Response.Redirect("eventpage.aspx?code=16");
 				}
@@ -376,7 +376,7 @@ namespace VELNORIA.Web
 						lblMsg.Text+="<br><br>strSQL is: " + strSQL;
 						lblMsg.Text+="<br><br>烦请将以上信息发送至 " + webmasteremail + "，以便尽快解决问题．谢谢！<br><br>";
 					}
-					else Response.Redirect("eventpage.aspx?code=27&parm1="+AdmLog+"&parm2="+pid); 						
+					else Response.Redirect("eventpage.aspx?code=27&parm1="+Server.UrlEncode(AdmLog)+"&parm2="+pid); 						
 				}
 			}
 			else

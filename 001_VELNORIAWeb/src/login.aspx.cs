@@ -57,43 +57,44 @@ namespace VELNORIA.Web
 				if (mLoginSucessPage == null || mLoginSucessPage.Trim() == "" )
 				{	return "default.aspx";	}
 				else
-				{	return "enable.aspx?frompage=" + mLoginSucessPage;	}
+				{	return "enable.aspx?frompage=" + Server.UrlEncode(mLoginSucessPage);	}
 			}
 		}
 
+		// the answers stay on the server (Session), never in the page's view state
 		// the fisrt answer
 		private string strAnswer1
 		{
-			get { return cMyString.NotNullStr(ViewState["strAnswer1"]); }
-			set {  ViewState["strAnswer1"] = value;}
+			get { return cMyString.NotNullStr(Session["strAnswer1"]); }
+			set {  Session["strAnswer1"] = value;}
 		}
 
 		// the second answer
 		private string strAnswer2
 		{
-			get { return cMyString.NotNullStr(ViewState["strAnswer2"]); }
-			set {  ViewState["strAnswer2"] = value;}
+			get { return cMyString.NotNullStr(Session["strAnswer2"]); }
+			set {  Session["strAnswer2"] = value;}
 		}
 
 		// the third answer
 		private string strAnswer3
 		{
-			get { return cMyString.NotNullStr(ViewState["strAnswer3"]); }
-			set {  ViewState["strAnswer3"] = value;}
+			get { return cMyString.NotNullStr(Session["strAnswer3"]); }
+			set {  Session["strAnswer3"] = value;}
 		}
 
 		// the fourth answer
 		private string strAnswer4
 		{
-			get { return cMyString.NotNullStr(ViewState["strAnswer4"]); }
-			set {  ViewState["strAnswer4"] = value;}
+			get { return cMyString.NotNullStr(Session["strAnswer4"]); }
+			set {  Session["strAnswer4"] = value;}
 		}
 
 		// the fifth answer
 		private string strAnswer5
 		{
-			get { return cMyString.NotNullStr(ViewState["strAnswer5"]); }
-			set {  ViewState["strAnswer5"] = value;}
+			get { return cMyString.NotNullStr(Session["strAnswer5"]); }
+			set {  Session["strAnswer5"] = value;}
 		}
 
 
@@ -165,7 +166,7 @@ namespace VELNORIA.Web
 								strWebmasterEMail + "，以便尽快解决问题．谢谢！<br><br>";
 						}
 					}
-					else if (intSuperCount > 2)		// 这是禅让制首次初始化
+					else if (intSuperCount > 1)		// 这是禅让制首次初始化
 					{
 						//首先要复位所有的 SuperManger
 						strSQL = " update " + cMyConf.TNamePrefix +

@@ -173,8 +173,6 @@ namespace VELNORIA.Web
 				sqlparam[4].ToString(),sqlparam[5].ToString(),pageSize,pageIndex,1);
 			total = ds.Tables[0].Rows[0][0].ToString();
 
-			DataSet MyDataSet = ws.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),
-				sqlparam[4].ToString(),sqlparam[5].ToString(),pageSize,pageIndex,0);
 			
 			// Example: 120 rows at 50 per page give ceiling(2.4) = 3 pages. Zero rows still give
 			// one page.
@@ -217,6 +215,8 @@ namespace VELNORIA.Web
 				btnPrevPage2.Enabled=false;
 			}
 			
+			DataSet MyDataSet = ws.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),
+				sqlparam[4].ToString(),sqlparam[5].ToString(),pageSize,pageIndex,0);
 			DataView dv = MyDataSet.Tables[0].DefaultView;
 
 			dlMsgboard.DataSource=dv;
@@ -458,15 +458,15 @@ namespace VELNORIA.Web
 			switch(op)
 			{
 				case 1:
-					sql=" select m.msgid,fc.posttime as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
+					sql=" select m.msgid,convert(varchar(23),fc.posttime,21) as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
 						sql = sql +	" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),max(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus)";
+						+" (select convert(varchar(23),max(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard))";
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
 					// Equal times mean the target already holds the extreme slot for this op, so
-					// nothing is written or logged. The neighbour query is assumed to return a
-					// row; an empty result makes Rows[0] throw.
-					if(ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
+					// nothing is written or logged; so does a neighbour query that finds no row.
+					// Both times are style-21 strings, so the swap keeps the milliseconds.
+					if(ds_msgactions.Tables[0].Rows.Count>0 && ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
 					{
 						// Both updates are sent as one batch. Rows are addressed by msgid, not by
 						// time, so the first update briefly giving two rows the same posttime does
@@ -498,17 +498,17 @@ namespace VELNORIA.Web
 					}
 					break;
 				case 2:
-					sql=" select m.msgid,fc.posttime as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
+					sql=" select m.msgid,convert(varchar(23),fc.posttime,21) as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
 					// Nearest newer time above the target is the slot just above it in the
 					// descending display. The subquery compares posttime as a string against the
 					// style-21 text, which orders the same way as the datetime.
 					sql = sql
 						+" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),min(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where posttime>'"
+						+" (select convert(varchar(23),min(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard) and posttime>'"
 						+ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString() + "')" ;
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
-					if(ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
+					if(ds_msgactions.Tables[0].Rows.Count>0 && ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
 					{
 						sql=" update "+cMyConf.TNamePrefix+"_msgfocus set posttime='"+
 							ds_msgactions.Tables[0].Rows[0]["pttime"].ToString()+"' where msgid="+ 
@@ -537,15 +537,15 @@ namespace VELNORIA.Web
 					}
 					break;
 				case 3:
-					sql=" select m.msgid,fc.posttime as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
+					sql=" select m.msgid,convert(varchar(23),fc.posttime,21) as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
 					// Nearest older time below the target is the slot just below it.
 					sql = sql
 						+" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),max(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where posttime<'"
+						+" (select convert(varchar(23),max(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard) and posttime<'"
 						+ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString() + "')" ;
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
-					if(ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
+					if(ds_msgactions.Tables[0].Rows.Count>0 && ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
 					{
 						sql=" update "+cMyConf.TNamePrefix+"_msgfocus set posttime='"+
 							ds_msgactions.Tables[0].Rows[0]["pttime"].ToString()+"' where msgid="+ 
@@ -576,12 +576,12 @@ namespace VELNORIA.Web
 				case 4:
 					// Oldest time overall is the bottom slot; swapping with it moves the target to
 					// the end and the former bottom row into the target's old slot.
-					sql=" select m.msgid,fc.posttime as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
+					sql=" select m.msgid,convert(varchar(23),fc.posttime,21) as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
 					sql = sql +	" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),min(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus)";
+						+" (select convert(varchar(23),min(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard))";
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
-					if(ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
+					if(ds_msgactions.Tables[0].Rows.Count>0 && ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())
 					{
 						sql=" update "+cMyConf.TNamePrefix+"_msgfocus set posttime='"+
 							ds_msgactions.Tables[0].Rows[0]["pttime"].ToString()+"' where msgid="+ 

@@ -158,8 +158,6 @@ namespace VELNORIA.Web {
 			DataSet ds=_act.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),pageSize,pageIndex,1);//1为总记录数
 			total=ds.Tables[0].Rows[0][0].ToString();
 
-			ds=_act.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),pageSize,pageIndex,0);//0为普通模式
-
 			pageCount=int.Parse(Math.Ceiling(1.0*Convert.ToInt32(total)/pageSize).ToString());
 			if (pageCount<=1) pageCount=1;
 
@@ -193,6 +191,7 @@ namespace VELNORIA.Web {
 				this.btnPrevPage2.Enabled=false;
 			}
 
+			ds=_act.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),pageSize,pageIndex,0);//0为普通模式
 			DataView dv=ds.Tables[0].DefaultView;
 			this.dlMsgboard.DataSource=dv;
 			this.dlMsgboard.DataBind();

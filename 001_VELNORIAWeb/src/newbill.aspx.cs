@@ -75,7 +75,7 @@ namespace VELNORIA.Web {
 				lblMsg.Text += "<br><br>烦请将以上信息发送至 " + webmasteremail + "，以便尽快解决问题．谢谢！<br><br>";
 			}
 			else {
-				strSQL = " select top 1 billid from " + cMyConf.TNamePrefix + "_bill order by posttime desc";
+				strSQL = " select top 1 billid from " + cMyConf.TNamePrefix + "_bill where postuid=" + accountidCopy + " order by posttime desc";
 				int b = _act.MyExecuteScalar(strSQL);
 				int m = int.Parse(rltMyvote.SelectedItem.Value.ToString());
 				//跳转到下一个提交页面去

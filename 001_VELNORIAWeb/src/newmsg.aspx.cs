@@ -184,7 +184,19 @@ namespace VELNORIA.Web
 			fileImage.PostedFile.SaveAs(tmpPath);
 
 			//缩小图片
-			System.Drawing.Image image = System.Drawing.Image.FromFile(tmpPath);
+			System.Drawing.Image image;
+			try
+			{
+				image = System.Drawing.Image.FromFile(tmpPath);
+			}
+			catch
+			{
+				//不是图片：删除临时文件，留言由调用者清除
+				File.Delete(tmpPath);
+				ok.HasError=true;
+				ok.Message = "上传的图形文件格式不正确!";
+				return ok;
+			}
 			int sourceWidth = image.Width;
 			image.Dispose();
 			if(sourceWidth>maxwidth_photo)
@@ -197,7 +209,7 @@ namespace VELNORIA.Web
 				&& sourceWidth>maxwidth_gif)
 			{
 				//对gif图片不进行等比缩放
-				mod_web_utils.MakeThumbnail(tmpPath,newPath,sourceWidth,0,"W");
+				mod_web_utils.MakeThumbnail(tmpPath,newPath,maxwidth_gif,0,"W");
 				File.Delete(tmpPath);
 			}
 			else

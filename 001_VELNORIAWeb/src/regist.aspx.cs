@@ -76,6 +76,8 @@ namespace VELNORIA.Web
 			cMyResult ok=new cMyResult() ;
 			string strSQL="";
 
+			if(!Page.IsValid) return;
+
 			//判断传来的email是否在库中已经存在，存在则拒绝注册
 			strSQL=" select * from "+cMyConf.TNamePrefix+"_user where email='"+cMyString.ToDBStr(txtEmail.Text.Trim())+"'";
 			int iUser=a.MyExecuteScalar(strSQL);
@@ -107,8 +109,8 @@ namespace VELNORIA.Web
 			if(ok.HasError)
 			{
 				string SwebmasterEmail = cMyConf.ReadSetting("webmasteremail","webmaster's email");
-				lblMsg.Text="<br>注册用户时发生异常：<br><br>"+ok.Message;
-				lblMsg.Text+="<br><br>strSQL is: "+strSQL;
+				lblMsg.Text="<br>注册用户时发生异常：<br><br>"+Server.HtmlEncode(ok.Message);
+				lblMsg.Text+="<br><br>strSQL is: "+Server.HtmlEncode(strSQL);
 				lblMsg.Text+="<br><br>烦请将以上信息发送至 "+SwebmasterEmail+"，以便尽快解决问题．谢谢！<br><br>";
 			}
 			else

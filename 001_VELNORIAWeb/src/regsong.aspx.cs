@@ -78,6 +78,9 @@ namespace VELNORIA.Web
 			cMyResult ok=new cMyResult() ;
 			string strSQL="";
 
+			if(AccountRank<2)
+				Response.Redirect("enable.aspx?frompage=regsong.aspx");
+
 			//添加到数据库
 			string songname=cMyString.ToDBStr(txtSongname.Text.Trim());
 			string singer=cMyString.ToDBStr(txtSinger.Text.Trim());
@@ -90,8 +93,8 @@ namespace VELNORIA.Web
 			if(ok.HasError)
 			{
 				string SwebmasterEmail = cMyConf.ReadSetting("webmasteremail","webmaster's email");
-				lblMsg.Text="<br>登记歌曲时发生异常：<br><br>"+ok.Message;
-				lblMsg.Text+="<br><br>strSQL is: "+strSQL;
+				lblMsg.Text="<br>登记歌曲时发生异常：<br><br>"+Server.HtmlEncode(ok.Message);
+				lblMsg.Text+="<br><br>strSQL is: "+Server.HtmlEncode(strSQL);
 				lblMsg.Text+="<br><br>烦请将以上信息发送至 "+SwebmasterEmail+"，以便尽快解决问题．谢谢！<br><br>";
 			}
 			else

@@ -220,7 +220,7 @@ namespace VELNORIA.Web
 				this.lblMsgdetail.Text+="<img class='img-poster' src='"+GetUserImageUrl(ds.Tables[0].Rows[0]["userlogo"])+"'></A>";
 				this.lblMsgdetail.Text+=GetDes(ds.Tables[0].Rows[0]["msgid"],ds.Tables[0].Rows[0]["content"],ds.Tables[0].Rows[0]["photo"],ds.Tables[0].Rows[0]["postuid"],ds.Tables[0].Rows[0]["posttime"],1,is_focus);
 				this.lblMsgdetail.Text+="</td></tr></table>";
-				this.lblMsgdetail.Text+="<table border=0 width=100%><tr><td align=right><a href='getmsglist.aspx?uid="+ds.Tables[0].Rows[0]["postuid"]+"'>"+ds.Tables[0].Rows[0]["username"]+"</a>";
+				this.lblMsgdetail.Text+="<table border=0 width=100%><tr><td align=right><a href='getmsglist.aspx?uid="+ds.Tables[0].Rows[0]["postuid"]+"'>"+Server.HtmlEncode(ds.Tables[0].Rows[0]["username"].ToString())+"</a>";
 				VoteTotal1=cMyString.ToInt(ds.Tables[1].Rows[0]["cnt1"]);
 				VoteTotal2=cMyString.ToInt(ds.Tables[2].Rows[0]["cnt2"]);
 				lblMsgdetail.Text+="&nbsp;发于<span title='msgid:"+ds.Tables[0].Rows[0]["msgid"].ToString()+"'>"+ds.Tables[0].Rows[0]["posttime"]+"</span>"+GetVoteTotal()+"</td></tr></table>";
@@ -530,17 +530,10 @@ namespace VELNORIA.Web
 		public static string Url_Rewrite(string Text)
 		{
 			System.Text.RegularExpressions.Regex reg_email = new System.Text.RegularExpressions.Regex(@"(http://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?)",System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.ExplicitCapture);
-			System.Text.RegularExpressions.MatchCollection mc = reg_email.Matches(Text);
-			foreach(System.Text.RegularExpressions.Match ma in mc)
-			{
-				Text = Text.Replace(ma.Value,string.Format("<a href=\"{0}\" target=\"_blank\">{1}</a>",ma.Value,ma.Value));
-			}
+			// each address is replaced where it stands, once
+			Text = reg_email.Replace(Text, "<a href=\"$0\" target=\"_blank\">$0</a>");
 			System.Text.RegularExpressions.Regex reg_email1 = new System.Text.RegularExpressions.Regex(@"([a-zA-Z_0-9.-]+\@[a-zA-Z_0-9.-]+\.\w+)",System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.ExplicitCapture);
-			mc = reg_email1.Matches(Text);
-			foreach(System.Text.RegularExpressions.Match ma in mc)
-			{
-				Text = Text.Replace(ma.Value,string.Format("<a href=mailto:{0}>{1}</a>",ma.Value,ma.Value));
-			}
+			Text = reg_email1.Replace(Text, "<a href=mailto:$0>$0</a>");
 			return Text;
 		}
 		#endregion

@@ -232,15 +232,6 @@ namespace VELNORIA.Web
             // The first call is made with flag 1, and the total is read from the first column of
             // its first row. The second call, with flag 0, supplies the rows that get bound.
             total = ds.Tables[0].Rows[0][0].ToString();
-            DataSet ds1 = objMM.GetMyList(
-                    sqlparam[0].ToString(),
-                    sqlparam[1].ToString(),
-                    sqlparam[2].ToString(),
-                    sqlparam[3].ToString(),
-                    sqlparam[4].ToString(),
-                    sqlparam[5].ToString(),
-                    pageSize,
-                    pageIndex, 0);
             // For example, a total of 101 with 50 per page gives ceiling(2.02) = 3 pages. A total
             // of 0 gives 0, which is raised to 1 below so the pager always shows at least one
             // page.
@@ -278,6 +269,15 @@ namespace VELNORIA.Web
                 btnPrevPage2.Enabled = false;
             }
 
+            DataSet ds1 = objMM.GetMyList(
+                    sqlparam[0].ToString(),
+                    sqlparam[1].ToString(),
+                    sqlparam[2].ToString(),
+                    sqlparam[3].ToString(),
+                    sqlparam[4].ToString(),
+                    sqlparam[5].ToString(),
+                    pageSize,
+                    pageIndex, 0);
             DataView objPDV1 = ds1.Tables[0].DefaultView;
 
             this.dlMsgboard.DataSource = objPDV1;

@@ -254,10 +254,6 @@ namespace VELNORIA.Web
 				iPageSize,pageIndex,1);
 			total = countds.Tables[0].Rows[0][0].ToString();
 
-			DataSet dsBoard = oUser.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),
-				sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),
-				iPageSize,pageIndex,0);
-
 			pageCount = int.Parse(Math.Ceiling(1.0*Convert.ToInt32(total)/iPageSize).ToString());
 			//页尾刷新
 			if (pageCount<=1) pageCount=1;
@@ -290,6 +286,9 @@ namespace VELNORIA.Web
 				btnPrevPage2.Enabled =false;
 			}
 
+			DataSet dsBoard = oUser.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),
+				sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),
+				iPageSize,pageIndex,0);
 			DataView myDataView = dsBoard.Tables[0].DefaultView ;
 
 			dlSong.DataSource = myDataView;
@@ -531,7 +530,7 @@ namespace VELNORIA.Web
 							lblMsg.Text+="<br><br>烦请将以上信息发送至 "+strWebmaster+"，以便尽快解决问题．谢谢！<br><br>";
 						}
 						else
-							Response.Redirect("eventpage.aspx?code=28&parm1="+strDes);
+							Response.Redirect("eventpage.aspx?code=28&parm1="+Server.UrlEncode(strDes));
 					}
 					else
 						Response.Redirect("eventpage.aspx?code=10");

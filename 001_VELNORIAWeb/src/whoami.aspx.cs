@@ -203,15 +203,6 @@ namespace VELNORIA.Web
  				
 			total=TotalDataSet.Tables[0].Rows[0][0].ToString();   
 			   
-			DataSet mydataset=objNF.GetMyList(sqlparam[0].ToString(),
-				sqlparam[1].ToString(),
-				sqlparam[2].ToString(),
-				sqlparam[3].ToString(),
-				sqlparam[4].ToString(),
-				sqlparam[5].ToString(),	
-				pageSize,
-				pageIndex,
-				0); 
 			//计算出总页数
 			pageCount=int.Parse(Math.Ceiling(1.0*Convert.ToInt32(total)/pageSize).ToString());
 
@@ -233,8 +224,7 @@ namespace VELNORIA.Web
 			// and next and last are turned off.
 			if(pageIndex>=pageCount||pageCount==1)
 			{
-				// Clamping only happens here after the fetch, so the rows shown are those the data
-				// layer returned for the requested index.
+				// The rows are fetched after this clamp, so they are those of the last page.
 				pageIndex=pageCount;
 				CurrentPicListPageIndex=pageIndex;
 				btnLastPage1.Enabled=false;
@@ -252,6 +242,15 @@ namespace VELNORIA.Web
 				btnPrevPage2.Enabled=false; 
 			}
   
+			DataSet mydataset=objNF.GetMyList(sqlparam[0].ToString(),
+				sqlparam[1].ToString(),
+				sqlparam[2].ToString(),
+				sqlparam[3].ToString(),
+				sqlparam[4].ToString(),
+				sqlparam[5].ToString(),	
+				pageSize,
+				pageIndex,
+				0); 
 			DataView dataview=mydataset.Tables[0].DefaultView;
 			 
 			dlWhoami.DataSource=dataview;	  

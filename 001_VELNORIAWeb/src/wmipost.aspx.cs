@@ -174,7 +174,19 @@ namespace VELNORIA.Web
 			this.fileImage.PostedFile.SaveAs(srcPhotoFile_o);//另存临时文件
 
 			//检查图片大小和格式，调整过大的图片
-			System.Drawing.Image mm=System.Drawing.Image.FromFile(srcPhotoFile_o);
+			System.Drawing.Image mm;
+			try
+			{
+				mm=System.Drawing.Image.FromFile(srcPhotoFile_o);
+			}
+			catch
+			{
+				// not an image after all: the temporary file goes, and btnSave_Click removes the row
+				System.IO.File.Delete(srcPhotoFile_o);
+				result.HasError=true;
+				result.Message="上传的图形文件格式不正确!";
+				return result;
+			}
 				 
 			int mwidth=mm.Width;
 			// Disposed before the file is moved or deleted, because the open image keeps the file
@@ -189,9 +201,8 @@ namespace VELNORIA.Web
 			else if (sContentType=="image/gif" && mwidth>maxwidth_gif)
 			{
 
-				// This branch passes the file's own width, so the GIF is rewritten at its current
-				// width.
-				VELNORIA.Web.Mod.mod_web_utils.MakeThumbnail(srcPhotoFile_o,srcPhotoFile,mwidth ,0 ,"W");
+				// A GIF wider than its own limit is shrunk to that limit.
+				VELNORIA.Web.Mod.mod_web_utils.MakeThumbnail(srcPhotoFile_o,srcPhotoFile,maxwidth_gif ,0 ,"W");
 				System.IO.File.Delete(srcPhotoFile_o);
 			}
 			else

@@ -3,6 +3,7 @@ using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Web;
 using System.Web.Security;
 using VELNORIA.Commons;
 using VELNORIA.Utility;
@@ -46,6 +47,26 @@ namespace VELNORIA.Tests
 		}
 
 		[Fact]
+		public void GateAnswersStayOnTheServer()
+		{
+			var c = new SiteClient();
+			c.Get("login.aspx");
+			string viewState = System.Text.RegularExpressions.Regex.Match(c.Html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+			Assert.DoesNotContain(SiteClient.GateAnswer, System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(viewState)));
+		}
+
+		[Fact]
+		public void InvalidRegistrationIsNotStored()
+		{
+			string name = SiteClient.Unique("v");
+			var c = SiteClient.Guest();
+			c.Get("regist.aspx");
+			c.PostBack("txtReg", "txtEmail", name + "@example.com", "txtUsername", name, "txtPwd", SiteClient.Password, "txtPwdConfirm", "other22");
+			c.PostBack("txtReg", "txtEmail", "", "txtUsername", name, "txtPwd", SiteClient.Password, "txtPwdConfirm", SiteClient.Password);
+			Assert.Equal(0, new Account().MyExecuteScalar("select count(*) from " + P + "user where username='" + name + "'"));
+		}
+
+		[Fact]
 		public void RegisterStoresMember()
 		{
 			string name = SiteClient.Unique("r");
@@ -74,6 +95,29 @@ namespace VELNORIA.Tests
 			Assert.EndsWith("/default.aspx", m.Url);
 			Assert.Contains("getmsglist.aspx?uid=" + m.UserId + "'><span class='text-name'>" + m.Nick + "</span>", m.Html);
 			Assert.Contains("/logout.aspx'>退出</a>", m.Html);
+		}
+
+		[Fact]
+		public void ReturnPageAfterLoginStaysOnTheSite()
+		{
+			var m = SiteClient.Member();
+			var c = SiteClient.Guest();
+			c.Get("enable.aspx?frompage=" + Uri.EscapeDataString(SiteClient.BaseUrl + "bye.htm"));
+			c.PostBack("btnLogin", "txtEmail", m.Email, "txtPwd", SiteClient.Password);
+			Assert.EndsWith("/default.aspx", c.Url);
+		}
+
+		// a member whose name holds markup: the header (own name, moderators) and the pages show it as text
+		[Fact]
+		public void NameWithMarkupShowsAsText()
+		{
+			string name = "<i>" + SiteClient.Unique("n") + "</i>";
+			var c = SiteClient.Member(name).MakeModerator();
+			int msgid = c.PostMessage("有标记的名字");
+			c.Get("response.aspx?msgid=" + msgid);
+			Assert.Contains("<span class='text-name'>" + HttpUtility.HtmlEncode(name) + "</span>", c.Html);
+			Assert.Contains("<span class='text-banzhu1'>" + HttpUtility.HtmlEncode(name) + "</span>", c.Html);
+			Assert.DoesNotContain(name, c.Html);
 		}
 
 		[Fact]
@@ -109,6 +153,10 @@ namespace VELNORIA.Tests
 			Assert.EndsWith("/addressbook.aspx", m.Url);
 			Assert.Contains("杭州西湖", m.Html);
 			Assert.Contains("<a href=\"http://127.0.0.1/blog\" target=\"_blank\">", m.Html);
+			// an empty email, posted past the browser's check, is not saved
+			m.Get("editmybrief.aspx");
+			m.PostBack("btnSave", "txtEmail", "");
+			Assert.Equal(1, new Account().MyExecuteScalar("select count(*) from " + P + "user where email='" + m.Email + "'"));
 		}
 
 		[Fact]
@@ -154,6 +202,8 @@ namespace VELNORIA.Tests
 			m.PostBack("target:ddlOrdertype", "ddlOrdertype", "3");
 			Assert.Contains(text, m.Html);
 			Assert.Contains("response.aspx?msgid=" + msgid + "'>回应</a>(1)", m.Html);
+			m.PostBack("btnGoPage1", "txtGoPage1", "999");
+			Assert.Contains("response.aspx?msgid=", m.Html);
 		}
 
 		[Fact]

@@ -144,6 +144,8 @@ namespace VELNORIA.Tests
 			Assert.Contains("选票(丝刊(2))", a.Html);
 			a.Get("silkmagz.aspx?atype=2");
 			Assert.Contains(text, a.Html);
+			a.PostBack("btnGoPage1", "txtGoPage1", "999");
+			Assert.Contains("response.aspx?msgid=", a.Html);
 
 			// 最多回应 orders by replies: three here against one reply (but three votes) there
 			string fewer = SiteClient.Unique("回应少 ");
@@ -175,10 +177,72 @@ namespace VELNORIA.Tests
 			Assert.True(mod.Html.IndexOf(t2) < mod.Html.IndexOf(t1));
 			Assert.Equal(1, Scalar("select count(*) from " + P + "_admlog where loguid=" + mod.UserId + " and admlog like '置顶留言（msgid:" + m1 + ",%'"));
 
-			// pinned a minute earlier: the move writes the neighbour's time back to the second
+			// pinned a minute earlier: the move writes the neighbour's time back
 			new Account().MyExecuteNonQuery("update " + P + "_msgfocus set posttime=dateadd(mi,-1,posttime) where msgid=" + m1);
 			mod.Get("msgfocus.aspx?msgid=" + m1 + "&op=1");
 			Assert.True(mod.Html.IndexOf(t1) < mod.Html.IndexOf(t2));
+		}
+
+		static string PinTime(int msgid)
+		{
+			return (string)new Account().MyExecuteDataset("select convert(varchar(23),posttime,21) from " + P + "_msgfocus where msgid=" + msgid).Tables[0].Rows[0][0];
+		}
+
+		[Fact]
+		public void MovesSwapExactTimesAndPassOverDeletedMessages()
+		{
+			var a = SiteClient.Member();
+			int m1 = a.PostMessage(SiteClient.Unique("移一 ")), m2 = a.PostMessage(SiteClient.Unique("移二 ")), gone = a.PostMessage(SiteClient.Unique("移三 "));
+			var mod = SiteClient.Member().MakeModerator();
+			foreach (int id in new[] { m1, m2, gone }) mod.Get("response.aspx?fbit=1&msgid=" + id);
+			var db = new Account();
+			try
+			{
+				db.MyExecuteNonQuery("update " + P + "_msgfocus set posttime='2000-01-01 10:00:00.120' where msgid=" + m1
+					+ " update " + P + "_msgfocus set posttime='2000-01-01 10:00:00.450' where msgid=" + m2
+					+ " update " + P + "_msgfocus set posttime='1999-01-01' where msgid=" + gone);
+				mod.Get("msgfocus.aspx?msgid=" + m1 + "&op=2");	// up: the two swap times to the millisecond
+				Assert.Equal("2000-01-01 10:00:00.450", PinTime(m1));
+				Assert.Equal("2000-01-01 10:00:00.120", PinTime(m2));
+
+				// the oldest pin's message is gone (as a member's deletion leaves it)
+				db.MyExecuteNonQuery("delete " + P + "_msgboard where msgid=" + gone);
+				mod.Get("msgfocus.aspx?msgid=" + m2 + "&op=3");	// down from the bottom: nothing below
+				Assert.Equal("2000-01-01 10:00:00.120", PinTime(m2));
+				mod.Get("msgfocus.aspx?msgid=" + m1 + "&op=4");	// to the bottom: past the deleted one
+				Assert.Equal("2000-01-01 10:00:00.120", PinTime(m1));
+			}
+			finally { db.MyExecuteNonQuery("delete " + P + "_msgfocus where msgid in (" + m1 + "," + m2 + "," + gone + ")"); }
+		}
+
+		[Fact]
+		public void GoingPastTheLastPageShowsTheLastPage()
+		{
+			var m = SiteClient.Member();
+			string text = SiteClient.Unique("末页 ");
+			int msgid = m.PostMessage(text);
+			SiteClient.Member().MakeModerator().Get("response.aspx?fbit=1&msgid=" + msgid);
+			foreach (string page in new[] { "msgfocus.aspx", "getmsglist.aspx?uid=" + m.UserId })
+			{
+				m.Get(page);
+				m.PostBack("btnGoPage1", "txtGoPage1", "999");
+				Assert.Contains("response.aspx?msgid=", m.Html);
+			}
+			Assert.Contains(text, m.Html);
+			m.Get("msgsearch.aspx");
+			m.PostBack("btnSearch", "txtSearch", text);
+			m.PostBack("btnGoPage1", "txtGoPage1", "999");
+			Assert.Contains("response.aspx?msgid=" + msgid + "'", m.Html);
+		}
+
+		[Fact]
+		public void EachAddressBecomesOneLink()
+		{
+			var m = SiteClient.Member();
+			int msgid = m.PostMessage("见\nhttp://example.org/a\nhttp://example.org/a/b\nhttp://example.org/a");
+			m.Get("response.aspx?msgid=" + msgid);
+			Assert.Contains("<a href=\"http://example.org/a/b\" target=\"_blank\">http://example.org/a/b</a>", m.Html);
+			Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(m.Html, "<a href=\"http://example.org/a\" target=\"_blank\">http://example.org/a</a>").Count);
 		}
 
 		[Fact]

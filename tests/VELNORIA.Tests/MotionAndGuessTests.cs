@@ -54,6 +54,23 @@ namespace VELNORIA.Tests
 			Assert.Contains("同意人数(1)", item);
 			Assert.Contains("否决人数(1)", item);
 			Assert.Contains("billadm.aspx?op=1&billid=" + billid, item);
+			a.PostBack("btnGoPage1", "txtGoPage1", "999");
+			Assert.Contains("参与表决人数(", a.Html);
+		}
+
+		[Fact]
+		public void VoterNameAndCommentShowAsText()
+		{
+			int billid = NewMotion(SiteClient.Member(), "带标记的表决");
+			string name = "<i>" + SiteClient.Unique("v") + "</i>";
+			var v = SiteClient.Member(name);
+			v.Get("vote.aspx?billid=" + billid + "&mindid=2");
+			v.PostBack("txtReg", "txtContent", "<b>再议</b>");
+			v.Get("billdetail.aspx?billid=" + billid);
+			Assert.Contains(System.Web.HttpUtility.HtmlEncode(name), v.Html);
+			Assert.Contains("&lt;b&gt;再议&lt;/b&gt;", v.Html);
+			Assert.DoesNotContain(name, v.Html);
+			Assert.DoesNotContain("<b>再议", v.Html);
 		}
 
 		[Fact]
@@ -112,6 +129,8 @@ namespace VELNORIA.Tests
 			int billid = NewMotion(a, "无人附议");
 			a.Get("billadm.aspx?op=1&billid=" + billid);
 			Assert.Contains("本动议无人附议", a.Html);
+			a.Get("billadm.aspx?op=k&billid=" + billid);	// k is the moderators' alone
+			Assert.EndsWith("eventpage.aspx?code=1", a.Url);
 			Assert.Equal(0, Scalar("select status from " + P + "_bill where billid=" + billid));
 		}
 
@@ -147,6 +166,16 @@ namespace VELNORIA.Tests
 			Assert.Contains("guess.aspx?pid=" + pid + "'>" + (pid - 100000) + "号选手</a>&nbsp;(0)", a.Html);
 			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), photo)))
 				Assert.Equal(600, img.Width);
+			// a GIF is held to its own limit (maxwidth_gif 400)
+			using (var bmp = new Bitmap(500, 40))
+			using (var gif = new MemoryStream())
+			{
+				bmp.Save(gif, ImageFormat.Gif);
+				a.Get("wmipost.aspx");
+				a.PostBackWithFile("btnSave", "fileImage", "me.gif", gif.ToArray());
+			}
+			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), "w" + Scalar("select top 1 pid from " + P + "_whoami where postuid=" + a.UserId + " order by pid desc") + ".gif")))
+				Assert.Equal(400, img.Width);
 
 			var b = SiteClient.Member();
 			b.Get("guess.aspx?pid=" + pid);
@@ -163,7 +192,12 @@ namespace VELNORIA.Tests
 			a.Get("wmipost.aspx");
 			a.PostBackWithFile("btnSave", "fileImage", "notes.txt", Encoding.UTF8.GetBytes("hello"));
 			Assert.Contains("上传的图形文件格式不正确", a.Html);
+			// named and sent as a picture, but none
+			a.Get("wmipost.aspx");
+			a.PostBackWithFile("btnSave", "fileImage", "notes.png", Encoding.UTF8.GetBytes("hello"));
+			Assert.Contains("上传的图形文件格式不正确", a.Html);
 			Assert.Equal(0, Scalar("select count(*) from " + P + "_whoami where postuid=" + a.UserId));
+			Assert.Empty(Directory.GetFiles(SiteClient.ImagesDir("whoami"), "-w*"));
 		}
 
 		[Fact]
@@ -171,7 +205,9 @@ namespace VELNORIA.Tests
 		{
 			var a = SiteClient.Member();
 			int pid = NewPhoto(a);
-			a.Get("guess.aspx?pid=" + pid + "&op=0");
+			a.Get("guess.aspx?pid=" + pid + "&op=0");	// without the page's token
+			Assert.Equal(1, Scalar("select count(*) from " + P + "_whoami where pid=" + pid));
+			a.Follow("guess\\.aspx\\?pid=" + pid + "&op=0");
 			Assert.Contains("指定项目已删除", a.Html);
 			Assert.Equal(0, Scalar("select count(*) from " + P + "_whoami where pid=" + pid));
 			Assert.False(File.Exists(Path.Combine(SiteClient.ImagesDir("whoami"), "w" + pid + ".png")));

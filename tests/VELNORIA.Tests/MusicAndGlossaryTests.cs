@@ -41,6 +41,21 @@ namespace VELNORIA.Tests
 		}
 
 		[Fact]
+		public void SongFormSavesForMembersAlone()
+		{
+			var m = SiteClient.Member();
+			m.Get("regsong.aspx");
+			// the same form posted by a guest
+			var g = SiteClient.Guest();
+			g.Url = m.Url;
+			g.Html = m.Html;
+			string name = SiteClient.Unique("歌");
+			g.PostBack("txtReg", "txtSongname", name, "txtSinger", "歌手甲", "txtUrl", "http://127.0.0.1/a.mp3");
+			Assert.Contains("enable.aspx", g.Url);
+			Assert.Equal(0, new Account().MyExecuteScalar("select count(*) from " + P + "_song where songname='" + name + "'"));
+		}
+
+		[Fact]
 		public void PlayingSongAddsListenerAndBecomesRecentlyPlayed()
 		{
 			string name = SiteClient.Unique("歌");
@@ -62,10 +77,10 @@ namespace VELNORIA.Tests
 			int sid = AddSong(SiteClient.Member(), name);
 			var editor = SiteClient.Member();
 			editor.Get("editsong.aspx?sid=" + sid);
-			editor.PostBack("txtReg", "txtSinger", "歌手乙");
+			editor.PostBack("txtReg", "txtSongname", name + "改", "txtSinger", "歌手乙");
 			Assert.EndsWith("songlist.aspx", editor.Url);
 			editor.Get("songlist.aspx?otype=2");
-			Assert.Matches(name + "</a></td>\\s*<td valign=top>歌手乙<", editor.Html);
+			Assert.Matches(name + "改</a></td>\\s*<td valign=top>歌手乙<", editor.Html);
 		}
 
 		[Fact]
@@ -126,10 +141,13 @@ namespace VELNORIA.Tests
 			var c = SiteClient.Member();
 			string name = SiteClient.Unique("词");
 			int wid = AddWord(c, name);
-			c.Get("glossary.aspx");
+			c.Get("glossary.aspx?op=0&wid=" + wid);	// a link from elsewhere, without the page's token
+			Assert.Equal(1, new Account().MyExecuteScalar("select count(*) from " + P + "_glossary where wordid=" + wid));
+			c.PostBack("btnGoPage1", "txtGoPage1", "999");
+			Assert.Contains("wordsource.aspx?wid=", c.Html);
 			c.PostBack("target:ddlOrdertype", "ddlOrdertype", "1");
 			Assert.Contains(name, c.Html);
-			c.Get("glossary.aspx?op=0&wid=" + wid);
+			c.Follow("glossary\\.aspx\\?op=0&wid=" + wid);
 			Assert.Contains("eventpage.aspx?code=11", c.Url);
 			c.Get("glossary.aspx");
 			Assert.DoesNotContain(name, c.Html);

@@ -108,6 +108,14 @@ namespace VELNORIA.Tests
 			return Send(req, body.ToArray());
 		}
 
+		// follows the link of the current page that matches the pattern (its query string may go on), as a click would
+		public string Follow(string pattern)
+		{
+			var m = Regex.Match(Html, "href='(" + pattern + "(?:&[^']*)?)'");
+			if (!m.Success) throw new Exception("no link " + pattern + " on " + Url);
+			return Get(HttpUtility.HtmlDecode(m.Groups[1].Value));
+		}
+
 		// the values a browser would submit from the current page's form
 		Dictionary<string, string> FormFields()
 		{

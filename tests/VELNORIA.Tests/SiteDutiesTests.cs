@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Web;
 using VELNORIA.Commons;
 using VELNORIA.Utility;
 using Xunit;
@@ -17,14 +16,6 @@ namespace VELNORIA.Tests
 
 		static SiteClient Moderator() { return SiteClient.Member().MakeModerator(); }
 
-		// follows the link of the current page that matches the pattern, as a click would
-		static string Follow(SiteClient c, string pattern)
-		{
-			var m = Regex.Match(c.Html, "href='(" + pattern + ")'");
-			Assert.True(m.Success, "no link " + pattern);
-			return c.Get(HttpUtility.HtmlDecode(m.Groups[1].Value));
-		}
-
 		// a politics page, whatever page the visitor is on
 		static string Page(string path) { return SiteClient.BaseUrl + "politics/" + path; }
 
@@ -36,7 +27,7 @@ namespace VELNORIA.Tests
 			var mod = Moderator();
 			var x = SiteClient.Member();
 			mod.Get(Page("useradm.aspx"));
-			Follow(mod, "useradm\\.aspx\\?op=1&uid=" + x.UserId);
+			mod.Follow("useradm\\.aspx\\?op=1&uid=" + x.UserId);
 			string pass = Regex.Match(mod.Html, "<span class=text-3>(\\d{4})</span>").Groups[1].Value;
 			var again = SiteClient.Guest();
 			again.Email = x.Email;
@@ -51,7 +42,10 @@ namespace VELNORIA.Tests
 			var mod = Moderator();
 			var x = SiteClient.Member();
 			x.PostMessage("将被删除的留言");
+			// a link made elsewhere, without the page's token, deletes nobody
 			mod.Get(Page("useradm.aspx?op=0&uid=") + x.UserId);
+			Assert.Equal(1, Db.MyExecuteScalar("select count(*) from " + P + "_user where userid=" + x.UserId));
+			mod.Follow("useradm\\.aspx\\?op=0&uid=" + x.UserId);
 			Assert.Contains("eventpage.aspx?code=21", mod.Url);
 			Assert.Equal(0, Db.MyExecuteScalar("select count(*) from " + P + "_msgboard where postuid=" + x.UserId));
 			Assert.Equal(0, Db.MyExecuteScalar("select count(*) from " + P + "_user where userid=" + x.UserId));
@@ -74,8 +68,9 @@ namespace VELNORIA.Tests
 			var to = SiteClient.Member();
 			int msgid = from.PostMessage("合并前的留言");
 			var mod = Moderator();
-			mod.Get(Page("usermigrate.aspx?from=") + from.UserId);
-			Follow(mod, "usermigrate\\.aspx\\?from=" + from.UserId + "&to=" + to.UserId);
+			mod.Get(Page("usermigrate.aspx?from=") + from.UserId + "&to=" + to.UserId);
+			Assert.Equal(from.UserId, Db.MyExecuteScalar("select postuid from " + P + "_msgboard where msgid=" + msgid));
+			mod.Follow("usermigrate\\.aspx\\?from=" + from.UserId + "&to=" + to.UserId);
 			Assert.Equal(to.UserId, Db.MyExecuteScalar("select postuid from " + P + "_msgboard where msgid=" + msgid));
 			Assert.Equal(0, Db.MyExecuteScalar("select count(*) from " + P + "_user where userid=" + from.UserId));
 			Assert.Contains("合并成员（" + from.Nick + "（id:" + from.UserId + "））相关数据（留言:1,", Log(mod));
@@ -86,7 +81,8 @@ namespace VELNORIA.Tests
 		{
 			var mod = Moderator();
 			var other = SiteClient.Member();
-			mod.Get(Page("usermigrate.aspx?from=") + mod.UserId + "&to=" + other.UserId);
+			mod.Get(Page("usermigrate.aspx?from=") + mod.UserId);
+			mod.Follow("usermigrate\\.aspx\\?from=" + mod.UserId + "&to=" + other.UserId);
 			Assert.Contains("此成员是版主,禁止操作", mod.Html);
 			Assert.Equal(1, Db.MyExecuteScalar("select count(*) from " + P + "_user where userid=" + mod.UserId));
 		}
@@ -116,6 +112,27 @@ namespace VELNORIA.Tests
 		}
 
 		[Fact]
+		public void FormerModeratorCannotSaveGateQuestion()
+		{
+			var mod = SiteClient.Member();
+			var first = SiteClient.Member().MakeModerator();
+			string insert = " insert into " + P + "_election (candiuid,voteuid,votetime) values (";
+			Db.MyExecuteNonQuery(insert + first.UserId + ",-3,getdate())" + insert + mod.UserId + ",-1,getdate())" + insert + mod.UserId + ",-2,getdate())");
+			mod.Get(Page("setentguard.aspx"));	// the second of two moderators
+			Db.MyExecuteNonQuery("delete " + P + "_election where candiuid=" + mod.UserId);
+			try
+			{
+				mod.PostBack("txtReg", "txtQuestion", "谁是班长", "txtAnswer1", "王", "txtAnswer2", SiteClient.GateAnswer, "txtComment", "一个字");
+				Assert.Contains("eventpage.aspx?code=18", mod.Url);
+				Assert.Equal(0, Db.MyExecuteScalar("select count(*) from " + P + "_entguard"));
+			}
+			finally
+			{
+				Db.MyExecuteNonQuery("delete " + P + "_entguard");
+			}
+		}
+
+		[Fact]
 		public void LogSortsOldestFirst()
 		{
 			var m = SiteClient.Member();
@@ -136,7 +153,7 @@ namespace VELNORIA.Tests
 			{
 				var m = SiteClient.Member();
 				m.Get(Page("election.aspx"));
-				Follow(m, "election\\.aspx\\?uid=" + m.UserId + "&vuid=0&op=2");
+				m.Follow("election\\.aspx\\?uid=" + m.UserId + "&vuid=0&op=2");
 				Assert.Equal(0, Db.MyExecuteScalar("select usertype from " + P + "_user where userid=" + m.UserId));
 				Assert.Contains("title='Return:恢复竞选状态'", m.Html);
 			}
@@ -197,7 +214,7 @@ namespace VELNORIA.Tests
 			static void Vote(SiteClient voter, SiteClient candidate)
 			{
 				voter.Get(Page("election.aspx"));
-				Follow(voter, "election\\.aspx\\?uid=" + candidate.UserId + "&vuid=" + voter.UserId + "&op=1");
+				voter.Follow("election\\.aspx\\?uid=" + candidate.UserId + "&vuid=" + voter.UserId + "&op=1");
 			}
 
 			static int Votes(SiteClient voter, SiteClient candidate)
@@ -219,6 +236,8 @@ namespace VELNORIA.Tests
 				var c = SiteClient.Member();
 				var v1 = SiteClient.Member();
 				var v2 = SiteClient.Member();
+				v1.Get(Page("election.aspx?uid=" + c.UserId + "&vuid=" + v1.UserId + "&op=1"));
+				Assert.Equal(0, Votes(v1, c));
 				Vote(v1, c);
 				Assert.DoesNotContain("<span class='text-banzhu1'>" + c.Nick + "</span>", v1.Html);
 				Vote(v2, c);
@@ -234,10 +253,10 @@ namespace VELNORIA.Tests
 				var c = SiteClient.Member();
 				Vote(v, a);
 				Vote(v, b);
-				Follow(v, "election\\.aspx\\?uid=" + c.UserId + "&vuid=" + v.UserId + "&op=1");
+				v.Follow("election\\.aspx\\?uid=" + c.UserId + "&vuid=" + v.UserId + "&op=1");
 				Assert.Contains("每人最多仅能推选两人", v.Html);
 				v.Get(Page("election.aspx"));
-				Follow(v, "election\\.aspx\\?uid=" + a.UserId + "&vuid=" + v.UserId + "&op=0");
+				v.Follow("election\\.aspx\\?uid=" + a.UserId + "&vuid=" + v.UserId + "&op=0");
 				Assert.Contains("本届选期内不可回收", v.Html);
 				Assert.Equal(0, Votes(v, c));
 				Assert.Equal(1, Votes(v, a));
@@ -255,7 +274,7 @@ namespace VELNORIA.Tests
 				v.Get(Page("election.aspx"));
 				Assert.Equal(0, Votes(v, quitter));
 				Assert.Equal(1, Votes(v, k));
-				Follow(v, "election\\.aspx\\?uid=" + k.UserId + "&vuid=" + v.UserId + "&op=0");
+				v.Follow("election\\.aspx\\?uid=" + k.UserId + "&vuid=" + v.UserId + "&op=0");
 				Assert.Equal(0, Votes(v, k));
 			}
 		}

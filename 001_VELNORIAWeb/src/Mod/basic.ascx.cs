@@ -243,11 +243,12 @@ namespace VELNORIA.Web.Mod
             }
         }
 
+        // 管理员登录(AdminUser_Opts.Login)时会话里记下的 Is_SysAdmin
         public bool IsAdmin
         {
             get
             {
-                return true;
+                return UserData != null && cMyString.ToBoolean(UserData.GeValue("Is_SysAdmin"));
             }
         }
 
@@ -257,7 +258,7 @@ namespace VELNORIA.Web.Mod
             if (UserData == null)
                 return false;
             if (IsAdmin) return true;
-            string accessRights = UserData.GetStringValue("Access_Right_Code", "");
+            string accessRights = UserData.GetStringValue("Right_CodeStr", "");
             accessRights = "," + accessRights + ",";
             if (accessRights.IndexOf("," + rightCode + ",") >= 0)
                 return true;

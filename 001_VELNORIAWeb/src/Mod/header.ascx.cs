@@ -242,9 +242,9 @@ namespace VELNORIA.Web.Mod
                 if (loginactds.Tables[0].Rows.Count > 0)
                 {
                     moderatorinfo = "<span class=text-banzhu1>版主:&nbsp;</span>";
-                    moderatorinfo += "<a href='" + PathPrefix + "/getmsglist.aspx?uid=" + loginactds.Tables[0].Rows[0]["userid"].ToString() + "'><span class='text-banzhu1'>" + loginactds.Tables[0].Rows[0]["username"].ToString() + "</span></a>";
+                    moderatorinfo += "<a href='" + PathPrefix + "/getmsglist.aspx?uid=" + loginactds.Tables[0].Rows[0]["userid"].ToString() + "'><span class='text-banzhu1'>" + Server.HtmlEncode(loginactds.Tables[0].Rows[0]["username"].ToString()) + "</span></a>";
                     if (loginactds.Tables[0].Rows.Count > 1)
-                        moderatorinfo += "<span class=text-banzhu1>,&nbsp;</span><a href='" + PathPrefix + "/getmsglist.aspx?uid=" + loginactds.Tables[0].Rows[1]["userid"].ToString() + "'><span class='text-banzhu1'>" + loginactds.Tables[0].Rows[1]["username"].ToString() + "</span></a>";
+                        moderatorinfo += "<span class=text-banzhu1>,&nbsp;</span><a href='" + PathPrefix + "/getmsglist.aspx?uid=" + loginactds.Tables[0].Rows[1]["userid"].ToString() + "'><span class='text-banzhu1'>" + Server.HtmlEncode(loginactds.Tables[0].Rows[1]["username"].ToString()) + "</span></a>";
                     moderatorinfo = "&nbsp;&nbsp;&nbsp;" + moderatorinfo;
                 }
 
@@ -304,7 +304,7 @@ namespace VELNORIA.Web.Mod
                         if (AccountRank == 1)
                             pragmainfo = regpage_enablerank + "<span class="+enablebutton+"><a href='" + PathPrefix + "/enable.aspx'>登陆</a></span> 或 <span class="+meetingbutton+"><a href='" + PathPrefix + "/regist.aspx'>注册</a></span>·<span class="+indexbutton+"><a href='" + PathPrefix + "/eventpage.aspx?code=15'>忘记密码</a></span>·<span class=button1><a href='" + PathPrefix + "/logout.aspx'>离开</a></span>";
                         else if (AccountRank > 1)
-                            pragmainfo = regpage_enablerank + "<span class='text-dark'>[</span><a href='" + PathPrefix + "/getmsglist.aspx?uid=" + AccountID + "'><span class='text-name'>" + AccountNickName + "</span></a><span class='text-dark'>]</span>&nbsp;<span class="+selfdescbutton+"><a href='" + PathPrefix + "/editmybrief.aspx'>个人设置</a></span>·<span class='button1'><a href='" + PathPrefix + "/logout.aspx'>退出</a></span>";
+                            pragmainfo = regpage_enablerank + "<span class='text-dark'>[</span><a href='" + PathPrefix + "/getmsglist.aspx?uid=" + AccountID + "'><span class='text-name'>" + Server.HtmlEncode(AccountNickName) + "</span></a><span class='text-dark'>]</span>&nbsp;<span class="+selfdescbutton+"><a href='" + PathPrefix + "/editmybrief.aspx'>个人设置</a></span>·<span class='button1'><a href='" + PathPrefix + "/logout.aspx'>退出</a></span>";
                         else
                             Response.Redirect(PathPrefix + "/login.aspx");
                         pragmainfo += moderatorinfo;

@@ -48,5 +48,21 @@ namespace VELNORIA.Web.Mod
         {
             get { return UserData != null ? UserData.NickName : ""; }
         }
+
+        // 操作链接(删除、投票等)带上本会话的令牌 tk, 别站伪造的链接没有它
+        public string ActionToken
+        {
+            get
+            {
+                if (Session["ActionToken"] == null)
+                    Session["ActionToken"] = System.Guid.NewGuid().ToString("N");
+                return (string)Session["ActionToken"];
+            }
+        }
+
+        public bool HasActionToken
+        {
+            get { return Request["tk"] == ActionToken; }
+        }
     }
 }

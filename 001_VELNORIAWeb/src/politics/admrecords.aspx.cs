@@ -218,8 +218,6 @@ namespace VELNORIA.Web.politics
             DataSet ds = myaccount.GetMyList(sqlparam[0].ToString(), sqlparam[1].ToString(), sqlparam[2].ToString(),
                 sqlparam[3].ToString(), sqlparam[4].ToString(), sqlparam[5].ToString(), iPageSize, pageIndex, 1);
             total = ds.Tables[0].Rows[0][0].ToString();
-            DataSet mydataset = myaccount.GetMyList(sqlparam[0].ToString(), sqlparam[1].ToString(), sqlparam[2].ToString(),
-                sqlparam[3].ToString(), sqlparam[4].ToString(), sqlparam[5].ToString(), iPageSize, pageIndex, 0);
 
             //计算页数
             pageCount = int.Parse(Math.Ceiling((1.0 * Convert.ToInt32(total)) / iPageSize).ToString());
@@ -243,8 +241,8 @@ namespace VELNORIA.Web.politics
 
 
             // A page index past the end, from the go-to box or Next, is clamped to the last page,
-            // and Next and Last are disabled. The data set was already fetched with the unclamped
-            // index, so the rows shown are those of the requested page.
+            // and Next and Last are disabled. The data set is fetched after this, with the clamped
+            // index, so the rows shown are those of the last page.
             if (pageIndex >= pageCount || pageCount == 1)
             {
                 pageIndex = pageCount;
@@ -265,6 +263,8 @@ namespace VELNORIA.Web.politics
             }
 
             //设置控件数据
+            DataSet mydataset = myaccount.GetMyList(sqlparam[0].ToString(), sqlparam[1].ToString(), sqlparam[2].ToString(),
+                sqlparam[3].ToString(), sqlparam[4].ToString(), sqlparam[5].ToString(), iPageSize, pageIndex, 0);
             DataView mydataview = mydataset.Tables[0].DefaultView;
             dlAdmlog.DataSource = mydataview;
             dlAdmlog.DataBind();

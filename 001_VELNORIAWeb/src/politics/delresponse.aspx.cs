@@ -96,7 +96,7 @@ namespace VELNORIA.Web.politics
               if (result.HasError)
                 Response.Redirect("../eventpage.aspx?code=13");
               else
-                Response.Redirect("../eventpage.aspx?code=25&parm1=" + mmm + "&parm2=" + mydataset.Tables[0].Rows[0]["msgid"].ToString());
+                Response.Redirect("../eventpage.aspx?code=25&parm1=" + Server.UrlEncode(mmm) + "&parm2=" + mydataset.Tables[0].Rows[0]["msgid"].ToString());
             }
           }
           else

@@ -169,7 +169,7 @@ namespace VELNORIA.Web.politics
 				int opcode=cMyString.ToInt(Request["op"],-1);
 				accountidCopy=this.AccountID;
 
-				if(candiuid>0 && voteuid>=0 && opcode>=0)
+				if(candiuid>0 && voteuid>=0 && opcode>=0 && HasActionToken)
 				{
 					//只有得到确认的userid发送投票/辞职才可能是真的
 					if(accountidCopy<=0)
@@ -514,12 +514,12 @@ namespace VELNORIA.Web.politics
 					if(ds.Tables[0].Rows[0]["usertype"].ToString()=="0")	//选民
 					{
 						actionlink="&nbsp;<span class='action-6' title='Return:恢复竞选状态'><a href='election.aspx?uid="+cMyString.ToInt(userid);
-						actionlink+="&vuid=0&op=2' onclick='return confirm(\"您确认恢复竞选状态吗(Return)?\")'>R</a></span>";
+						actionlink+="&vuid=0&op=2&tk="+ActionToken+"' onclick='return confirm(\"您确认恢复竞选状态吗(Return)?\")'>R</a></span>";
 					}
 					else if(ds.Tables[0].Rows[0]["usertype"].ToString()=="1") //竞选者
 					{
 						actionlink="&nbsp;<span class='action-6' title='Quit:不参与下次竞选'><a href='election.aspx?uid="+cMyString.ToInt(userid);
-						actionlink+="&vuid=0&op=2' onclick='return confirm(\"您确认不参与下次竞选吗(Quit)?\")'>Q</a></span>";
+						actionlink+="&vuid=0&op=2&tk="+ActionToken+"' onclick='return confirm(\"您确认不参与下次竞选吗(Quit)?\")'>Q</a></span>";
 					}
 				}
 
@@ -536,7 +536,7 @@ namespace VELNORIA.Web.politics
 					{
 						retstr="<span class='action-1'><a href='election.aspx?uid="+cMyString.ToInt(userid);
 						retstr+="&vuid="+this.accountidCopy;
-						retstr+="&op=0' onclick='return confirm(\"您确认要收回选票吗?\")'>收回选票</a></span>";
+						retstr+="&op=0&tk="+ActionToken+"' onclick='return confirm(\"您确认要收回选票吗?\")'>收回选票</a></span>";
 					}
 					retstr+=actionlink;
 				}
@@ -546,7 +546,7 @@ namespace VELNORIA.Web.politics
 					{
 						retstr="<span class='action-1'><a href='election.aspx?uid="+cMyString.ToInt(userid);
 						retstr+="&vuid="+this.accountidCopy;
-						retstr+="&op=1' onclick='return confirm(\"所投选票本届选期内不可撤销,确认要投票吗？\")'>投票</a></span>";
+						retstr+="&op=1&tk="+ActionToken+"' onclick='return confirm(\"所投选票本届选期内不可撤销,确认要投票吗？\")'>投票</a></span>";
 						retstr+=actionlink;
 					}
 					else	//已放弃竞选

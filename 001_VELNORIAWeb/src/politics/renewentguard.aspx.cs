@@ -273,8 +273,11 @@ namespace VELNORIA.Web.politics
 
             }
             ds = a.MyExecuteDataset(strSQL);
-            // A slot with no matching row keeps its ViewState default of -10. IsModerator never
-            // matches that value, because it only accepts uid > 0.
+            // A slot with no matching row is set back to -10, so a uid kept in ViewState from an
+            // earlier request does not stay a moderator. IsModerator never matches -10, because
+            // it only accepts uid > 0.
+            this.moderatoruid1 = -10;
+            this.moderatoruid2 = -10;
             if (ds.Tables[0].Rows.Count > 0)
             {
                 this.moderatoruid1 = int.Parse(ds.Tables[0].Rows[0]["userid"].ToString());

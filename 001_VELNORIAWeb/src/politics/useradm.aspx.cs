@@ -88,7 +88,7 @@ namespace VELNORIA.Web.politics
 				if( !IsModerator(accountidCopy) )
 					Response.Redirect ("../eventpage.aspx?code=18");
 				
-				if( uid>0 && op>=0 )
+				if( uid>0 && op>=0 && HasActionToken )
 				{
 					// 加入检查，用户不能删除某个社群的版主，也不能删除自己（否则锁死）
 					if( IsModerator(uid) )
@@ -127,7 +127,7 @@ namespace VELNORIA.Web.politics
 										+ "  union (select 8 as item,count(*) as cnt from "+cMyConf.TNamePrefix+"_glossary where reguid="+uid+")"
 										+ "  union (select 9 as item,count(*) as cnt from "+cMyConf.TNamePrefix+"_gloref where postuid="+uid+")"
 										+ "  union (select 10 as item,count(*) as cnt from "+cMyConf.TNamePrefix+"_election where candiuid="+uid+")"
-										+ "  union (select 11 as item,count(*) as cnt from "+cMyConf.TNamePrefix+"_election where voteuid="+uid+")";
+										+ "  union (select 11 as item,count(*) as cnt from "+cMyConf.TNamePrefix+"_election where voteuid="+uid+") order by item";
 								ds = account.MyExecuteDataset(strSQL);
 
 								strSQL = " delete "+cMyConf.TNamePrefix+"_feedback where postuid="+uid 
@@ -288,13 +288,13 @@ namespace VELNORIA.Web.politics
 
 		public string GetActionLink( object userid )
 		{
-			string strLink = "<span class='action-1'><a href='useradm.aspx?op=1&uid="+int.Parse(userid.ToString()) ;
+			string strLink = "<span class='action-1'><a href='useradm.aspx?op=1&uid="+int.Parse(userid.ToString())+"&tk="+ActionToken ;
 			strLink += "' onclick='return confirm(\"您确认要为该用户重置密吗? 您的操作将被记录! \")'>密码重置</a></span>" ;
 			strLink += "&nbsp;|&nbsp;" ;
 			strLink += "<span class='action-1'><a href='usermigrate.aspx?from="+int.Parse(userid.ToString()) ;
 			strLink += "' onclick='return confirm(\"您确认要将该用户数据合并给其他用户吗? 确认将进一步选择目的用户 \")'>合并</a></span>" ;
 			strLink += "&nbsp;|&nbsp;" ;
-			strLink += "<span class='action-1'><a href='useradm.aspx?op=0&uid="+int.Parse(userid.ToString()) ;
+			strLink += "<span class='action-1'><a href='useradm.aspx?op=0&uid="+int.Parse(userid.ToString())+"&tk="+ActionToken ;
 			strLink += "' onclick='return confirm(\"您确认要删除该用户及所其数据吗? 您的操作将被记录! \")'>删除</a></span>" ;
 			return strLink ;
 		}

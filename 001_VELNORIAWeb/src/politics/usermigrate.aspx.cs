@@ -171,7 +171,7 @@ namespace VELNORIA.Web.politics
                 if (managementmode != "1")
                     Response.Redirect("../eventpage.aspx?code=22");
 
-                if (touid > 0)
+                if (touid > 0 && HasActionToken)
                 {
                     strSQL = " select username,regtime from " + cMyConf.TNamePrefix + "_user where userid=" + touid;
                     myds = act.MyExecuteDataset(strSQL);
@@ -198,7 +198,7 @@ namespace VELNORIA.Web.politics
                         ") union (select 8 as item,count(*) as cnt from " + cMyConf.TNamePrefix + "_glossary where reguid=" + fromuid +
                         ") union (select 9 as item,count(*) as cnt from " + cMyConf.TNamePrefix + "_gloref where postuid=" + fromuid +
                         ") union (select 10 as item,count(*) as cnt from " + cMyConf.TNamePrefix + "_election where candiuid=" + fromuid +
-                        ") union (select 11 as item,count(*) as cnt from " + cMyConf.TNamePrefix + "_election where voteuid=" + fromuid + ")";
+                        ") union (select 11 as item,count(*) as cnt from " + cMyConf.TNamePrefix + "_election where voteuid=" + fromuid + ") order by item";
                     myds = act.MyExecuteDataset(strSQL);
 
                     // 迁移
@@ -322,7 +322,7 @@ namespace VELNORIA.Web.politics
         public string GetActionLink(object userid, object username)
         {
             string rstr;
-            rstr = "<span class='action-1'><a href='usermigrate.aspx?from=" + fromuid + "&to=" + int.Parse(userid.ToString());
+            rstr = "<span class='action-1'><a href='usermigrate.aspx?from=" + fromuid + "&to=" + int.Parse(userid.ToString()) + "&tk=" + ActionToken;
             rstr = rstr + "' onclick='return confirm(\"您确认要将用户[" + ScriptStringEncode(fromuser) + "(id:" + fromuid + ")]的数据合并给" + "[" +
                 ScriptStringEncode(username.ToString()) + "(id:" + int.Parse(userid.ToString()) + ")]吗?本操作不可逆,您的操作将被记录!";
             rstr = rstr + " \")'>合并至此</a></span>";

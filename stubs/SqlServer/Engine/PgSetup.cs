@@ -48,7 +48,6 @@ $f$SELECT (CASE WHEN length(s) > len THEN repeat('*', len) ELSE lpad(s, len) END
 
 -- convert(char type, datetime, style): the styles the project uses, else the default style
 CREATE OR REPLACE FUNCTION ss_fmt(d timestamp, style int) RETURNS text LANGUAGE sql IMMUTABLE AS $f$SELECT CASE style
- WHEN 110 THEN to_char(d,'MM-DD-YYYY') WHEN 114 THEN to_char(d,'HH24:MI:SS:MS')
  WHEN 21 THEN to_char(d,'YYYY-MM-DD HH24:MI:SS.MS')
  ELSE to_char(d,'Mon ') || lpad(to_char(d,'FMDD'),2) || to_char(d,' YYYY ') || lpad(to_char(d,'FMHH12'),2) || to_char(d,':MIAM') END$f$;
 CREATE OR REPLACE FUNCTION ss_tochar(x timestamp, style int, len int) RETURNS citext LANGUAGE sql IMMUTABLE AS $f$SELECT left(ss_fmt(x, style), len)::citext$f$;
