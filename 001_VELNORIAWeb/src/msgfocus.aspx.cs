@@ -455,12 +455,15 @@ namespace VELNORIA.Web
 			ds_msgcontents = ws.MyExecuteDataset(sql);
 			if (ds_msgcontents.Tables[0].Rows.Count <1) return;
 
+			// neighbours are looked for among the pins whose message still exists, as GetMoveBar counts them
+			string pinned = cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard)";
+
 			switch(op)
 			{
 				case 1:
 					sql=" select m.msgid,convert(varchar(23),fc.posttime,21) as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
 						sql = sql +	" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),max(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard))";
+						+" (select convert(varchar(23),max(posttime),21) from "+pinned+")";
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
 					// Equal times mean the target already holds the extreme slot for this op, so
@@ -504,7 +507,7 @@ namespace VELNORIA.Web
 					// style-21 text, which orders the same way as the datetime.
 					sql = sql
 						+" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),min(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard) and posttime>'"
+						+" (select convert(varchar(23),min(posttime),21) from "+pinned+" and posttime>'"
 						+ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString() + "')" ;
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
@@ -541,7 +544,7 @@ namespace VELNORIA.Web
 					// Nearest older time below the target is the slot just below it.
 					sql = sql
 						+" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),max(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard) and posttime<'"
+						+" (select convert(varchar(23),max(posttime),21) from "+pinned+" and posttime<'"
 						+ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString() + "')" ;
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
@@ -578,7 +581,7 @@ namespace VELNORIA.Web
 					// the end and the former bottom row into the target's old slot.
 					sql=" select m.msgid,convert(varchar(23),fc.posttime,21) as pttime from "+cMyConf.TNamePrefix+"_msgfocus fc,"+cMyConf.TNamePrefix+"_msgboard m";
 					sql = sql +	" where fc.msgid=m.msgid and fc.posttime in"
-						+" (select convert(varchar(23),min(posttime),21) from "+cMyConf.TNamePrefix+"_msgfocus where msgid in (select msgid from "+cMyConf.TNamePrefix+"_msgboard))";
+						+" (select convert(varchar(23),min(posttime),21) from "+pinned+")";
 					ds_msgactions=ws.MyExecuteDataset(sql);
 					
 					if(ds_msgactions.Tables[0].Rows.Count>0 && ds_msgcontents.Tables[0].Rows[0]["pttime"].ToString()!=ds_msgactions.Tables[0].Rows[0]["pttime"].ToString())

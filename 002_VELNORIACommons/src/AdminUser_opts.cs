@@ -109,10 +109,10 @@ namespace VELNORIA.Commons
             //验证登录通过，初始化用户信息会话对象.
             cMyUserSession userSession = new cMyUserSession();
             userSession.Account = dt.Tables[0].Rows[0]["Admin_Name"].ToString(); //账户
-            userSession.AccountID = cMyString.ToInt(dt.Tables[0].Rows[0]["Admin_ID"], 1);
             userSession.RealName = dt.Tables[0].Rows[0]["Real_Name"].ToString();
 
             int adminID = cMyString.ToInt(dt.Tables[0].Rows[0]["Admin_ID"], 1);
+            userSession.AccountID = adminID;
             userSession.PutValue("Admin_ID", adminID);
             userSession.PutValue("Admin_Name", dt.Tables[0].Rows[0]["Admin_Name"]);
             userSession.PutValue("Right_CodeStr", dt.Tables[0].Rows[0]["Right_CodeStr"]);

@@ -167,13 +167,8 @@ namespace VELNORIA.Tests
 			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), photo)))
 				Assert.Equal(600, img.Width);
 			// a GIF is held to its own limit (maxwidth_gif 400)
-			using (var bmp = new Bitmap(500, 40))
-			using (var gif = new MemoryStream())
-			{
-				bmp.Save(gif, ImageFormat.Gif);
-				a.Get("wmipost.aspx");
-				a.PostBackWithFile("btnSave", "fileImage", "me.gif", gif.ToArray());
-			}
+			a.Get("wmipost.aspx");
+			a.PostBackWithFile("btnSave", "fileImage", "me.gif", SiteClient.Picture(500, 40, ImageFormat.Gif));
 			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), "w" + Scalar("select top 1 pid from " + P + "_whoami where postuid=" + a.UserId + " order by pid desc") + ".gif")))
 				Assert.Equal(400, img.Width);
 

@@ -48,10 +48,16 @@ namespace VELNORIA.Tests
 		// a real PNG image of the given size
 		public static byte[] Png(int width, int height)
 		{
+			return Picture(width, height, System.Drawing.Imaging.ImageFormat.Png);
+		}
+
+		// a real image of the given size and format
+		public static byte[] Picture(int width, int height, System.Drawing.Imaging.ImageFormat format)
+		{
 			using (var bmp = new System.Drawing.Bitmap(width, height))
 			using (var ms = new MemoryStream())
 			{
-				bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+				bmp.Save(ms, format);
 				return ms.ToArray();
 			}
 		}
