@@ -28,10 +28,10 @@ namespace VELNORIA.Tests
 			return int.Parse(Regex.Match(c.Url, "billid=(\\d+)").Groups[1].Value);
 		}
 
-		static int NewPhoto(SiteClient c)
+		static int NewPhoto(SiteClient c, string fileName = "me.png", byte[] picture = null)
 		{
 			c.Get("wmipost.aspx");
-			c.PostBackWithFile("btnSave", "fileImage", "me.png", SiteClient.Png(700, 40));
+			c.PostBackWithFile("btnSave", "fileImage", fileName, picture ?? SiteClient.Png(700, 40));
 			return Scalar("select top 1 pid from " + P + "_whoami where postuid=" + c.UserId + " order by pid desc");
 		}
 
@@ -167,9 +167,8 @@ namespace VELNORIA.Tests
 			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), photo)))
 				Assert.Equal(600, img.Width);
 			// a GIF is held to its own limit (maxwidth_gif 400)
-			a.Get("wmipost.aspx");
-			a.PostBackWithFile("btnSave", "fileImage", "me.gif", SiteClient.Picture(500, 40, ImageFormat.Gif));
-			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), "w" + Scalar("select top 1 pid from " + P + "_whoami where postuid=" + a.UserId + " order by pid desc") + ".gif")))
+			int gif = NewPhoto(a, "me.gif", SiteClient.Picture(500, 40, ImageFormat.Gif));
+			using (var img = Image.FromFile(Path.Combine(SiteClient.ImagesDir("whoami"), "w" + gif + ".gif")))
 				Assert.Equal(400, img.Width);
 
 			var b = SiteClient.Member();
