@@ -7,7 +7,7 @@
 set -e
 ROOT=$(cd "$(dirname "$0")" && pwd)
 . "$ROOT/site.conf"
-SITE="$ROOT/001_VELNORIAWeb/src"
+SITE="$ROOT/VELNORIAWeb/src"
 RUN="$ROOT/run"
 SQL_ADDR=$(sed -n 's/.*Data Source=\([^;]*\);.*/\1/p' "$SITE/web.config" | head -1)
 SQL_HOST=${SQL_ADDR%,*}

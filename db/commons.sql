@@ -1,4 +1,4 @@
--- Data library (002_VELNORIACommons) schema (T-SQL, SQL Server 2000 era).
+-- Data library (VELNORIACommons) schema (T-SQL, SQL Server 2000 era).
 -- Shares the database with the site; sp_getmylist is defined in site.sql.
 -- Apply once to an empty database after site.sql; batches are separated by GO lines.
 

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace VELNORIA.Tests
 {
-	// the data library's own calls (002_VELNORIACommons) as a caller makes them, against the stand-in and PostgreSQL
+	// the data library's own calls (VELNORIACommons) as a caller makes them, against the stand-in and PostgreSQL
 	public class CommonsTests
 	{
 		// read the settings before anything goes over the network (see SiteClient)
