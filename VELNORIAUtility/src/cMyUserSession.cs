@@ -82,21 +82,21 @@ namespace VELNORIA.Utility
 			set{ this.accountrank = value ;}
 		} 	
 
-		public object GeValue(string key){
+		public object GetValue(string key){
 			if(mapData==null) return null;
 			if(!mapData.ContainsKey(key))  return null;
 			return mapData[key];
 		}
 
 		public string GetStringValue(string key,string defaultValue){
-			object objstr = GeValue(key);
+			object objstr = GetValue(key);
 			if(objstr==null) return defaultValue;
 
 			return objstr.ToString();
 		}
 		
 		public int GetIntValue(string key,int defaultValue){
-			object objstr = GeValue(key);
+			object objstr = GetValue(key);
 			if(objstr==null) return defaultValue;
 			try{
 				return int.Parse(objstr.ToString());
@@ -106,7 +106,7 @@ namespace VELNORIA.Utility
 		}
 		
 		public bool GetBoolValue(string key,bool defaultValue){
-			object objstr = GeValue(key);
+			object objstr = GetValue(key);
 			if(objstr==null) return defaultValue;
 
 			return bool.Parse(objstr.ToString());

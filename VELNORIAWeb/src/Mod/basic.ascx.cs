@@ -248,7 +248,7 @@ namespace VELNORIA.Web.Mod
         {
             get
             {
-                return UserData != null && cMyString.ToBoolean(UserData.GeValue("Is_SysAdmin"));
+                return UserData != null && cMyString.ToBoolean(UserData.GetValue("Is_SysAdmin"));
             }
         }
 
