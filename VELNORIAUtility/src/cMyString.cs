@@ -474,21 +474,21 @@ namespace VELNORIA.Utility
 		{
 			if(nobr)
 			{
-				if(str.ToString().Length > limitlen && limitlen>0)
+				if(str.Length > limitlen && limitlen>0)
 					if(showtitle)
-						return "<span title='"+ AttributeEncode(str.ToString()) + "'>"+ HtmlEncode(str.ToString().Substring(0,limitlen-1)) + "..</span>";
+						return "<span title='"+ AttributeEncode(str) + "'>"+ HtmlEncode(str.Substring(0,limitlen-1)) + "..</span>";
 					else
-						return HtmlEncode(str.ToString().Substring(0,limitlen-1))+"..";
-				return HtmlEncode(str.ToString());
+						return HtmlEncode(str.Substring(0,limitlen-1))+"..";
+				return HtmlEncode(str);
 			}
 			else
 			{
-				if(str.ToString().Length > limitlen && limitlen>0)
+				if(str.Length > limitlen && limitlen>0)
 					if(showtitle)
-						return "<span title='"+ AttributeEncode(str.ToString()) + "'>"+ HTMLFormat(str.ToString().Substring(0,limitlen-1)) + "..</span>";
+						return "<span title='"+ AttributeEncode(str) + "'>"+ HTMLFormat(str.Substring(0,limitlen-1)) + "..</span>";
 					else
-						return HTMLFormat(str.ToString().Substring(0,limitlen-1))+"..";
-				return HTMLFormat(str.ToString());
+						return HTMLFormat(str.Substring(0,limitlen-1))+"..";
+				return HTMLFormat(str);
 			}
 			
 		}
