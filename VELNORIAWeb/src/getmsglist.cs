@@ -272,8 +272,8 @@ namespace VELNORIA.Web
 			Account myop=new Account();
 			// The same query runs twice: a last argument of 1 returns the total row count in the
 			// first cell, and 0 returns the rows of the requested page.
-			DataSet ds1=myop.GetMyList((string)sqlparam[0],(string)sqlparam[1],(string)sqlparam[2],(string)sqlparam[3],(string)sqlparam[4],(string)sqlparam[5],pagesize,pageIndex,1);
-			this.total=ds1.Tables[0].Rows[0][0].ToString();
+			DataSet dsCount=myop.GetMyList((string)sqlparam[0],(string)sqlparam[1],(string)sqlparam[2],(string)sqlparam[3],(string)sqlparam[4],(string)sqlparam[5],pagesize,pageIndex,1);
+			this.total=dsCount.Tables[0].Rows[0][0].ToString();
 			//计算pageCount
 			pageCount = int.Parse(Math.Ceiling((1.0*System.Convert.ToInt32(total)/pagesize)).ToString());
 			if(pageCount <=1) 
@@ -517,7 +517,7 @@ namespace VELNORIA.Web
 					int toj=j+cyc-1;
 					sql=" select count(*) from "+cMyConf.TNamePrefix+"_msgboard where year(posttime)="+i+" and month(posttime)>="+j;
 					sql=sql+" and month(posttime)<="+toj;
-					cnt=(int)myop.MyExecuteScalar(sql);
+					cnt=myop.MyExecuteScalar(sql);
 					// Only a one-month cycle gives toj equal to j, and then the label shows a
 					// single month instead of a range.
 					if(toj==j)
