@@ -101,7 +101,7 @@ namespace VELNORIA.Web
 			//保存
 			VELNORIA.Commons.Account A = new VELNORIA.Commons.Account();
 			VELNORIA.Utility.cMyResult rstat = new cMyResult();
-			string sql, serr;
+			string sql, webmasterEmail;
 			
 			sql = " update "+VELNORIA.Utility.cMyConf.TNamePrefix+"_song set songname='";
 			sql += VELNORIA.Utility.cMyString.ToDBStr(txtSongname.Text) + "',singer='";
@@ -114,9 +114,9 @@ namespace VELNORIA.Web
 
 			rstat = A.MyExecuteNonQuery(sql);
 			if (rstat.HasError){
-				serr = VELNORIA.Utility.cMyConf.ReadSetting("webmasteremail","webmaster's email");
+				webmasterEmail = VELNORIA.Utility.cMyConf.ReadSetting("webmasteremail","webmaster's email");
 				lblMsg.Text ="<br>修订失败：<br><br>" + rstat.Message;
-				lblMsg.Text += "<br><br>烦请将以上信息发送至 " + serr + "，以便于尽快解决问题．谢谢！<br><br>";		
+				lblMsg.Text += "<br><br>烦请将以上信息发送至 " + webmasterEmail + "，以便于尽快解决问题．谢谢！<br><br>";		
 			
 			}else{
 				Response.Redirect("songlist.aspx");
