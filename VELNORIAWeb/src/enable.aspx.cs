@@ -115,7 +115,7 @@ namespace VELNORIA.Web
 			VELNORIA.Commons.Account A = new VELNORIA.Commons.Account();
 			DataSet ds = new DataSet();
 			string sql;
-			string mailContent;
+			string loginAddress;
 			int gotAdmRight = -1;
 
 			sql = "select * from " + VELNORIA.Utility.cMyConf.TNamePrefix + "_user where email='";
@@ -168,10 +168,10 @@ namespace VELNORIA.Web
 				FormsAuthentication.SetAuthCookie(tempUserData.AccountID.ToString(),true);
 
 				//登录ip记录
-				mailContent = Request.UserHostAddress + ":" + Request.UserHostName;
-				mailContent = mailContent.Substring(0,(mailContent.Length>50)?50:mailContent.Length);
+				loginAddress = Request.UserHostAddress + ":" + Request.UserHostName;
+				loginAddress = loginAddress.Substring(0,(loginAddress.Length>50)?50:loginAddress.Length);
 				sql = "update " + VELNORIA.Utility.cMyConf.TNamePrefix + "_user set lastlogin=getdate(),loginip='";
-				sql += VELNORIA.Utility.cMyString.ToDBStr(mailContent);
+				sql += VELNORIA.Utility.cMyString.ToDBStr(loginAddress);
 				sql += "' where userid=" + this.AccountID;
 
 				A.MyExecuteNonQuery(sql);
