@@ -287,9 +287,9 @@ namespace VELNORIA.Web
 				}
 				else
 				{
-					string curImage=Server.MapPath(Request.ApplicationPath + "/images/whoami/");
+					string imageFolder=Server.MapPath(Request.ApplicationPath + "/images/whoami/");
                     string imagefilename = ds.Tables[0].Rows[0]["photo"].ToString();
-                    if (imagefilename != "") File.Delete(curImage + imagefilename);
+                    if (imagefilename != "") File.Delete(imageFolder + imagefilename);
 
 					//版主在时间窗口内删帖时，记录此操作
 					if (IsModerator(AccountID) && theDtSpan.TotalMinutes<=killdatatimewindow*60)
