@@ -68,10 +68,10 @@ namespace VELNORIA.Commons
         /// <param name="mac">MAC地址，暂时不用</param>
         public cMyResult Login(string account, string password, string ip, string mac)
         {
-            DataSet dt = GetAdminUserInfo(account);
+            DataSet ds = GetAdminUserInfo(account);
             cMyResult result = new cMyResult();
 
-            if (dt == null || dt.Tables[0].Rows.Count == 0)
+            if (ds == null || ds.Tables[0].Rows.Count == 0)
             {
                 result.HasError = true;
                 result.ErrorCode = "AdminUser.NotExistAccount";
@@ -79,7 +79,7 @@ namespace VELNORIA.Commons
                 return result;
             }
 
-            if (!password.Equals(dt.Tables[0].Rows[0]["Admin_Password"].ToString()))
+            if (!password.Equals(ds.Tables[0].Rows[0]["Admin_Password"].ToString()))
             {
                 result.HasError = true;
                 result.ErrorCode = "AdminUser.IncorrectPassword";
@@ -87,7 +87,7 @@ namespace VELNORIA.Commons
                 return result;
             }
 
-            if (!dt.Tables[0].Rows[0]["Admin_Status"].ToString().Equals("0"))
+            if (!ds.Tables[0].Rows[0]["Admin_Status"].ToString().Equals("0"))
             {
                 result.HasError = true;
                 result.ErrorCode = "AdminUser.Locked";
@@ -95,8 +95,8 @@ namespace VELNORIA.Commons
                 return result;
             }
 
-            if (cMyString.ToBoolean(dt.Tables[0].Rows[0]["Is_IP_Limit"])
-                && (!this.CheckIPRange(ip, Convert.ToString(dt.Tables[0].Rows[0]["Limit_IPs"]))))
+            if (cMyString.ToBoolean(ds.Tables[0].Rows[0]["Is_IP_Limit"])
+                && (!this.CheckIPRange(ip, Convert.ToString(ds.Tables[0].Rows[0]["Limit_IPs"]))))
             {
                 result.HasError = true;
                 result.ErrorCode = "AdminUser.Locked";
@@ -108,15 +108,15 @@ namespace VELNORIA.Commons
 
             //验证登录通过，初始化用户信息会话对象.
             cMyUserSession userSession = new cMyUserSession();
-            userSession.Account = dt.Tables[0].Rows[0]["Admin_Name"].ToString(); //账户
-            userSession.RealName = dt.Tables[0].Rows[0]["Real_Name"].ToString();
+            userSession.Account = ds.Tables[0].Rows[0]["Admin_Name"].ToString(); //账户
+            userSession.RealName = ds.Tables[0].Rows[0]["Real_Name"].ToString();
 
-            int adminID = cMyString.ToInt(dt.Tables[0].Rows[0]["Admin_ID"], 1);
+            int adminID = cMyString.ToInt(ds.Tables[0].Rows[0]["Admin_ID"], 1);
             userSession.AccountID = adminID;
             userSession.PutValue("Admin_ID", adminID);
-            userSession.PutValue("Admin_Name", dt.Tables[0].Rows[0]["Admin_Name"]);
-            userSession.PutValue("Right_CodeStr", dt.Tables[0].Rows[0]["Right_CodeStr"]);
-            userSession.PutValue("Is_SysAdmin", dt.Tables[0].Rows[0]["Is_SysAdmin"]);
+            userSession.PutValue("Admin_Name", ds.Tables[0].Rows[0]["Admin_Name"]);
+            userSession.PutValue("Right_CodeStr", ds.Tables[0].Rows[0]["Right_CodeStr"]);
+            userSession.PutValue("Is_SysAdmin", ds.Tables[0].Rows[0]["Is_SysAdmin"]);
 
             result.ReturnObject = userSession;
 
@@ -416,11 +416,11 @@ namespace VELNORIA.Commons
             string strSql = "select Admin_Password from Admin_User where Admin_Name="
                 + cMyDataOptBase.QuotedToDBStr(account);
 
-            DataSet dt = cMyDataOptBase.ExecuteDataset(strSql);
+            DataSet ds = cMyDataOptBase.ExecuteDataset(strSql);
 
             cMyResult result = new cMyResult();
 
-            if (dt == null || dt.Tables[0].Rows.Count == 0)
+            if (ds == null || ds.Tables[0].Rows.Count == 0)
             {
                 result.HasError = true;
                 result.ErrorCode = "AdminUser.NotExistAccount";
@@ -428,7 +428,7 @@ namespace VELNORIA.Commons
                 return result;
             }
 
-            if (isVerifyOldPassword && !oldPassword.Equals(dt.Tables[0].Rows[0]["Admin_Password"].ToString()))
+            if (isVerifyOldPassword && !oldPassword.Equals(ds.Tables[0].Rows[0]["Admin_Password"].ToString()))
             {
                 result.HasError = true;
                 result.ErrorCode = "AdminUser.IncorrectPassword";
