@@ -98,31 +98,31 @@ namespace VELNORIA.Commons
             return NewTableRow("Reg_info");
         }
 
-        public cMyResult Register(DataRow drEmployee ,string Sex,DateTime Birthday,string Introduction,string contactman,
+        public cMyResult Register(DataRow drAccount ,string Sex,DateTime Birthday,string Introduction,string contactman,
             string pid,string tel,string zip,string address)
         {
                        
             SqlParameter[] paras = new SqlParameter[19]
                 {
-                    new SqlParameter("@RegName", drEmployee["RegName"]),
-                    new SqlParameter("@PWS", drEmployee["PWS"]),
-                    new SqlParameter("@myflag", drEmployee["MyFlag"]),
+                    new SqlParameter("@RegName", drAccount["RegName"]),
+                    new SqlParameter("@PWS", drAccount["PWS"]),
+                    new SqlParameter("@myflag", drAccount["MyFlag"]),
                     new SqlParameter("@Sex", Sex),
                     new SqlParameter("@Birthday", Birthday),
-                    new SqlParameter("@R_Type", drEmployee["R_Type"]),
+                    new SqlParameter("@R_Type", drAccount["R_Type"]),
                     new SqlParameter("@Introduction", Introduction),
-                    new SqlParameter("@ConfirmCode", drEmployee["ConfirmCode"]),
-                    new SqlParameter("@PWSQuestion", drEmployee["PWSQuestion"]),
+                    new SqlParameter("@ConfirmCode", drAccount["ConfirmCode"]),
+                    new SqlParameter("@PWSQuestion", drAccount["PWSQuestion"]),
                     
-                    new SqlParameter("@PWSAnswer", drEmployee["PWSAnswer"]),
+                    new SqlParameter("@PWSAnswer", drAccount["PWSAnswer"]),
                     new SqlParameter("@contactman", contactman),
                     new SqlParameter("@pid", pid),
                     new SqlParameter("@tel", tel),
                     new SqlParameter("@zip", zip),
                     new SqlParameter("@address", address),
 
-                    new SqlParameter("@City_ID", drEmployee["City_ID"]),
-                    new SqlParameter("@Status", drEmployee["Status"]),
+                    new SqlParameter("@City_ID", drAccount["City_ID"]),
+                    new SqlParameter("@Status", drAccount["Status"]),
 
                     new SqlParameter("@Reg_ID", -1),                    
                     new SqlParameter("RETURN_VALUE", SqlDbType.Int)
