@@ -212,7 +212,7 @@ namespace VELNORIA.Commons
 			spParameters[9] = new SqlParameter("@Book_Des", drBook["Book_Des"]);
 			spParameters[10] = new SqlParameter("@Category", drBook["Category"]);
 
-			spParameters[11] = new SqlParameter("@BID", (object)(-1));
+			spParameters[11] = new SqlParameter("@BID", -1);
 			spParameters[11].Direction = ParameterDirection.Output;
 			spParameters[12] = new SqlParameter("RETURN_VALUE", SqlDbType.Int);
 			spParameters[12].Direction = ParameterDirection.ReturnValue;
