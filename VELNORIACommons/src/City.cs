@@ -368,19 +368,19 @@ namespace VELNORIA.Commons
 			// Only the city_id of the registration row changes. Stations, groups and memberships
 			// are left as they are.
 			strSQL="update reg_info set city_id="+newCity.ToString()+" where regid="+AccountID.ToString();
-			cMyResult o=new cMyResult("");
+			cMyResult myResult=new cMyResult("");
 
 			try 
 			{
 				ExecuteDataset(strSQL);
-				o.HasError=false;
+				myResult.HasError=false;
 			} 
 			catch
 			{
-				o.HasError =true;
+				myResult.HasError =true;
 			}
 
-			return o;
+			return myResult;
 		}
 		#endregion
 		 #region City Statistcs
