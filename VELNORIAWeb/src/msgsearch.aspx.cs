@@ -103,19 +103,19 @@ namespace VELNORIA.Web {
                 lblTitlecopy.Text = "";
                 lblTitle.Text = lblTitlecopy.Text;
 
-				string strKeyword="";
-				ArrayList list1=new ArrayList();
-				list1.Add("*");
-				list1.Add(cMyConf.TNamePrefix+"_msgboard");
-				strKeyword = "postuid=0";//有权查看首页帖子
-				list1.Add(strKeyword);
+				string wheresql="";
+				ArrayList queryParts=new ArrayList();
+				queryParts.Add("*");
+				queryParts.Add(cMyConf.TNamePrefix+"_msgboard");
+				wheresql = "postuid=0";//有权查看首页帖子
+				queryParts.Add(wheresql);
 				//复制wheresql
-				wheresqlcopy = strKeyword;
-				list1.Add("posttime");
-				list1.Add("myfield");
-				list1.Add("desc");
-				list1.Add("条");
-				sqlparam=list1;
+				wheresqlcopy = wheresql;
+				queryParts.Add("posttime");
+				queryParts.Add("myfield");
+				queryParts.Add("desc");
+				queryParts.Add("条");
+				sqlparam=queryParts;
 
 				//向Repeater传送搜索的结果
 				this.CurrentPicListPageIndex=1;
@@ -291,28 +291,28 @@ namespace VELNORIA.Web {
 
 		public string ShowMsgImage(object objImageFileName)
 		{
-			string strabc=cMyString.NotNullStr(objImageFileName,"");
-			if (strabc=="") 
+			string strPicFileName=cMyString.NotNullStr(objImageFileName,"");
+			if (strPicFileName=="") 
 				return "";
 			else{
 				//check the real file
-				string filepathname = System.Web.HttpContext.Current.Server.MapPath(Request.ApplicationPath + "/images/msgboard/" + strabc);
+				string filepathname = System.Web.HttpContext.Current.Server.MapPath(Request.ApplicationPath + "/images/msgboard/" + strPicFileName);
 				System.IO.FileInfo fileInfo = new System.IO.FileInfo(filepathname);
 				if (! fileInfo.Exists || fileInfo.Length == 0 )
 					return "";
-				return "<a href='images/msgboard/"+strabc+"' target=_blank><img class='img-msgboard' src='images/msgboard/"+strabc+"'></a>";
+				return "<a href='images/msgboard/"+strPicFileName+"' target=_blank><img class='img-msgboard' src='images/msgboard/"+strPicFileName+"'></a>";
 			}
 		}
 
 		public string GetUserImageUrl(object objImageFileName) {
-			string strabc = cMyString.NotNullStr(objImageFileName, "");
-            if (strabc == "")  strabc = "noimg.jpg";
+			string strPicFileName = cMyString.NotNullStr(objImageFileName, "");
+            if (strPicFileName == "")  strPicFileName = "noimg.jpg";
 			//check the real file
-			string filepathname = System.Web.HttpContext.Current.Server.MapPath(Request.ApplicationPath + "/images/member/" + strabc);
+			string filepathname = System.Web.HttpContext.Current.Server.MapPath(Request.ApplicationPath + "/images/member/" + strPicFileName);
 			System.IO.FileInfo fileInfo = new System.IO.FileInfo(filepathname);
-			if (!fileInfo.Exists || fileInfo.Length == 0)  strabc = "noimg.jpg";
-			strabc = "images/member/" + strabc;
-			return strabc;
+			if (!fileInfo.Exists || fileInfo.Length == 0)  strPicFileName = "noimg.jpg";
+			strPicFileName = "images/member/" + strPicFileName;
+			return strPicFileName;
 		}
 
 		public string GetResponseCNT(object msgid) {
@@ -345,9 +345,9 @@ namespace VELNORIA.Web {
 			else {
 				string wheresql = ""; //　新条件保存
 
-				ArrayList list1 = new ArrayList();
+				ArrayList queryParts = new ArrayList();
 
-				list1.Add("m.*,u.username,u.photo as userlogo");
+				queryParts.Add("m.*,u.username,u.photo as userlogo");
 
 				string strLikeKeyword = cMyString.ToDBStr(strKeyword).Replace("'", "''");
 
@@ -360,17 +360,17 @@ namespace VELNORIA.Web {
 					+ cMyConf.TNamePrefix + "_feedback where feedback like ''%" + strLikeKeyword + "%''))"
 					+" a";
 
-				list1.Add(strSQL);	
-				list1.Add("m.msgid=a.msgid and m.postuid=u.userid");
+				queryParts.Add(strSQL);	
+				queryParts.Add("m.msgid=a.msgid and m.postuid=u.userid");
 
 				//复制wheresql
 				wheresqlcopy = wheresql;
-				list1.Add("posttime");
-				list1.Add("myfield");
-				list1.Add("desc");
-				list1.Add("条");
+				queryParts.Add("posttime");
+				queryParts.Add("myfield");
+				queryParts.Add("desc");
+				queryParts.Add("条");
 
-				sqlparam = list1;
+				sqlparam = queryParts;
 
 				CurrentPicListPageIndex = 1;
 				ShowList(CurrentPicListPageIndex, "");
