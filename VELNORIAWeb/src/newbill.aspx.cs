@@ -76,10 +76,10 @@ namespace VELNORIA.Web {
 			}
 			else {
 				strSQL = " select top 1 billid from " + cMyConf.TNamePrefix + "_bill where postuid=" + accountidCopy + " order by posttime desc";
-				int b = _act.MyExecuteScalar(strSQL);
-				int m = int.Parse(rltMyvote.SelectedItem.Value.ToString());
+				int billid = _act.MyExecuteScalar(strSQL);
+				int mindid = int.Parse(rltMyvote.SelectedItem.Value);
 				//跳转到下一个提交页面去
-				Response.Redirect("vote.aspx?billid=" + b + "&mindid=" + m);
+				Response.Redirect("vote.aspx?billid=" + billid + "&mindid=" + mindid);
 			}
 		}
 
