@@ -93,7 +93,7 @@ namespace VELNORIA.Web
 				btnDelimg.Visible = false;	//常态为不可见
 				fileImage.Visible = false;	//常态为不可见
 
-				mod_web_utils.refreshonlinedata(Session.SessionID.ToString(),"写留言");
+				mod_web_utils.refreshonlinedata(Session.SessionID,"写留言");
 			}
 		}
 
