@@ -111,7 +111,7 @@ namespace VELNORIA.Web
 						dlOrderuser.DataSource=dvUser;
 						dlOrderuser.DataBind();
 						
-						mod_web_utils.refreshonlinedata(Session.SessionID.ToString(),"听音乐");
+						mod_web_utils.refreshonlinedata(Session.SessionID,"听音乐");
 					}
 				}
 			}
