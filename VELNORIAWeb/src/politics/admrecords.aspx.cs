@@ -99,15 +99,15 @@ namespace VELNORIA.Web.politics
                 header.selindex = "12";
 
                 //entsetopentomoderator为true时显示门禁设置链接
-                string mb = cMyConf.ReadSetting("entsetopentomoderator", "false");
-                if (mb == "true")
+                string entsetopentomoderator = cMyConf.ReadSetting("entsetopentomoderator", "false");
+                if (entsetopentomoderator == "true")
                     entguardsetlink = "&nbsp;|&nbsp;<a href='setentguard.aspx'>门禁设置</a>";
                 
-                string myentrance_open_to_reguser = cMyConf.ReadSetting("detailonlyopentoreguser", "false");
+                string detailonlyopentoreguser = cMyConf.ReadSetting("detailonlyopentoreguser", "false");
                 // When the setting restricts detail pages to registered users, a visitor who is
                 // not logged in (AccountID below 1) is sent to the event page instead of seeing
                 // the log.
-                if (AccountID < 1 && myentrance_open_to_reguser == "true")
+                if (AccountID < 1 && detailonlyopentoreguser == "true")
                     Response.Redirect("../eventpage.aspx?code=40&parm1=12&parm2=站务知情&parm3=politics/admrecords.aspx");
 
                 // The page size comes from the song list setting, so changing that setting also
