@@ -76,10 +76,10 @@ namespace VELNORIA.Web.politics
           // A posttime that cannot be parsed counts as now, which places the reply inside the
           // window.
           DateTime poststime = cMyString.ToDateTime( mydataset.Tables[0].Rows[0]["posttime"].ToString(),DateTime.Now );
-          TimeSpan candidatetimespan = DateTime.Now.Subtract(poststime);
+          TimeSpan elapsed = DateTime.Now.Subtract(poststime);
           // The window is in hours and compared in minutes. A setting of 0 allows deletion only
           // within the first minute after posting.
-          if (candidatetimespan.TotalMinutes <= mytimewindowhour * 60)//黑洞时段
+          if (elapsed.TotalMinutes <= mytimewindowhour * 60)//黑洞时段
           {
             // Only the reply row is removed. The parent message and its other replies stay.
             sql = " delete " + cMyConf.TNamePrefix + "_feedback where fid=" + fid;
@@ -88,15 +88,15 @@ namespace VELNORIA.Web.politics
               Response.Redirect("../eventpage.aspx?code=13");
             else
             {
-              string mmm = "删除留言板回应（fid:" + fid + ",内容:" + GetMsgBrief(mydataset.Tables[0].Rows[0]["feedback"].ToString(), 8) + "）, 该回应由成员（" + mydataset.Tables[0].Rows[0]["username"].ToString();
-              mmm = mmm + "（id:" + mydataset.Tables[0].Rows[0]["postuid"].ToString() + "））针对留言（msgid:" + mydataset.Tables[0].Rows[0]["msgid"].ToString() + "）发于" + mydataset.Tables[0].Rows[0]["posttime"].ToString();
+              string logstr = "删除留言板回应（fid:" + fid + ",内容:" + GetMsgBrief(mydataset.Tables[0].Rows[0]["feedback"].ToString(), 8) + "）, 该回应由成员（" + mydataset.Tables[0].Rows[0]["username"].ToString();
+              logstr = logstr + "（id:" + mydataset.Tables[0].Rows[0]["postuid"].ToString() + "））针对留言（msgid:" + mydataset.Tables[0].Rows[0]["msgid"].ToString() + "）发于" + mydataset.Tables[0].Rows[0]["posttime"].ToString();
               // Single quotes are doubled so the text can sit inside SQL string literals.
-              sql = " insert into " + cMyConf.TNamePrefix + "_admlog (admlog,loguid,loguser,logtime) values ('" + mmm.Replace("'", "''") + "'," + AccountID + ",'" + cMyString.NotNullStr(AccountNickName, "").Replace("'", "''") + "',getdate())";
+              sql = " insert into " + cMyConf.TNamePrefix + "_admlog (admlog,loguid,loguser,logtime) values ('" + logstr.Replace("'", "''") + "'," + AccountID + ",'" + cMyString.NotNullStr(AccountNickName, "").Replace("'", "''") + "',getdate())";
               result = myaccount.MyExecuteNonQuery(sql);
               if (result.HasError)
                 Response.Redirect("../eventpage.aspx?code=13");
               else
-                Response.Redirect("../eventpage.aspx?code=25&parm1=" + Server.UrlEncode(mmm) + "&parm2=" + mydataset.Tables[0].Rows[0]["msgid"].ToString());
+                Response.Redirect("../eventpage.aspx?code=25&parm1=" + Server.UrlEncode(logstr) + "&parm2=" + mydataset.Tables[0].Rows[0]["msgid"].ToString());
             }
           }
           else
