@@ -118,22 +118,22 @@ namespace VELNORIA.Web.politics
 				if(this.moderatorelection=="0")
 					Response.Redirect("assignadm.aspx");
 
-				string t2=cMyConf.ReadSetting("timewindow_hour_killdata","0");
-				this.removetimewindow=System.Convert.ToInt32(t2);
+				string strRemovetimewindow=cMyConf.ReadSetting("timewindow_hour_killdata","0");
+				this.removetimewindow=System.Convert.ToInt32(strRemovetimewindow);
 				this.removetimewindow=(this.removetimewindow<0)?0:this.removetimewindow;
 
-				string t0=cMyConf.ReadSetting("votethreshold_moderator","0");
-				this.votethreshold_banzhuzige=System.Convert.ToInt32(t0);
+				string strVotethreshold=cMyConf.ReadSetting("votethreshold_moderator","0");
+				this.votethreshold_banzhuzige=System.Convert.ToInt32(strVotethreshold);
 
 				//获得被选举权字符串
 				this.sTimewindow_politicalrights=cMyConf.ReadSetting("timewindow_hour_politicalrights","0");
 				this.timewindow=System.Convert.ToInt32(this.sTimewindow_politicalrights);
 				this.timewindow=(this.timewindow<0)?0:this.timewindow;
 
-				string t1;
+				string strElectionday;
 				this.electioncycle=cMyConf.ReadSetting("electioncycle","w");
-				t1=cMyConf.ReadSetting("electionday","5");
-				this.electionday=System.Convert.ToInt32(t1);
+				strElectionday=cMyConf.ReadSetting("electionday","5");
+				this.electionday=System.Convert.ToInt32(strElectionday);
 				if(this.electioncycle=="m" || this.electioncycle=="1m")
 				{
 					this.strelectioncycle="一个月";
@@ -480,15 +480,15 @@ namespace VELNORIA.Web.politics
 		public string GetUserStatus(object userid)
 		{
 			string retstr="<span class=text-outline>-</span>";
-			int tmp=System.Convert.ToInt32(userid);
-			if(tmp<1)
+			int uid=System.Convert.ToInt32(userid);
+			if(uid<1)
 				return retstr;
 
 			string strVal=cMyConf.ReadSetting("timeout_minute_online","5");
 			int timeout=int.Parse(strVal);
 			timeout=timeout<1?1:timeout;
 
-			if(mod_web_utils.checkonline(tmp,timeout)==true)
+			if(mod_web_utils.checkonline(uid,timeout)==true)
 				retstr="<span class=text-online>在线</span>";
 
 			return retstr;
