@@ -76,9 +76,9 @@ namespace VELNORIA.Web.politics
             {
                 this.header.selindex = "12";
                 
-                string projinfo = cMyConf.ReadSetting("entsetopentomoderator", "false");
+                string entsetopentomoderator = cMyConf.ReadSetting("entsetopentomoderator", "false");
                                 
-                if (projinfo=="true") 
+                if (entsetopentomoderator=="true") 
                     entguardsetlink = "&nbsp;|&nbsp;门禁设置";
                 else
                     Response.Redirect("../eventpage.aspx?code=1");
@@ -161,8 +161,8 @@ namespace VELNORIA.Web.politics
             // The feature flag, the login and the moderator status are checked again on the
             // postback. This means saving is refused once the site turns the feature off, even
             // while the form is already open.
-            string projinfo = cMyConf.ReadSetting("entsetopentomoderator", "false");
-            if (projinfo != "true")
+            string entsetopentomoderator = cMyConf.ReadSetting("entsetopentomoderator", "false");
+            if (entsetopentomoderator != "true")
                 Response.Redirect("../eventpage.aspx?code=1");
 
             accountidCopy = this.AccountID;
