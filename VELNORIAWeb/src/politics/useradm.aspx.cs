@@ -59,16 +59,16 @@ namespace VELNORIA.Web.politics
 			{
 				header.selindex = "12" ;
 				
-				string openchk = cMyConf.ReadSetting( "entsetopentomoderator" , "false" ) ;
-				if( openchk=="true" )
+				string entsetopentomoderator = cMyConf.ReadSetting( "entsetopentomoderator" , "false" ) ;
+				if( entsetopentomoderator=="true" )
 					entguardsetlink = "&nbsp;|&nbsp;<a href='setentguard.aspx'>门禁设置</a>" ;
 				
 				accountidCopy = AccountID;
 				if ( accountidCopy < 1 )
 					Response.Redirect("../eventpage.aspx?code=41&parm1=politics/useradm.aspx");
 				
-				string sqlTimewindow_killuser = cMyConf.ReadSetting( "timewindow_hour_killuser" , "0" ) ;
-				rmusertimewindow = System.Convert.ToInt32( sqlTimewindow_killuser ) ;
+				string strTimewindow_killuser = cMyConf.ReadSetting( "timewindow_hour_killuser" , "0" ) ;
+				rmusertimewindow = System.Convert.ToInt32( strTimewindow_killuser ) ;
 				rmusertimewindow = ( rmusertimewindow<0 ? 0 : rmusertimewindow ) ;
 		
 				Account account = new Account();
@@ -313,12 +313,12 @@ namespace VELNORIA.Web.politics
 			// 得到设置参数 moderatorelection，如果该值为0 则为管理员指定，若为1 则为选举
 			moderatorelection = cMyConf.ReadSetting( "moderatorelection" , "0" ) ;
 			// 得到设置参数 votethreshold_moderator，当选取版主时，候选人获得的票数达到该数值
-			string sqlPV = cMyConf.ReadSetting( "votethreshold_moderator" , "0" ) ;
-			int limitPV = System.Convert.ToInt32( sqlPV ) ;
-			limitPV = ( limitPV<0 ? 0 : limitPV ) ;
+			string strVotethreshold = cMyConf.ReadSetting( "votethreshold_moderator" , "0" ) ;
+			int votethreshold = System.Convert.ToInt32( strVotethreshold ) ;
+			votethreshold = ( votethreshold<0 ? 0 : votethreshold ) ;
 			// 加入检查，选取版主时候选人注册时间距现在时间跨度，防止临时拉票等情况
-			string sqlTimewindow = cMyConf.ReadSetting( "timewindow_hour_politicalrights" , "0" ) ;
-			int timewindow = System.Convert.ToInt32( sqlTimewindow ) ;
+			string strTimewindow = cMyConf.ReadSetting( "timewindow_hour_politicalrights" , "0" ) ;
+			int timewindow = System.Convert.ToInt32( strTimewindow ) ;
 			timewindow = ( timewindow<0 ? 0 : timewindow ) ;
 			
 			Account account = new Account();
@@ -336,7 +336,7 @@ namespace VELNORIA.Web.politics
 				strSQL += " where u.userid*=c.candiuid and datediff(hh,regtime,getdate())>="+timewindow ;
 				// 根据每位候选人得票数及票间隔的大小进行排序以确定谁当选
 				strSQL += " order by str(1000+isnull(votecnt,0))+convert(varchar(23),(getdate()-lastvotetime),21) desc) a" ;
-				strSQL += " where vcnt>="+limitPV ;
+				strSQL += " where vcnt>="+votethreshold ;
 			}
 			ds = account.MyExecuteDataset( strSQL );
 			
