@@ -180,7 +180,7 @@ namespace VELNORIA.Web.politics
                     if (IsModerator(fromuid))
                         Response.Redirect("../eventpage.aspx?code=19");
 
-                    string EmailWShowed = cMyConf.ReadSetting("webmasteremail", "webmaster's email");
+                    string webmasterEmail = cMyConf.ReadSetting("webmasteremail", "webmaster's email");
 
                     string touser = myds.Tables[0].Rows[0]["username"].ToString();
                     DateTime toregtime = cMyString.ToDateTime(myds.Tables[0].Rows[0]["regtime"].ToString(), DateTime.Now);
@@ -223,7 +223,7 @@ namespace VELNORIA.Web.politics
                     {
                         lblMsg.Text = "<br>合并用户时发生异常：<br><br>" + myret.Message;
                         lblMsg.Text += "<br><br>strSQL is: " + strSQL;
-                        lblMsg.Text += "<br><br>烦请将以上信息发送至 " + EmailWShowed + "，以便尽快解决问题．谢谢！<br><br>";
+                        lblMsg.Text += "<br><br>烦请将以上信息发送至 " + webmasterEmail + "，以便尽快解决问题．谢谢！<br><br>";
                     }
                     else
                     {
@@ -249,7 +249,7 @@ namespace VELNORIA.Web.politics
                         {
                             lblMsg.Text = "<br>记录版主操作时发生异常：<br><br>" + myret.Message;
                             lblMsg.Text += "<br><br>strSQL is: " + strSQL;
-                            lblMsg.Text += "<br><br>烦请将以上信息发送至 " + EmailWShowed + "，以便尽快解决问题．谢谢！<br><br>";
+                            lblMsg.Text += "<br><br>烦请将以上信息发送至 " + webmasterEmail + "，以便尽快解决问题．谢谢！<br><br>";
                         }
                         else
                         {
@@ -289,8 +289,8 @@ namespace VELNORIA.Web.politics
                 strSQL = strSQL + " order by u.username+str(userid)";
 
                 myds = act.MyExecuteDataset(strSQL);
-                DataView dvModeList1 = myds.Tables[0].DefaultView;
-                dlUserlist.DataSource = dvModeList1;
+                DataView dv = myds.Tables[0].DefaultView;
+                dlUserlist.DataSource = dv;
                 dlUserlist.DataBind();
 
                 // 更新在线状态===============
@@ -356,9 +356,9 @@ namespace VELNORIA.Web.politics
             string votethreshold_moderatorRaw = cMyConf.ReadSetting("votethreshold_moderator", "0");
             int votethreshold_moderator = Convert.ToInt32(votethreshold_moderatorRaw);
             votethreshold_moderator = (votethreshold_moderator < 0) ? 0 : votethreshold_moderator;
-            string electiontimewindow_hour_moderatorRaw = cMyConf.ReadSetting("timewindow_hour_politicalrights", "0");
-            int electiontimewindow_hour_moderator = Convert.ToInt32(electiontimewindow_hour_moderatorRaw);
-            electiontimewindow_hour_moderator = (electiontimewindow_hour_moderator < 0) ? 0 : electiontimewindow_hour_moderator;
+            string timewindow_hour_politicalrightsRaw = cMyConf.ReadSetting("timewindow_hour_politicalrights", "0");
+            int timewindow_hour_politicalrights = Convert.ToInt32(timewindow_hour_politicalrightsRaw);
+            timewindow_hour_politicalrights = (timewindow_hour_politicalrights < 0) ? 0 : timewindow_hour_politicalrights;
 
             Account act = new Account();
             DataSet myds = new DataSet();
@@ -370,7 +370,7 @@ namespace VELNORIA.Web.politics
             {
                 strSQL = " select * from (select top 2 userid,username,usertype,regtime,lastlogin,lastvotetime,isnull(votecnt,0) as vcnt";
                 strSQL = strSQL + " from " + cMyConf.TNamePrefix + "_user u,(select candiuid,count(*) as votecnt,max(votetime) as lastvotetime from " + cMyConf.TNamePrefix + "_election group by candiuid) c";
-                strSQL = strSQL + " where u.userid*=c.candiuid and datediff(hh,regtime,getdate())>=" + electiontimewindow_hour_moderator;
+                strSQL = strSQL + " where u.userid*=c.candiuid and datediff(hh,regtime,getdate())>=" + timewindow_hour_politicalrights;
                 strSQL = strSQL + " order by str(1000+isnull(votecnt,0))+convert(varchar(23),(getdate()-lastvotetime),21) desc) a";
                 strSQL = strSQL + " where vcnt>=" + votethreshold_moderator;
             }
