@@ -152,23 +152,23 @@ namespace VELNORIA.Commons
 			string sql = "SELECT REGID FROM Account_Info WHERE MyFlag='"+cMyString.ToDBStr(name)+"'";
 			return ExecuteDataset(sql);
 		}
-		public void MessageSend1(string name,string title,string context,string AccountID)
+		public void MessageSend1(string name,string title,string content,string AccountID)
 		{
 			string sql =  "declare  @id int " +
 				" set @id=(SELECT REGID FROM Account_Info WHERE MyFlag='" + cMyString.ToDBStr(name) + "') " +
 				" Insert Message_Info(To_Account,Title,Message,from_Account) " +
-				" Values (@id,  '" + cMyString.ToDBStr(title) + "','" + cMyString.ToDBStr(context) + "','" + cMyString.ToDBStr(AccountID) +"')";
+				" Values (@id,  '" + cMyString.ToDBStr(title) + "','" + cMyString.ToDBStr(content) + "','" + cMyString.ToDBStr(AccountID) +"')";
 			ExecuteNonQuery(sql);
 	
             
 		}
 
-		public cMyResult MessageSend(int ToAccount,int FromAccount,string Title,string Contend)
+		public cMyResult MessageSend(int ToAccount,int FromAccount,string Title,string Content)
 		{
 			string sql = "Insert Message_Info(To_Account,From_Account,Title,Message,SendDT,Status,MType) " +
-				" Values (" + ToAccount + "," + FromAccount + ",'" + cMyString.ToDBStr(Title) + "','" + cMyString.ToDBStr(Contend) +"',getdate(),0,0)" + 
+				" Values (" + ToAccount + "," + FromAccount + ",'" + cMyString.ToDBStr(Title) + "','" + cMyString.ToDBStr(Content) +"',getdate(),0,0)" + 
 				" Insert Message_Info(To_Account,From_Account,Title,Message,SendDT,Status,MType) " +
-				" Values (" + ToAccount + "," + FromAccount +", '" + cMyString.ToDBStr(Title) + "','" + cMyString.ToDBStr(Contend) +"',getdate(),0,1)";
+				" Values (" + ToAccount + "," + FromAccount +", '" + cMyString.ToDBStr(Title) + "','" + cMyString.ToDBStr(Content) +"',getdate(),0,1)";
 
 			cMyResult ret=new cMyResult();
 			try
@@ -183,10 +183,10 @@ namespace VELNORIA.Commons
 			}
 			return ret;
 		}
-		public DataSet MessageSend(string id,string name,string title,string context,string AccountID)
+		public DataSet MessageSend(string id,string name,string title,string content,string AccountID)
 		{
 			string sql =  "Insert Message_Info(To_Account,Title,Message,from_Account,SendDT,Status) " +
-				" Values ('" + cMyString.ToDBStr(id) + "',  '" + cMyString.ToDBStr(title) + "','" + cMyString.ToDBStr(context) + "','" + cMyString.ToDBStr(AccountID) +"',getdate(),0)";
+				" Values ('" + cMyString.ToDBStr(id) + "',  '" + cMyString.ToDBStr(title) + "','" + cMyString.ToDBStr(content) + "','" + cMyString.ToDBStr(AccountID) +"',getdate(),0)";
 			return ExecuteDataset(sql);
             
 		}
