@@ -272,13 +272,13 @@ namespace VELNORIA.Web
 		{  
 			int intPageSize=50;
 			Account myAccount=new Account();
-			DataSet ds,dscnt;
+			DataSet ds,dsPage;
 			
 			ds=myAccount.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),intPageSize,pageIndex,1);
 			//得到记录总数
 			this.total=ds.Tables[0].Rows[0][0].ToString();
 
-			dscnt=myAccount.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),intPageSize,pageIndex,0);
+			dsPage=myAccount.GetMyList(sqlparam[0].ToString(),sqlparam[1].ToString(),sqlparam[2].ToString(),sqlparam[3].ToString(),sqlparam[4].ToString(),sqlparam[5].ToString(),intPageSize,pageIndex,0);
 			//总页数
 			this.pageCount=Int32.Parse(Math.Ceiling(((double)System.Convert.ToInt32(total))/intPageSize).ToString());
 			if(pageCount<=1) pageCount=1;
@@ -302,7 +302,7 @@ namespace VELNORIA.Web
 			}
 
 			//下面开始填装数据列dsShow
-			DataView myDataView=dscnt.Tables[0].DefaultView;
+			DataView myDataView=dsPage.Tables[0].DefaultView;
 			this.dlResponse.DataSource=myDataView;
 			this.dlResponse.DataBind();
 			mod_web_utils.refreshonlinedata(Session.SessionID,"留言板回应");
@@ -529,11 +529,11 @@ namespace VELNORIA.Web
 		#region 功能函数（自动转换网上文章中出现的网址为超链接。）
 		public static string Url_Rewrite(string Text)
 		{
-			System.Text.RegularExpressions.Regex reg_email = new System.Text.RegularExpressions.Regex(@"(http://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?)",System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.ExplicitCapture);
+			System.Text.RegularExpressions.Regex reg_url = new System.Text.RegularExpressions.Regex(@"(http://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?)",System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.ExplicitCapture);
 			// each address is replaced where it stands, once
-			Text = reg_email.Replace(Text, "<a href=\"$0\" target=\"_blank\">$0</a>");
-			System.Text.RegularExpressions.Regex reg_email1 = new System.Text.RegularExpressions.Regex(@"([a-zA-Z_0-9.-]+\@[a-zA-Z_0-9.-]+\.\w+)",System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.ExplicitCapture);
-			Text = reg_email1.Replace(Text, "<a href=mailto:$0>$0</a>");
+			Text = reg_url.Replace(Text, "<a href=\"$0\" target=\"_blank\">$0</a>");
+			System.Text.RegularExpressions.Regex reg_email = new System.Text.RegularExpressions.Regex(@"([a-zA-Z_0-9.-]+\@[a-zA-Z_0-9.-]+\.\w+)",System.Text.RegularExpressions.RegexOptions.Multiline | System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.ExplicitCapture);
+			Text = reg_email.Replace(Text, "<a href=mailto:$0>$0</a>");
 			return Text;
 		}
 		#endregion
