@@ -142,13 +142,13 @@ namespace VELNORIA.Web
                     ArchiveInfo += "(2) 欢迎大家推荐.</span>";
                 }
                 //排序
-                ArrayList list1 = new ArrayList();
-                list1.Add(new ManageItem("1", "最新发表"));
-                list1.Add(new ManageItem("2", "最新回应"));
-                list1.Add(new ManageItem("3", "最多回应"));
-                list1.Add(new ManageItem("4", "最多选票"));
-                list1.Add(new ManageItem("5", "最早发表"));
-                ddlOrdertype.DataSource = list1;
+                ArrayList orderItems = new ArrayList();
+                orderItems.Add(new ManageItem("1", "最新发表"));
+                orderItems.Add(new ManageItem("2", "最新回应"));
+                orderItems.Add(new ManageItem("3", "最多回应"));
+                orderItems.Add(new ManageItem("4", "最多选票"));
+                orderItems.Add(new ManageItem("5", "最早发表"));
+                ddlOrdertype.DataSource = orderItems;
                 ddlOrdertype.DataTextField = "Text";
                 ddlOrdertype.DataValueField = "Code";
                 ddlOrdertype.DataBind();
@@ -218,8 +218,8 @@ namespace VELNORIA.Web
             // A page size below 1 falls back to 50. A value that is not numeric makes
             // Convert.ToInt32 throw before this check.
             pageSize = (pageSize < 1) ? 50 : pageSize;
-            Account objMM = new Account();
-            DataSet ds = objMM.GetMyList(
+            Account account = new Account();
+            DataSet ds = account.GetMyList(
                     sqlparam[0].ToString(),
                     sqlparam[1].ToString(),
                     sqlparam[2].ToString(),
@@ -269,7 +269,7 @@ namespace VELNORIA.Web
                 btnPrevPage2.Enabled = false;
             }
 
-            DataSet ds1 = objMM.GetMyList(
+            DataSet dsPage = account.GetMyList(
                     sqlparam[0].ToString(),
                     sqlparam[1].ToString(),
                     sqlparam[2].ToString(),
@@ -278,7 +278,7 @@ namespace VELNORIA.Web
                     sqlparam[5].ToString(),
                     pageSize,
                     pageIndex, 0);
-            DataView objPDV1 = ds1.Tables[0].DefaultView;
+            DataView objPDV1 = dsPage.Tables[0].DefaultView;
 
             this.dlMsgboard.DataSource = objPDV1;
             this.dlMsgboard.DataBind();
@@ -445,7 +445,7 @@ namespace VELNORIA.Web
             cMyString.AddToWhereSQL(ref strwhereSQL, wheresqlcopy, "and");
             if (this.ddlOrdertype.SelectedItem.Text == "最新发表")
             {
-                (this.sqlparam)[1] = cMyConf.TNamePrefix + "_msgboard m," +
+                this.sqlparam[1] = cMyConf.TNamePrefix + "_msgboard m," +
                     cMyConf.TNamePrefix + "_user u,(select msgid,ArchiveType,count(*) as cnt from " +
                     cMyConf.TNamePrefix + "_silkvote group by msgid,ArchiveType) v";//表
                 this.sqlparam[2] = strwhereSQL;
@@ -454,7 +454,7 @@ namespace VELNORIA.Web
             }
             else if (this.ddlOrdertype.SelectedItem.Text == "最早发表")
             {
-                (this.sqlparam)[1] = cMyConf.TNamePrefix + "_msgboard m," +
+                this.sqlparam[1] = cMyConf.TNamePrefix + "_msgboard m," +
                     cMyConf.TNamePrefix + "_user u,(select msgid,ArchiveType,count(*) as cnt from " +
                     cMyConf.TNamePrefix + "_silkvote group by msgid,ArchiveType) v";//表
                 this.sqlparam[2] = strwhereSQL;
@@ -463,7 +463,7 @@ namespace VELNORIA.Web
             }
             else if (this.ddlOrdertype.SelectedItem.Text == "最多选票")
             {
-                (this.sqlparam)[1] = cMyConf.TNamePrefix + "_msgboard m," +
+                this.sqlparam[1] = cMyConf.TNamePrefix + "_msgboard m," +
                     cMyConf.TNamePrefix + "_user u,(select msgid,ArchiveType,count(*) as cnt from " +
                     cMyConf.TNamePrefix + "_silkvote group by msgid,ArchiveType) v";//表
                 this.sqlparam[2] = strwhereSQL;
@@ -478,7 +478,7 @@ namespace VELNORIA.Web
             }
             else if (this.ddlOrdertype.SelectedItem.Text == "最新回应")
             {
-                (this.sqlparam)[1] = cMyConf.TNamePrefix + "_msgboard m," +
+                this.sqlparam[1] = cMyConf.TNamePrefix + "_msgboard m," +
                     cMyConf.TNamePrefix + "_user u,(select msgid,ArchiveType,count(*) as cnt from " +
                     cMyConf.TNamePrefix + "_silkvote group by msgid,ArchiveType) v";//表
                 // Only rows whose lastrsptime differs from posttime are kept, so posts that no one
@@ -490,10 +490,10 @@ namespace VELNORIA.Web
             }
             else if (this.ddlOrdertype.SelectedItem.Text == "最多回应")
             {
-                (this.sqlparam)[1] = cMyConf.TNamePrefix + "_msgboard m," +
+                this.sqlparam[1] = cMyConf.TNamePrefix + "_msgboard m," +
                     cMyConf.TNamePrefix + "_user u,(select msgid,ArchiveType,count(*) as cnt from " +
                     cMyConf.TNamePrefix + "_silkvote group by msgid,ArchiveType) v";//表
-                (this.sqlparam)[1] = this.sqlparam[1] + ",(select msgid,count(*) as rspcnt from " +
+                this.sqlparam[1] = this.sqlparam[1] + ",(select msgid,count(*) as rspcnt from " +
                     cMyConf.TNamePrefix + "_feedback group by msgid) t1";
                 cMyString.AddToWhereSQL(ref strwhereSQL, "m.msgid=t1.msgid", "and");
                 this.sqlparam[2] = strwhereSQL;
