@@ -395,7 +395,7 @@ namespace VELNORIA.Web
 				sqlparam[1] = sqlparam[1]//里层可以group by
 					+" (select songid,orderuid,count(orderuid) as cnt from "
 					+VELNORIA.Utility.cMyConf.TNamePrefix+"_songorder group by songid,orderuid) a";//外层就必须只有count
-				((ArrayList)sqlparam)[1] = ((ArrayList)sqlparam)[1]+" group by songid) b";
+				sqlparam[1] = sqlparam[1]+" group by songid) b";
 				sqlparam[2] = "s.songid=b.songid";
 				sqlparam[3] = "str(1000+usercnt)+convert(varchar(23),lastordertime,21)";
 				sqlparam[5] = "desc";
@@ -438,8 +438,8 @@ namespace VELNORIA.Web
 				"_songorder where songid="+VELNORIA.Utility.cMyString.ToInt(songid)+" group by orderuid) a";//点播人数
 			int hitIn1h=oUser.MyExecuteScalar(strSQL);//点播人次（一小时内）
 			int hitAll=oUser.MyExecuteScalar(strSQLAll);//点播人次（总计）
-			int useminhms=oUser.MyExecuteScalar(strSQLUsers);
-			sPostbrief=hitAll+"</td><td valign=top align=center>"+hitIn1h+"</td><td valign=top align=center>"+useminhms+"</td><td valign=top>";
+			int userCount=oUser.MyExecuteScalar(strSQLUsers);
+			sPostbrief=hitAll+"</td><td valign=top align=center>"+hitIn1h+"</td><td valign=top align=center>"+userCount+"</td><td valign=top>";
 			if (hitAll>0){
 				dsBoard = oUser.MyExecuteDataset(strSQLLast);
 				sPostbrief +="<a href='getmsglist.aspx?uid="+VELNORIA.Utility.cMyString.ToInt(dsBoard.Tables[0].Rows[0]["userid"])+"'>"+
