@@ -109,13 +109,13 @@ namespace VELNORIA.Web
 
 			    sPageSize=cMyConf.ReadSetting("pagesize_whoami","60");
 
-  			    ArrayList k=new ArrayList();
-				k.Add(new ManageItem("1","最新张贴"));
-				k.Add(new ManageItem("2","最新回应"));
-				k.Add(new ManageItem("3","最多回应"));
-				k.Add(new ManageItem("4","最早张贴"));
+  			    ArrayList orderItems=new ArrayList();
+				orderItems.Add(new ManageItem("1","最新张贴"));
+				orderItems.Add(new ManageItem("2","最新回应"));
+				orderItems.Add(new ManageItem("3","最多回应"));
+				orderItems.Add(new ManageItem("4","最早张贴"));
 
-				ddlOrdertype.DataSource = k;
+				ddlOrdertype.DataSource = orderItems;
 				ddlOrdertype.DataTextField = "Text";
 				ddlOrdertype.DataValueField = "Code";
 				ddlOrdertype.DataBind();
@@ -187,11 +187,11 @@ namespace VELNORIA.Web
 			// it falls back to 60.
 			pageSize=pageSize<1?60:pageSize;
 					
-			VELNORIA.Commons.Account objNF=new VELNORIA.Commons.Account();
+			VELNORIA.Commons.Account objAccount=new VELNORIA.Commons.Account();
 
 			// The last argument 1 asks for the row count only, read from the first cell; the
 			// second call with 0 fetches the rows of the page.
-			System.Data.DataSet TotalDataSet=objNF.GetMyList(sqlparam[0].ToString(),
+			System.Data.DataSet TotalDataSet=objAccount.GetMyList(sqlparam[0].ToString(),
 															sqlparam[1].ToString(),
 															sqlparam[2].ToString(),
 															sqlparam[3].ToString(),
@@ -242,7 +242,7 @@ namespace VELNORIA.Web
 				btnPrevPage2.Enabled=false; 
 			}
   
-			DataSet mydataset=objNF.GetMyList(sqlparam[0].ToString(),
+			DataSet mydataset=objAccount.GetMyList(sqlparam[0].ToString(),
 				sqlparam[1].ToString(),
 				sqlparam[2].ToString(),
 				sqlparam[3].ToString(),
