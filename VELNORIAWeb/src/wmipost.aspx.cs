@@ -174,10 +174,10 @@ namespace VELNORIA.Web
 			this.fileImage.PostedFile.SaveAs(srcPhotoFile_o);//另存临时文件
 
 			//检查图片大小和格式，调整过大的图片
-			System.Drawing.Image mm;
+			System.Drawing.Image img;
 			try
 			{
-				mm=System.Drawing.Image.FromFile(srcPhotoFile_o);
+				img=System.Drawing.Image.FromFile(srcPhotoFile_o);
 			}
 			catch
 			{
@@ -188,10 +188,10 @@ namespace VELNORIA.Web
 				return result;
 			}
 				 
-			int mwidth=mm.Width;
+			int mwidth=img.Width;
 			// Disposed before the file is moved or deleted, because the open image keeps the file
 			// locked.
-			mm.Dispose();
+			img.Dispose();
 
  			if(mwidth>maxwidth_photo)
 			{
