@@ -43,7 +43,7 @@ namespace VELNORIA.Web
 				//返回（选择）按钮的indexvalue
 				header.selindex = "3";
 
-				mod_web_utils.refreshonlinedata(Session.SessionID.ToString(),"注册");
+				mod_web_utils.refreshonlinedata(Session.SessionID,"注册");
 			}
 		}
 

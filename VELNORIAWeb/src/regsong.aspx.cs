@@ -45,7 +45,7 @@ namespace VELNORIA.Web
 				//sql语句中不能重复使用同名参数
 				this.accountidCopy = AccountID;
 
-				mod_web_utils.refreshonlinedata(Session.SessionID.ToString(),"登记曲目");
+				mod_web_utils.refreshonlinedata(Session.SessionID,"登记曲目");
 			}
 		}
 

@@ -78,7 +78,7 @@ namespace VELNORIA.Web
 			string strSQL2 = "";
 
 			string strwordname = cMyString.ToDBStr(txtWordname.Text.Trim());
-			int indextype = int.Parse(rltIndextype.SelectedItem.Value.ToString());
+			int indextype = int.Parse(rltIndextype.SelectedItem.Value);
 
 			strSQL = " insert into " + cMyConf.TNamePrefix + "_glossary (wordname,reguid,regtime,indextype) values ('"
 				+ strwordname + "'," + accountidCopy + ",getdate()," + indextype + ")";
