@@ -35,13 +35,13 @@ namespace VELNORIA.Web.Mod
         {
             if (!IsPostBack)
             {
-                string pragmainfo = "";
-                string indexbutton = "button1";
+                string logininfo = "";
+                string forgetpwdbutton = "button1";
                 string enablebutton = "button1";
-                string meetingbutton = "button1";
-                string laibamabutton = "button1";
-                string laibamafacepic = "";
-                string siteadmbutton = "button1";
+                string registbutton = "button1";
+                string msgboardbutton = "button1";
+                string menuinfo = "";
+                string guessbutton = "button1";
                 string contactsbutton = "button1";
                 string songlistbutton = "button1";
                 string selfdescbutton = "button1";
@@ -256,13 +256,13 @@ namespace VELNORIA.Web.Mod
                     switch (selindex)
                     {
                         case "1":
-                            laibamabutton = "button2";
+                            msgboardbutton = "button2";
                             break;
                         case "2":
                             contactsbutton = "button2";
                             break;
                         case "3":
-                            meetingbutton = "button2";
+                            registbutton = "button2";
                             break;
                         case "4":
                             enablebutton = "button2";
@@ -271,7 +271,7 @@ namespace VELNORIA.Web.Mod
                             selfdescbutton = "button2";
                             break;
                         case "6":
-                            siteadmbutton = "button2";
+                            guessbutton = "button2";
                             break;
                         case "7":
                             billindexbutton = "button2";
@@ -286,7 +286,7 @@ namespace VELNORIA.Web.Mod
                             glossarybutton = "button2";
                             break;
                         case "11":
-                            indexbutton = "button2";
+                            forgetpwdbutton = "button2";
                             break;
                         case "12":
                             electionbutton = "button2";
@@ -300,22 +300,22 @@ namespace VELNORIA.Web.Mod
                         string interval_online = VELNORIA.Utility.cMyConf.ReadSetting("timeout_minute_online", "5");
                         int interval = int.Parse(interval_online);
                         interval = (interval < 1) ? 1 : interval;
-                        string regpage_enablerank = "<span class=action-online><a href='" + PathPrefix + "/useronline.aspx'><span class=text-dark>在线</span><span class=text-alert>" + mod_web_utils.getonlineusercnt(interval) + "</span><span class=text-dark>人</span></a></span>&nbsp;&nbsp;";
+                        string onlineinfo = "<span class=action-online><a href='" + PathPrefix + "/useronline.aspx'><span class=text-dark>在线</span><span class=text-alert>" + mod_web_utils.getonlineusercnt(interval) + "</span><span class=text-dark>人</span></a></span>&nbsp;&nbsp;";
                         if (AccountRank == 1)
-                            pragmainfo = regpage_enablerank + "<span class="+enablebutton+"><a href='" + PathPrefix + "/enable.aspx'>登陆</a></span> 或 <span class="+meetingbutton+"><a href='" + PathPrefix + "/regist.aspx'>注册</a></span>·<span class="+indexbutton+"><a href='" + PathPrefix + "/eventpage.aspx?code=15'>忘记密码</a></span>·<span class=button1><a href='" + PathPrefix + "/logout.aspx'>离开</a></span>";
+                            logininfo = onlineinfo + "<span class="+enablebutton+"><a href='" + PathPrefix + "/enable.aspx'>登陆</a></span> 或 <span class="+registbutton+"><a href='" + PathPrefix + "/regist.aspx'>注册</a></span>·<span class="+forgetpwdbutton+"><a href='" + PathPrefix + "/eventpage.aspx?code=15'>忘记密码</a></span>·<span class=button1><a href='" + PathPrefix + "/logout.aspx'>离开</a></span>";
                         else if (AccountRank > 1)
-                            pragmainfo = regpage_enablerank + "<span class='text-dark'>[</span><a href='" + PathPrefix + "/getmsglist.aspx?uid=" + AccountID + "'><span class='text-name'>" + Server.HtmlEncode(AccountNickName) + "</span></a><span class='text-dark'>]</span>&nbsp;<span class="+selfdescbutton+"><a href='" + PathPrefix + "/editmybrief.aspx'>个人设置</a></span>·<span class='button1'><a href='" + PathPrefix + "/logout.aspx'>退出</a></span>";
+                            logininfo = onlineinfo + "<span class='text-dark'>[</span><a href='" + PathPrefix + "/getmsglist.aspx?uid=" + AccountID + "'><span class='text-name'>" + Server.HtmlEncode(AccountNickName) + "</span></a><span class='text-dark'>]</span>&nbsp;<span class="+selfdescbutton+"><a href='" + PathPrefix + "/editmybrief.aspx'>个人设置</a></span>·<span class='button1'><a href='" + PathPrefix + "/logout.aspx'>退出</a></span>";
                         else
                             Response.Redirect(PathPrefix + "/login.aspx");
-                        pragmainfo += moderatorinfo;
-                        laibamafacepic = "<span class="+laibamabutton+"><a href='" + PathPrefix + "/default.aspx'>留言板</a></span>&nbsp;|&nbsp;";
-                        laibamafacepic += "<span class="+contactsbutton+"><a href='" + PathPrefix + "/addressbook.aspx'>电话本</a></span>&nbsp;|&nbsp;";
-                        laibamafacepic += "<span class="+siteadmbutton+"><a href='" + PathPrefix + "/whoami.aspx'>猜猜看</a></span>&nbsp;|&nbsp;";
-                        laibamafacepic += "<span class="+songlistbutton+"><a href='" + PathPrefix + "/songlist.aspx'>音乐厅</a></span>&nbsp;|&nbsp;";
-                        laibamafacepic += "<span class="+silkmagzbutton+"><a href='" + PathPrefix + "/silkmagz.aspx'>丝刊</a></span>&nbsp;|&nbsp;";
-                        laibamafacepic += "<span class="+billindexbutton+"><a href='" + PathPrefix + "/billindex.aspx'>表决</a></span>&nbsp;|&nbsp;";
-                        laibamafacepic += "<span class="+glossarybutton+"><a href='" + PathPrefix + "/glossary.aspx'>词汇表</a></span>&nbsp;|&nbsp;";
-                        laibamafacepic += "<span class="+electionbutton+"><a href='" + PathPrefix + "/politics/election.aspx'>站务</a></span>";
+                        logininfo += moderatorinfo;
+                        menuinfo = "<span class="+msgboardbutton+"><a href='" + PathPrefix + "/default.aspx'>留言板</a></span>&nbsp;|&nbsp;";
+                        menuinfo += "<span class="+contactsbutton+"><a href='" + PathPrefix + "/addressbook.aspx'>电话本</a></span>&nbsp;|&nbsp;";
+                        menuinfo += "<span class="+guessbutton+"><a href='" + PathPrefix + "/whoami.aspx'>猜猜看</a></span>&nbsp;|&nbsp;";
+                        menuinfo += "<span class="+songlistbutton+"><a href='" + PathPrefix + "/songlist.aspx'>音乐厅</a></span>&nbsp;|&nbsp;";
+                        menuinfo += "<span class="+silkmagzbutton+"><a href='" + PathPrefix + "/silkmagz.aspx'>丝刊</a></span>&nbsp;|&nbsp;";
+                        menuinfo += "<span class="+billindexbutton+"><a href='" + PathPrefix + "/billindex.aspx'>表决</a></span>&nbsp;|&nbsp;";
+                        menuinfo += "<span class="+glossarybutton+"><a href='" + PathPrefix + "/glossary.aspx'>词汇表</a></span>&nbsp;|&nbsp;";
+                        menuinfo += "<span class="+electionbutton+"><a href='" + PathPrefix + "/politics/election.aspx'>站务</a></span>";
                         headinfo = "";
                         if (this.curusercount > lic_user_cnt)
                         {
@@ -329,8 +329,8 @@ namespace VELNORIA.Web.Mod
                         headinfo += "<span class=websitetitle2>" + websitetitle2 + "</span>";
                         headinfo += "</div></td><td>";
                         headinfo += "<div class=block-pagemenu>";
-                        headinfo += "<span class=text-5>" + pragmainfo + "</span><br>";
-                        headinfo += laibamafacepic;
+                        headinfo += "<span class=text-5>" + logininfo + "</span><br>";
+                        headinfo += menuinfo;
                         headinfo += "</div></td></tr></table>";
                     }
                     else
