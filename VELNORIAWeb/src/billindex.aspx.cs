@@ -349,7 +349,7 @@ namespace VELNORIA.Web
             if (objText.ToString().Trim() == "")
                 sText = "";
             else
-                sText = cMyString.HTMLFormat(objText.ToString().TrimEnd(new char[] { }));
+                sText = cMyString.HTMLFormat(objText.ToString().TrimEnd());
             // Vote links are offered only while the motion is open (status 0). mindid 0, 1 and 2
             // are agree, veto and abstain-with-reservation, matching the votemind values counted
             // in GetVoteStatics.
@@ -502,14 +502,14 @@ namespace VELNORIA.Web
         private void GetModerator()
         {
             moderatorelection = cMyConf.ReadSetting("moderatorelection", "0");
-            string sttime = cMyConf.ReadSetting("votethreshold_moderator", "0");
+            string stthreshold = cMyConf.ReadSetting("votethreshold_moderator", "0");
             // Convert.ToInt32 throws on non-numeric settings. Negative thresholds are clamped to
             // 0.
-            int iTimeLimitation = Convert.ToInt32(sttime);
-            iTimeLimitation = (iTimeLimitation < 0) ? 0 : iTimeLimitation;
-            string sttime2 = cMyConf.ReadSetting("timewindow_hour_politicalrights", "0");
-            int iTimeLimitation2 = Convert.ToInt32(sttime2);
-            iTimeLimitation2 = (iTimeLimitation2 < 0) ? 0 : iTimeLimitation2;
+            int iVoteThreshold = Convert.ToInt32(stthreshold);
+            iVoteThreshold = (iVoteThreshold < 0) ? 0 : iVoteThreshold;
+            string stwindow = cMyConf.ReadSetting("timewindow_hour_politicalrights", "0");
+            int iTimeWindowHour = Convert.ToInt32(stwindow);
+            iTimeWindowHour = (iTimeWindowHour < 0) ? 0 : iTimeWindowHour;
             Account a = new Account();
             DataSet ds = new DataSet();
             cMyResult r = new cMyResult();
@@ -529,11 +529,11 @@ namespace VELNORIA.Web
                 // The *= outer join keeps users who never received a vote, and isnull turns their
                 // count into 0.
                 sql += " from "+cMyConf.TNamePrefix+"_user u,(select candiuid,count(*) as votecnt,max(votetime) as lastvotetime from "+cMyConf.TNamePrefix+"_election group by candiuid) c";
-                sql += " where u.userid*=c.candiuid and datediff(hh,regtime,getdate())>=" + iTimeLimitation2;
+                sql += " where u.userid*=c.candiuid and datediff(hh,regtime,getdate())>=" + iTimeWindowHour;
                 // Adding 1000 before str() gives every count the same width, so the text sort
                 // orders counts numerically. For example, 1009 sorts below 1012.
                 sql += " order by str(1000+isnull(votecnt,0))+convert(varchar(23),(getdate()-lastvotetime),21) desc) a";
-                sql += " where vcnt>=" + iTimeLimitation;
+                sql += " where vcnt>=" + iVoteThreshold;
             }
             ds = a.MyExecuteDataset(sql);
             // With no rows, both moderator ids keep -10, so IsModerator is false for everyone.
