@@ -86,8 +86,7 @@ namespace VELNORIA.Web
 					if (ts.TotalMinutes <= iTimewindowHour*60)
 					{
 						strSql = " delete from " + cMyConf.TNamePrefix + "_vote where billid=" + billid;
-						object objTemp = strSql;
-						strSql = objTemp + " delete from " + cMyConf.TNamePrefix + "_bill where billid=" + billid;
+						strSql += " delete from " + cMyConf.TNamePrefix + "_bill where billid=" + billid;
 						string strSiteMasterMail = VELNORIA.Utility.cMyConf.ReadSetting("webmasteremail","webmaster's email");
 						MyResult = MyAccount.MyExecuteNonQuery(strSql);
 						if (MyResult.HasError)
@@ -129,8 +128,7 @@ namespace VELNORIA.Web
 					if (iCountVote>1)
 						Response.Redirect("eventpage.aspx?code=6");  //already second-up,can't change anything or delete
 					strSql = " delete from " + cMyConf.TNamePrefix + "_vote where billid=" + billid;
-					object objTemp = strSql;
-					strSql = objTemp + " delete from " + cMyConf.TNamePrefix + "_bill where billid=" + billid + " and postuid=" + AccountID;
+					strSql += " delete from " + cMyConf.TNamePrefix + "_bill where billid=" + billid + " and postuid=" + AccountID;
 					MyResult = MyAccount.MyExecuteNonQuery(strSql);
 					if (MyResult.HasError)
 						Response.Redirect("eventpage.aspx?code=13");
