@@ -426,15 +426,15 @@ namespace VELNORIA.Web
                 NewRecordTime = Convert.ToDateTime(ds.Tables[0].Rows[0]["now"].ToString());
             }
             String navigatorstr = "";
-            int syear, snewyear;
+            int smonth, snewmonth;
             int m1, m2, m11, m22;
 
-            // These hold months despite the year-like names; m1 and m11 are the block starts for
-            // the first post's month and the database's current month.
-            syear = FirstRecordTime.Month;
-            snewyear = NewRecordTime.Month;
-            m1 = (syear - 1) / cyc * cyc + 1;
-            m11 = (snewyear - 1) / cyc * cyc + 1;
+            // m1 and m11 are the block starts for the first post's month and the database's
+            // current month.
+            smonth = FirstRecordTime.Month;
+            snewmonth = NewRecordTime.Month;
+            m1 = (smonth - 1) / cyc * cyc + 1;
+            m11 = (snewmonth - 1) / cyc * cyc + 1;
             //m1 stands for dataset start month
             //m11 stands for dataset end month
             for (int i = NewRecordTime.Year; i >= FirstRecordTime.Year; i--)
