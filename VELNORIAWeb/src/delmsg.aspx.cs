@@ -82,10 +82,10 @@ namespace VELNORIA.Web
           // A posttime that cannot be parsed counts as now, which places the message inside the
           // window.
           DateTime poststime = cMyString.ToDateTime( mydataset.Tables[0].Rows[0]["posttime"].ToString(),DateTime.Now );
-          TimeSpan candidatetimespan = DateTime.Now.Subtract(poststime);
+          TimeSpan elapsed = DateTime.Now.Subtract(poststime);
           // The window is given in hours and compared in minutes, e.g. 2 hours allows up to 120
           // minutes. The default of 0 allows deletion only within the first minute.
-          if (candidatetimespan.TotalMinutes <= mytimewindowhour * 60)//黑洞时段
+          if (elapsed.TotalMinutes <= mytimewindowhour * 60)//黑洞时段
           {
             // The four deletes run as one batch, and the child rows go before the _msgboard row.
             sql = " delete " + cMyConf.TNamePrefix + "_feedback where msgid=" + msgid;
@@ -109,16 +109,16 @@ namespace VELNORIA.Web
                  File.Delete(fullname);//删除图片
               }
 
-              string mmm = "删除留言板留言（msgid:" + msgid + ",内容:" + GetMsgBrief(mydataset.Tables[0].Rows[0]["content"].ToString(), 8) + "）及其相关回应, 该留言由成员（" + mydataset.Tables[0].Rows[0]["username"].ToString();
-              mmm = mmm + "（id:" + mydataset.Tables[0].Rows[0]["postuid"].ToString() + "））发于" + mydataset.Tables[0].Rows[0]["posttime"].ToString();
+              string admlog = "删除留言板留言（msgid:" + msgid + ",内容:" + GetMsgBrief(mydataset.Tables[0].Rows[0]["content"].ToString(), 8) + "）及其相关回应, 该留言由成员（" + mydataset.Tables[0].Rows[0]["username"].ToString();
+              admlog = admlog + "（id:" + mydataset.Tables[0].Rows[0]["postuid"].ToString() + "））发于" + mydataset.Tables[0].Rows[0]["posttime"].ToString();
               // Single quotes are doubled so the message text and the nickname can sit inside SQL
               // string literals.
-              sql = " insert into " + cMyConf.TNamePrefix + "_admlog (admlog,loguid,loguser,logtime) values ('" + mmm.Replace("'", "''") + "'," + AccountID + ",'" + cMyString.NotNullStr(AccountNickName, "").Replace("'", "''") + "',getdate())";
+              sql = " insert into " + cMyConf.TNamePrefix + "_admlog (admlog,loguid,loguser,logtime) values ('" + admlog.Replace("'", "''") + "'," + AccountID + ",'" + cMyString.NotNullStr(AccountNickName, "").Replace("'", "''") + "',getdate())";
               result = myaccount.MyExecuteNonQuery(sql);
               if (result.HasError)
                 Response.Redirect("../eventpage.aspx?code=13");
               else
-                Response.Redirect("../eventpage.aspx?code=24&parm1="+Server.UrlEncode(mmm));
+                Response.Redirect("../eventpage.aspx?code=24&parm1="+Server.UrlEncode(admlog));
             }
           }
           else
