@@ -92,7 +92,7 @@ namespace VELNORIA.Web
 			{
 				// Response.Redirect ends the response by default, so nothing below runs for
 				// members under rank 2.
-				if(AccountRank<2)
+				if(AccountRank<(int)AccountRanks.Member)
 				{
 					Response.Redirect("enable.aspx?frompage=default.aspx");
 				}

@@ -64,7 +64,7 @@ namespace VELNORIA.Web
 					Response.Redirect("login.aspx?frompage=editmybrief.aspx");
 				}
 
-				if(AccountRank<2)
+				if(AccountRank<(int)AccountRanks.Member)
 				{
 					Response.Redirect("enable.aspx?frompage=editmybrief.aspx");
 				}

@@ -72,7 +72,7 @@ namespace VELNORIA.Web
 					Response.Redirect("eventpage.aspx?code=1");
 				}
 
-				if(AccountRank<2)
+				if(AccountRank<(int)AccountRanks.Member)
 				{
 					// The return target is packed into frompage with the page's own separator
 					// tokens rather than normal URL encoding.

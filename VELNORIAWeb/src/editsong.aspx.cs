@@ -48,7 +48,7 @@ namespace VELNORIA.Web
 				songid = VELNORIA.Utility.cMyString.ToInt(Request["sid"],-1);
 				if(songid == -1) Response.Redirect("eventpage.aspx?code=1");
 
-				if(AccountRank < 2) Response.Redirect("enable.aspx?frompage=editsong.aspx1p1p1psid2p2p2p" + songid);
+				if(AccountRank < (int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=editsong.aspx1p1p1psid2p2p2p" + songid);
 
 				//检查曲目是否存在
 				VELNORIA.Commons.Account A = new VELNORIA.Commons.Account();

@@ -131,7 +131,7 @@ namespace VELNORIA.Web
 				tempUserData.AccountType = int.Parse(ds.Tables[0].Rows[0]["usertype"].ToString());
 				tempUserData.AccountID = int.Parse(ds.Tables[0].Rows[0]["userid"].ToString());
 				tempUserData.NickName = ds.Tables[0].Rows[0]["username"].ToString();
-				tempUserData.AccountRank = 2;//普通用户
+				tempUserData.AccountRank = (int)AccountRanks.Member;//普通用户
 
 				//[判定是否版主]
 				string moderatorelection = VELNORIA.Utility.cMyConf.ReadSetting("moderatorelection","1");
@@ -156,7 +156,7 @@ namespace VELNORIA.Web
 				if (gotAdmRight == 1)
 					tempUserData.AccountRank = 3;//版主
 				else
-					tempUserData.AccountRank = 2;//普通用户
+					tempUserData.AccountRank = (int)AccountRanks.Member;//普通用户
 
 
 				//强制退出登录

@@ -385,7 +385,7 @@ namespace VELNORIA.Web {
 				return;
 
 			#region 不是管理员，则先转到用户注册页
-			if (AccountRank < 2) {
+			if (AccountRank < (int)AccountRanks.Member) {
 				Response.Redirect ("enable.aspx?frompage=glossary.aspx");
 			} else {
 			#endregion

@@ -230,7 +230,7 @@ namespace VELNORIA.Web
 
 		private void btnFeedBack_Click(object sender, System.EventArgs e)
 		{
-			if (AccountRank<2) Response.Redirect("enable.aspx?frompage=guess.aspx1p1p1ppid2p2p2p" + PID);
+			if (AccountRank<(int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=guess.aspx1p1p1ppid2p2p2p" + PID);
 
 			Account cacct=new Account();
 			VELNORIA.Utility.cMyResult objResult=new VELNORIA.Utility.cMyResult();
@@ -252,7 +252,7 @@ namespace VELNORIA.Web
 		private void DeletePicture(int pid, string op)
 		{
 			if (pid<1) return;
-			if (AccountRank<2) Response.Redirect("enable.aspx?frompage=guess.aspx1p1p1ppid=" + pid);
+			if (AccountRank<(int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=guess.aspx1p1p1ppid=" + pid);
 
 			Account cacct=new Account();
 			DataSet ds=new DataSet();
@@ -325,7 +325,7 @@ namespace VELNORIA.Web
 		private void DeleteResponse(int pid, int gid, string op)
 		{
 			if (pid<1 || gid<1 || op!="k") return;
-			if (AccountRank<2) Response.Redirect("enable.aspx?frompage=guess.aspx1p1p1ppid=" + pid);
+			if (AccountRank<(int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=guess.aspx1p1p1ppid=" + pid);
 
 			Account cacct=new Account();
 			DataSet ds=new DataSet();

@@ -28,7 +28,7 @@ namespace VELNORIA.Web {
 
 		private void Page_Load(object sender, System.EventArgs e) {
 			if (!IsPostBack) {
-				if (this.AccountRank<2) Response.Redirect("enable.aspx?frompage=billindex.aspx");
+				if (this.AccountRank<(int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=billindex.aspx");
 
 				header.selindex = "7";
 

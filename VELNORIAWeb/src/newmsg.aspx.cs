@@ -64,7 +64,7 @@ namespace VELNORIA.Web
 			if(!IsPostBack)
 			{
 				//验证登录帐号下是否有修改权限
-				if(AccountRank<2)
+				if(AccountRank<(int)AccountRanks.Member)
 					Response.Redirect("enable.aspx?frompage=newmsg.aspx");
 				header.selindex = "1";
 

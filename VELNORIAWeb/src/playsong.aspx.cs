@@ -39,7 +39,7 @@ namespace VELNORIA.Web
 			if(!IsPostBack)
 			{
 				//验证登录帐号下是否有修改权限
-				if(AccountRank<2)
+				if(AccountRank<(int)AccountRanks.Member)
 				{
 					panelMusicbox.Visible=false;
 					lblMsg.Text="<br><br>为便于相互间知道谁在在线听同一首歌<br>请以注册用户身份登录！<br><br><br>";

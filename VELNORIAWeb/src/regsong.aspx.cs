@@ -37,7 +37,7 @@ namespace VELNORIA.Web
 			if(!IsPostBack)
 			{
 				//验证登录帐号下是否有修改权限
-				if(AccountRank<2)
+				if(AccountRank<(int)AccountRanks.Member)
 					Response.Redirect("enable.aspx?frompage=regsong.aspx");
 				header.selindex = "9";
 
@@ -78,7 +78,7 @@ namespace VELNORIA.Web
 			cMyResult ok=new cMyResult() ;
 			string strSQL="";
 
-			if(AccountRank<2)
+			if(AccountRank<(int)AccountRanks.Member)
 				Response.Redirect("enable.aspx?frompage=regsong.aspx");
 
 			//添加到数据库

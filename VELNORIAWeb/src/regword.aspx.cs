@@ -38,7 +38,7 @@ namespace VELNORIA.Web
 			// Put user code to initialize the page here
 			if (!IsPostBack)
 			{
-				if (AccountRank < (int)AccountRanks.Find_Initial )
+				if (AccountRank < (int)AccountRanks.Member )
 					Response.Redirect("enable.aspx?frompage=regword.aspx");
 
 				header.selindex = "10";

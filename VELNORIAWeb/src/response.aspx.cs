@@ -363,7 +363,7 @@ namespace VELNORIA.Web
 	
 		private void btnFeedBack_Click(object sender, System.EventArgs e)
 		{
-			if(this.AccountRank<2) Response.Redirect("enable.aspx?frompage=response.aspx1p1p1pmsgid2p2p2p"+this.msgid);
+			if(this.AccountRank<(int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=response.aspx1p1p1pmsgid2p2p2p"+this.msgid);
 			this.accountidCopy=this.AccountID;
 
 			Account myAccount=new Account();
@@ -479,7 +479,7 @@ namespace VELNORIA.Web
 		}
 		public string GetVoteLink(int mid,int vcode,int linktype)
 		{
-			if(vcode==1 && this.AccountRank<2) Response.Redirect("enable.aspx?frompage=response.aspx1p1p1pmsgid2p2p2p"+this.msgid);
+			if(vcode==1 && this.AccountRank<(int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=response.aspx1p1p1pmsgid2p2p2p"+this.msgid);
 			
 			Account myAccount=new Account();
 			cMyResult mycr=new cMyResult();

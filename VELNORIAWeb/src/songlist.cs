@@ -479,7 +479,7 @@ namespace VELNORIA.Web
 		private void DeleteSong(int songid, string op)
 		{
 			if (songid<1 || (op!="0"&&op!="k")) return;
-			if (AccountRank<2) Response.Redirect("enable.aspx?frompage=songlist.aspx");
+			if (AccountRank<(int)AccountRanks.Member) Response.Redirect("enable.aspx?frompage=songlist.aspx");
 
 			VELNORIA.Commons.Account oUser = new VELNORIA.Commons.Account();
 			DataSet oDs = new DataSet();

@@ -28,7 +28,7 @@ namespace VELNORIA.Web
 		{
 			if (!IsPostBack)
 			{
-				if (AccountRank < 2)	
+				if (AccountRank < (int)AccountRanks.Member)	
 					Response.Redirect("enable.aspx?frompage=editmybrief.aspx");
 				else
 				{
@@ -51,7 +51,7 @@ namespace VELNORIA.Web
 		#region 提交
 		private void txtReg_Click(object sender, System.EventArgs e)
 		{
-			if (AccountRank < 2)	
+			if (AccountRank < (int)AccountRanks.Member)	
 				Response.Redirect("enable.aspx?FromPage=updatepwd.aspx");
 			else
 			{

@@ -33,7 +33,7 @@ namespace VELNORIA.Web
 		{
 			if (!IsPostBack)
 			{
-				if (AccountRank < 2)	
+				if (AccountRank < (int)AccountRanks.Member)	
 					Response.Redirect("enable.aspx?frompage=editmybrief.aspx");
 				header.selindex="5";
 				accountidCopy=AccountID;

@@ -45,7 +45,7 @@ namespace VELNORIA.Web
 				mindid=cMyString.ToInt(Request["mindid"],-1);
 				if (billid==-1 || mindid<0 || mindid>2)
 					Response.Redirect("eventpage.aspx?code=1");
-				if (AccountRank < 2)	
+				if (AccountRank < (int)AccountRanks.Member)	
 					Response.Redirect("enable.aspx?frompage=billindex.aspx");
 				string mysql,selstr;
 				Account account=new Account();

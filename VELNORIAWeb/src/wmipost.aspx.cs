@@ -56,7 +56,7 @@ namespace VELNORIA.Web
 			if (!IsPostBack)
 			{
 					// Members below rank 2 are sent away before any settings are read.
-					if(this.AccountRank <2)
+					if(this.AccountRank <(int)AccountRanks.Member)
 							Response.Redirect("enable.aspx?frompage=wmipost.aspx");   
 
 				    header.selindex = "6";

@@ -390,7 +390,7 @@ namespace VELNORIA.Web
         {
             if (!this.HasLogin)
                 Response.Redirect("login.aspx?frompage=wordsource.aspx1p1p1pwid=" + wordID);
-            if (this.AccountRank < 2)
+            if (this.AccountRank < (int)AccountRanks.Member)
                 Response.Redirect("enable.aspx?frompage=wordsource.aspx1p1p1pwid=" + wordID);
             accountidCopy = this.AccountID;
             lblMsg.Text = "";
@@ -452,7 +452,7 @@ namespace VELNORIA.Web
         {
             if (!this.HasLogin)
                 Response.Redirect("login.aspx?frompage=wordsource.aspx1p1p1pwid=" + wordID);
-            if (this.AccountRank < 2)
+            if (this.AccountRank < (int)AccountRanks.Member)
                 Response.Redirect("enable.aspx?frompage=wordsource.aspx1p1p1pwid=" + wordID);
             accountidCopy = this.AccountID;
             lblMsg.Text = "";

@@ -10,7 +10,7 @@ namespace VELNORIA.Web.Mod
 
         public enum AccountRanks
         {
-            Find_Initial = 2
+            Member = 2
         }
 
         public cMyUserSession UserData
