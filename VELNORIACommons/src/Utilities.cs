@@ -378,6 +378,7 @@ namespace VELNORIA.Commons {
             mCodeID = codeID;
             mCodeName = codeName;
             mCodeValue = codeName;
+            mDescription = "";
             mStatus = 0;
         }
 

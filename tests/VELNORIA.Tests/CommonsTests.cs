@@ -439,8 +439,8 @@ namespace VELNORIA.Tests
 			Assert.NotNull(list.Items.FindByText("绑" + tag));
 
 			int type = new Random().Next(100000, int.MaxValue);
-			Assert.False(Utilities.SaveComCode(new ComCode(type, 1, "甲") { Description = "" }).HasError);
-			Assert.False(Utilities.SaveComCode(new ComCode(type, 1, "乙") { Description = "" }).HasError);
+			Assert.False(Utilities.SaveComCode(new ComCode(type, 1, "甲")).HasError);
+			Assert.False(Utilities.SaveComCode(new ComCode(type, 1, "乙")).HasError);
 			Assert.Equal("乙", Utilities.GetComCode(type, 1).CodeName);
 			Utilities.BindComCodeData(list, type, true, "全部", "-1");
 			Assert.Equal(2, list.Items.Count);
