@@ -10,14 +10,24 @@ using VELNORIA.Utility;
 
 // the tests share one running site and its database: one at a time
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Xunit.TestFramework("VELNORIA.Tests.SettingsFirst", "VELNORIA.Tests")]
 
 namespace VELNORIA.Tests
 {
+	// Under Mono, once anything in System.Web has run (HttpUtility, a request), ConfigurationManager in the tests'
+	// AppDomain answers no settings: cMyConf reads and keeps them here, before any test, whichever runs first.
+	public class SettingsFirst : Xunit.Sdk.XunitTestFramework
+	{
+		public SettingsFirst(Xunit.Abstractions.IMessageSink messageSink) : base(messageSink)
+		{
+			cMyConf.ReadSetting("ConnectionString", "");
+		}
+	}
+
 	// A visitor of the running site: GET a page, then post its form back as the browser does
 	// (hidden fields such as __VIEWSTATE/__EVENTVALIDATION, the inputs' current values, the button), cookies kept.
 	public class SiteClient
 	{
-		// settings are read before the first request: under Mono, reading them first after a web request finds none
 		static readonly string TNamePrefix = cMyConf.TNamePrefix;
 		public const string GateAnswer = "晨光中学";
 		public const string Password = "secret1";

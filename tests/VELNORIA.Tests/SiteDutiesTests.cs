@@ -168,8 +168,6 @@ namespace VELNORIA.Tests
 
 			public ElectionDay(bool today)
 			{
-				// settings first: once a request has been sent, this Mono's ConfigurationManager answers none
-				Assert.NotEmpty(P);
 				this.today = today;
 				file = Path.Combine(SiteClient.SiteDir, "web.config");
 				int now = ((int)DateTime.Now.DayOfWeek + 6) % 7 + 1;	// Monday=1..Sunday=7
